@@ -1,0 +1,7 @@
+public static class Data
+{
+    /// <summary>
+    /// One static slot shared by all code; it holds null until something assigns it.
+    /// </summary>
+    public static World World;
+}

@@ -1,0 +1,183 @@
+using System;
+using System.Collections.Generic;
+using Welremex.Threading;
+
+namespace Welremex.Collections
+{
+	/// <summary>
+	/// Fixed-size cache that evicts the least recently used entry; slots form a doubly linked list
+	/// with -1 as the end marker.
+	/// </summary>
+	public class CacheLastUsed<TKey, TValue>
+	{
+		/// <summary>
+		/// One slot in the recency list, running oldest to newest.
+		/// </summary>
+		private struct CacheKey
+		{
+			public int PreviousKey;
+
+			public int NextKey;
+
+			public TKey Key;
+
+			public override string ToString()
+			{
+				return string.Format("[Key: {0} -> {1} -> {2}]", this.PreviousKey, this.NextKey, this.Key);
+			}
+		}
+
+		private struct CacheResults
+		{
+			public TValue Value;
+
+			public int CacheIndex;
+
+			public override bool Equals(object obj)
+			{
+				return obj is CacheLastUsed<TKey, TValue>.CacheResults && this.Equals((CacheLastUsed<TKey, TValue>.CacheResults)obj);
+			}
+
+			public bool Equals(CacheLastUsed<TKey, TValue>.CacheResults obj)
+			{
+				return obj.CacheIndex == this.CacheIndex;
+			}
+
+			public override int GetHashCode()
+			{
+				return this.Value.GetHashCode() ^ this.CacheIndex.GetHashCode() * 317;
+			}
+		}
+
+		private Dictionary<TKey, CacheLastUsed<TKey, TValue>.CacheResults> cachedItems;
+
+		private CacheLastUsed<TKey, TValue>.CacheKey[] cacheKeys;
+
+		/// <summary>
+		/// Slot index of the newest entry, or -1 while empty.
+		/// </summary>
+		private int LastAccessedKey;
+
+		/// <summary>
+		/// Slot index of the oldest entry, taken first on eviction.
+		/// </summary>
+		private int LeastAccessedKey;
+
+		private int ActiveKeys;
+
+		private SpinLock cacheLock = default(SpinLock);
+
+		public CacheLastUsed(int capacity)
+		{
+			// Adding a key already present takes a new slot and leaves the old slot linked, so
+			// later eviction of that slot removes the current entry.
+			this.cachedItems = new Dictionary<TKey, CacheLastUsed<TKey, TValue>.CacheResults>(capacity * 2);
+			this.cacheKeys = new CacheLastUsed<TKey, TValue>.CacheKey[capacity];
+			this.LastAccessedKey = -1;
+			this.LeastAccessedKey = 0;
+			this.ActiveKeys = 0;
+		}
+
+		public void Add(TKey key, TValue val)
+		{
+			CacheLastUsed<TKey, TValue>.CacheKey value = default(CacheLastUsed<TKey, TValue>.CacheKey);
+			this.cacheLock.Enter();
+			try
+			{
+				int num;
+				// Unused slots are filled in order before any eviction.
+				if (this.ActiveKeys < this.cacheKeys.Length)
+				{
+					num = this.ActiveKeys++;
+				}
+				else
+				{
+					// When full, the oldest slot is evicted and reused.
+					num = this.FreeLastKey();
+				}
+				if (this.LastAccessedKey != -1)
+				{
+					this.cacheKeys[this.LastAccessedKey].NextKey = num;
+				}
+				value.PreviousKey = this.LastAccessedKey;
+				this.LastAccessedKey = num;
+				value.NextKey = -1;
+				value.Key = key;
+				this.cacheKeys[num] = value;
+				CacheLastUsed<TKey, TValue>.CacheResults value2 = new CacheLastUsed<TKey, TValue>.CacheResults
+				{
+					CacheIndex = num,
+					Value = val
+				};
+				this.cachedItems[key] = value2;
+			}
+			finally
+			{
+				this.cacheLock.Exit();
+			}
+		}
+
+		public bool TryGet(TKey key, out TValue val)
+		{
+			this.cacheLock.Enter();
+			bool result;
+			try
+			{
+				CacheLastUsed<TKey, TValue>.CacheResults cacheResults;
+				if (this.cachedItems.TryGetValue(key, out cacheResults))
+				{
+					this.UpdateKey(cacheResults.CacheIndex);
+					val = cacheResults.Value;
+					result = true;
+				}
+				else
+				{
+					val = default(TValue);
+					result = false;
+				}
+			}
+			finally
+			{
+				this.cacheLock.Exit();
+			}
+			return result;
+		}
+
+		private int FreeLastKey()
+		{
+			CacheLastUsed<TKey, TValue>.CacheKey cacheKey = this.cacheKeys[this.LeastAccessedKey];
+			this.cachedItems.Remove(cacheKey.Key);
+			int leastAccessedKey = this.LeastAccessedKey;
+			this.LeastAccessedKey = cacheKey.NextKey;
+			// Capacity 1 leaves NextKey -1 here, so this index fails.
+			this.cacheKeys[this.LeastAccessedKey].PreviousKey = -1;
+			return leastAccessedKey;
+		}
+
+		/// <summary>
+		/// Moves a slot to the newest end of the list.
+		/// </summary>
+		private void UpdateKey(int index)
+		{
+			if (index != this.LastAccessedKey)
+			{
+				CacheLastUsed<TKey, TValue>.CacheKey cacheKey = this.cacheKeys[index];
+				if (cacheKey.PreviousKey != -1)
+				{
+					this.cacheKeys[cacheKey.PreviousKey].NextKey = cacheKey.NextKey;
+				}
+				else
+				{
+					this.LeastAccessedKey = cacheKey.NextKey;
+				}
+				// NextKey is never -1 here, because only the newest slot has no next.
+				this.cacheKeys[cacheKey.NextKey].PreviousKey = cacheKey.PreviousKey;
+				cacheKey.PreviousKey = this.LastAccessedKey;
+				cacheKey.NextKey = -1;
+				this.cacheKeys[this.LastAccessedKey].NextKey = index;
+				this.LastAccessedKey = index;
+				this.cacheKeys[index] = cacheKey;
+			}
+		}
+	}
+}

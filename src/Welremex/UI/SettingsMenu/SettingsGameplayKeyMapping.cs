@@ -1,0 +1,87 @@
+using System.Collections.Generic;
+using Welremex;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Welremex.UI.SettingsMenu
+{
+    public class SettingsGameplayKeyMapping : MonoBehaviour
+    {
+        [SerializeField]
+        private RectTransform uiListParent;
+        [SerializeField]
+        private SettingsGameplayKey uiPrototypeKey;
+
+        private List<SettingsGameplayKey> MadeKeys;
+
+        /// <summary>
+        /// Bindings changed by the rows are saved whenever this page is hidden.
+        /// </summary>
+        void OnDisable()
+        {
+            SavedVariables.Get.Serialize();
+        }
+
+        public void SetActive(bool state)
+        {
+            if (gameObject.activeSelf != state)
+            {
+                gameObject.SetActive(state);
+            }
+
+            
+            if (state)
+            {
+                Reload();
+            }
+            else
+            {
+                SavedVariables.Get.Serialize();
+            }
+        }
+
+        public void OnResetButton()
+        {
+            // Copies the defaults so later rebinding does not change the default table.
+            SavedVariables.Get.KeyBindings = new Dictionary<InputManager.KeyEntries, KeyCode>(SavedVariables.Get.DefaultKeyBindings);
+
+            //reload.
+            Reload();
+        }
+
+        void Clear()
+        {
+            if (MadeKeys != null)
+            {
+                foreach (SettingsGameplayKey obj in MadeKeys)
+                {
+                    Destroy(obj.gameObject);
+                }
+
+                MadeKeys.Clear();
+            }
+        }
+
+        void Reload()
+        {
+            Clear ();
+            
+            if (MadeKeys == null)
+            {
+                MadeKeys = new List<SettingsGameplayKey>();
+            }
+
+            // The prototype is made active only while cloning so the copies start active, then
+            // hidden again so it never shows in the list.
+            uiPrototypeKey.gameObject.SetActive (true);                        
+            foreach (var pair in SavedVariables.Get.KeyBindings)
+            {
+                var obj = Instantiate (uiPrototypeKey.gameObject, uiListParent).GetComponent<SettingsGameplayKey>();
+                obj.SetKey (pair.Key);
+
+                MadeKeys.Add (obj);
+            }
+            uiPrototypeKey.gameObject.SetActive (false);            
+        }
+    }
+}
