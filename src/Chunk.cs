@@ -7,7 +7,6 @@ using General.Compression;
 using System;
 using System.Collections;
 using Welremex.Collections;
-using Data;
 
 public class Chunk : IEquatable<Chunk>
 {
@@ -791,6 +790,14 @@ public class Chunk : IEquatable<Chunk>
 		}
 	}
 
+	public bool IsUsable
+	{
+		get
+		{
+			return this.chunkType >= ChunkType.Data;
+		}
+	}
+
 	public void Lock()
 	{
 		this.chunkLock.Enter();
@@ -915,17 +922,17 @@ public class Chunk : IEquatable<Chunk>
 		}
 		// A neighbour may have been waiting on this chunk's data to build its own mesh, so each
 		// face neighbour is queued again. This is done outside the lock.
-		Chunk chunk = World.GetChunk(a.Add(16, 0, 0));
+		Chunk chunk = Data.World.GetChunk(a.Add(16, 0, 0));
 		if (chunk != null && chunk.chunkType == ChunkType.Data && chunk.HasNeighbours())
 		{
 			ChunkManager.AddToMakingBuffered(chunk);
 		}
-		chunk = World.GetChunk(a.Add(-16, 0, 0));
+		chunk = Data.World.GetChunk(a.Add(-16, 0, 0));
 		if (chunk != null && chunk.chunkType == ChunkType.Data && chunk.HasNeighbours())
 		{
 			ChunkManager.AddToMakingBuffered(chunk);
 		}
-		chunk = World.GetChunk(a.Add(0, 16, 0));
+		chunk = Data.World.GetChunk(a.Add(0, 16, 0));
 		if (chunk != null && chunk.chunkType == ChunkType.Data && chunk.HasNeighbours())
 		{
 			ChunkManager.AddToMakingBuffered(chunk);
@@ -934,18 +941,18 @@ public class Chunk : IEquatable<Chunk>
 		// 15); HasNeighbours uses the same rule.
 		if (this.chunkPosition.y >= 16)
 		{
-			chunk = World.GetChunk(a.Add(0, -16, 0));
+			chunk = Data.World.GetChunk(a.Add(0, -16, 0));
 			if (chunk != null && chunk.chunkType == ChunkType.Data && chunk.HasNeighbours())
 			{
 				ChunkManager.AddToMakingBuffered(chunk);
 			}
 		}
-		chunk = World.GetChunk(a.Add(0, 0, 16));
+		chunk = Data.World.GetChunk(a.Add(0, 0, 16));
 		if (chunk != null && chunk.chunkType == ChunkType.Data && chunk.HasNeighbours())
 		{
 			ChunkManager.AddToMakingBuffered(chunk);
 		}
-		chunk = World.GetChunk(a.Add(0, 0, -16));
+		chunk = Data.World.GetChunk(a.Add(0, 0, -16));
 		if (chunk != null && chunk.chunkType == ChunkType.Data && chunk.HasNeighbours())
 		{
 			ChunkManager.AddToMakingBuffered(chunk);
@@ -955,7 +962,7 @@ public class Chunk : IEquatable<Chunk>
 
 	public void RefreshMeshIfNeeded()
 	{
-		if (this.chunkType >= ChunkType.Queued && this.HasNeighbours())
+		if (this.chunkType >= ChunkType.Data && this.HasNeighbours())
 		{
 			ChunkManager.AddToMakingBuffered(this);
 		}
@@ -975,7 +982,7 @@ public class Chunk : IEquatable<Chunk>
 	{
 		// If this returns false, type stays 1.
 		type = 1;
-		if (this.chunkType < ChunkType.Queued)
+		if (this.chunkType < ChunkType.Data)
 		{
 			return false;
 		}
@@ -985,7 +992,7 @@ public class Chunk : IEquatable<Chunk>
 			return true;
 		}
 		// A position outside this section is looked up in the chunk that holds it.
-		return World.TryGetTypeAt(localPosition.ToWorld(this.chunkPosition), out type);
+		return Data.World.TryGetTypeAt(localPosition.ToWorld(this.chunkPosition), out type);
 	}
 
 	public ushort GetTypeAtLocalUnchecked(int x, int y, int z)
@@ -1001,35 +1008,35 @@ public class Chunk : IEquatable<Chunk>
 			return false;
 		}
 
-		Chunk chunk = World.GetChunk(this.chunkPosition.Add(16, 0, 0));
+		Chunk chunk = Data.World.GetChunk(this.chunkPosition.Add(16, 0, 0));
 		if (chunk == null || chunk.chunkType < ChunkType.Data)
 		{
 			return false;
 		}
-		chunk = World.GetChunk(this.chunkPosition.Add(-16, 0, 0));
+		chunk = Data.World.GetChunk(this.chunkPosition.Add(-16, 0, 0));
 		if (chunk == null || chunk.chunkType < ChunkType.Data)
 		{
 			return false;
 		}
-		chunk = World.GetChunk(this.chunkPosition.Add(0, 16, 0));
+		chunk = Data.World.GetChunk(this.chunkPosition.Add(0, 16, 0));
 		if (chunk == null || chunk.chunkType < ChunkType.Data)
 		{
 			return false;
 		}
 		if (this.chunkPosition.y >= 16)
 		{
-			chunk = World.GetChunk(this.chunkPosition.Add(0, -16, 0));
+			chunk = Data.World.GetChunk(this.chunkPosition.Add(0, -16, 0));
 			if (chunk == null || chunk.chunkType < ChunkType.Data)
 			{
 				return false;
 			}
 		}
-		chunk = World.GetChunk(this.chunkPosition.Add(0, 0, 16));
+		chunk = Data.World.GetChunk(this.chunkPosition.Add(0, 0, 16));
 		if (chunk == null || chunk.chunkType < ChunkType.Data)
 		{
 			return false;
 		}
-		chunk = World.GetChunk(this.chunkPosition.Add(0, 0, -16));
+		chunk = Data.World.GetChunk(this.chunkPosition.Add(0, 0, -16));
 		if (chunk == null || chunk.chunkType < ChunkType.Data)
 		{
 			return false;
@@ -1096,7 +1103,7 @@ public class Chunk : IEquatable<Chunk>
             }
 			return;
 		}
-		World.SetTypeAt(localPosition.ToWorld(this.chunkPosition), type);
+		Data.World.SetTypeAt(localPosition.ToWorld(this.chunkPosition), type);
 	}
 
 	private bool ShouldUpdateTorch (ushort oldType, ushort newType, Vector3Byte position, out bool ShouldUpdateMesh)
@@ -1142,7 +1149,7 @@ public class Chunk : IEquatable<Chunk>
 			this.data = this.data.SetAt(localPosition, type);
 			return;
 		}
-		World.SetTypeAtSilently(localPosition.ToWorld(this.chunkPosition), type);
+		Data.World.SetTypeAtSilently(localPosition.ToWorld(this.chunkPosition), type);
 	}
 
 	private void ProcessTorchUpdate()

@@ -423,7 +423,7 @@ public class ChunkMesh
             {
                 // Neighbours that are not fully generated yet report false, so faces on that
                 // border are not culled.
-                if (chunk.chunkType >= ChunkState.AllGenerated)
+                if (chunk.chunkType >= ChunkType.Data)
                 {
                     chunk.FillMeshBufferSide(index, buffer);
                     return true;

@@ -389,9 +389,9 @@ public class CustomLight : MonoBehaviour
                     for (int z = start.z; z <= end.z; z += 0x10)
                     {
                         var chunk = Data.World.GetChunk(new Vector3Int(x, y, z));
-                        // A missing chunk, or one whose type ranks below Portal, makes the whole
+                        // A missing chunk, or one whose type ranks below Data, makes the whole
                         // light wait for a later frame.
-                        if (chunk == null || chunk.chunkType < ChunkType.Portal)
+                        if (chunk == null || chunk.chunkType < ChunkType.Data)
                             return false;
                     }
             return true;

@@ -110,9 +110,9 @@ public static class GameAction
             chunk.Lock();
             try
             {
-                // Chunks at RefreshingAndShowing or later change in place. Chunks past Generated
-                // but not that far queue the change, and chunks at Generated or earlier ignore it.
-                if (chunk.chunkType >= WorldSetting.ChunkGenerationStepState.RefreshingAndShowing)
+                // Chunks at Data or later change in place. Chunks past Empty but not that far
+                // queue the change, and chunks at Empty ignore it.
+                if (chunk.chunkType >= ChunkType.Data)
                 {
                     Vector3Byte p = pos.ToChunkLocal();
                     ushort oldType;
@@ -125,7 +125,7 @@ public static class GameAction
                     else
                         Log.WriteError("Failed to set block at {0}, was not loaded.", pos);
                 }
-                else if (chunk.chunkType > WorldSetting.ChunkGenerationStepState.Generated)
+                else if (chunk.chunkType > ChunkType.Empty)
                     chunk.AddPendingUpdate(pos.ToChunkLocal(), type);
             }
             finally

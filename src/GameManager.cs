@@ -5,9 +5,8 @@ using System.IO;
 using ColonySurvival.Client;
 using ColonySurvival.Client.Physics;
 using ColonySurvival.Client.Scenes;
-using ColonySurvival.Client.Scenes.ConnectionScreen;
+using Scenes.ConnectionScreen;
 using ColonySurvival.Client.UI.Ingame;
-using ColonySurvival.Items.Tools;
 using General;
 using General.Settings;
 using NPC;
@@ -159,7 +158,7 @@ public class GameManager : MonoBehaviour {
 
             // Only the Steam transport has buffers to flush. Doing it last sends everything queued
             // during this frame in the same frame.
-            NetworkManager nm = ClientWrapper.GetManager();
+            General.Networking.NetworkAbstracter nm = ClientWrapper.GetManager();
 			if (nm is NetworkSteam) ((NetworkSteam)nm).FlushBuffers();
 
 			DebugStats.StopGraph(DebugStats.GraphType.Scripts);
@@ -173,8 +172,8 @@ public class GameManager : MonoBehaviour {
 
 			ColliderGeneration.Update();
 
-			// Close meshes are refreshed only for a reflections mode above Off.
-			if (Data.World != null && Welremex.UI.SettingsMenu.SettingsVideo.AmbientReflections > AmbientReflectionsMode.Off) {
+			// Close meshes are refreshed only for a reflections mode above None.
+			if (Data.World != null && Welremex.UI.SettingsMenu.SettingsVideo.AmbientReflections > Welremex.UI.SettingsMenu.SettingsVideo.AmbientReflectionType.None) {
 				Data.World.UpdateCloseMeshes();
 			}
 		}

@@ -49,7 +49,7 @@ public static class Inventory
     {
         using (ByteBuilder bb = ByteBuilder.Get())
         {
-            bb.Write((ushort)ClientToServerMessage.RequestInventory);
+            bb.Write((ushort)General.Networking.ServerMessageType.RequestInventory);
             ClientWrapper.Send(bb.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
         }
     }
@@ -262,7 +262,7 @@ public static class Inventory
     {
         using (ByteBuilder bb = ByteBuilder.Get())
         {
-            bb.Write((ushort)ClientToServerMessage.StorageUpdate);
+            bb.Write((ushort)General.Networking.ServerMessageType.SetInventory);
             for (int i = 0; i < SIZE; i++)
                 storage[i].ToBytes(bb);
             return bb.ToArray();

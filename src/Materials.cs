@@ -96,10 +96,10 @@ public static class Materials
                 // Add throws on a duplicate name. The catch below then logs it, and no loads are
                 // queued for the second definition.
                 database.Add(Properties.Name, this);
-                LoadingScreen.ManagementObject.AddToLoading(LoadAlbedo);
-                LoadingScreen.ManagementObject.AddToLoading(LoadNormal);
-                LoadingScreen.ManagementObject.AddToLoading(LoadSpecial1);
-                LoadingScreen.ManagementObject.AddToLoading(LoadSpecial2);
+                ColonySurvival.Client.Scenes.LoadingScreen.ManagementObject.AddToLoading(LoadAlbedo);
+                ColonySurvival.Client.Scenes.LoadingScreen.ManagementObject.AddToLoading(LoadNormal);
+                ColonySurvival.Client.Scenes.LoadingScreen.ManagementObject.AddToLoading(LoadSpecial1);
+                ColonySurvival.Client.Scenes.LoadingScreen.ManagementObject.AddToLoading(LoadSpecial2);
             }
             catch (Exception ex)
             {

@@ -68,7 +68,7 @@ public class NetworkLocal : NetworkAbstracter
 		{
 			using (ByteBuilder byteBuilder = ByteBuilder.Get())
 			{
-				byteBuilder.Write((UInt16)ServerMessageType.Quit);
+				byteBuilder.Write((UInt16)ServerMessageType.QuitServer);
 				Send(byteBuilder.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
 			}
 			client.Dispose();

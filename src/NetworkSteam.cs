@@ -120,7 +120,7 @@ public class NetworkSteam : NetworkAbstracter
 		{
 			using (ByteBuilder builder = ByteBuilder.Get())
 			{
-				builder.Write((UInt16)ServerMessageType.Quit);
+				builder.Write((UInt16)ServerMessageType.QuitServer);
 				// Quit goes out unreliably, and the 20 ms sleep gives it time to leave before the
 				// session is closed.
 				Send(builder.ToArray(), NetworkMessageReliability.UnreliableNoDelay);

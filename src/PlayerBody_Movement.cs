@@ -121,13 +121,13 @@ public partial class PlayerBody : MonoBehaviour
 		// Health is passed on unchanged as the bar percentage, so it is assumed to be on a 0 to
 		// 100 scale.
 		HealthBar.DesiredPercentage = health;
-		// Each call at or below zero sends another respawn request and opens the death popup
+		// Each call at or below zero sends another death message and opens the death popup
 		// again.
 		if (health <= 0f)
 		{
 			using (var builder = ByteBuilder.Get())
 			{
-				builder.Write((ushort)NetworkMessageType.ClientRespawn);
+				builder.Write((ushort)General.Networking.ServerMessageType.OnPlayerDeath);
 				ClientWrapper.Send(builder.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
 			}
 			if ((SceneManagerWrapper.GetStateFirstPerson() & SceneStateIngame.EscapeMenu) != SceneStateIngame.None)
@@ -392,7 +392,7 @@ public partial class PlayerBody : MonoBehaviour
 	{
 		using (var builder = ByteBuilder.Get())
 		{
-			builder.Write((ushort)NetworkMessageType.ClientDamage);
+			builder.Write((ushort)General.Networking.ServerMessageType.TakePlayerDamage);
 			builder.Write(dmg);
 			ClientWrapper.Send(builder.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
 		}
@@ -422,7 +422,7 @@ public partial class PlayerBody : MonoBehaviour
 	{
 		using (var builder = ByteBuilder.Get())
 		{
-			builder.Write((ushort)NetworkMessageType.PositionAndRotation);
+			builder.Write((ushort)General.Networking.ServerMessageType.UpdatePlayerPosition);
 			Vector3 position = PositionReal.ToVector3;
 			--position.y;
 			builder.Write(position);

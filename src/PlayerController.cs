@@ -99,7 +99,7 @@ public class PlayerController : MonoBehaviour
                 // The step/(step+1) factor stays below 1, so one long frame never overshoots. At
                 // 60 fps with speed 4, the step is about 0.067, giving a factor of about 0.0625
                 // per frame.
-                float lerpStep = Time.deltaTime * lerpSpeed;
+                float lerpStep = UnityEngine.Time.deltaTime * lerpSpeed;
                 focusDistance =
                     Mathf.Lerp(focusDistance,
                                    enemyDepth,

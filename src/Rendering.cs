@@ -122,7 +122,7 @@ public static class Rendering
 		var UVs = GetUV(type);
 
 		//x
-		if ((flags & ChunkMesh.BufferData.NoX1) == 0)
+		if ((flags & ChunkMesh.BufferData.XPosExists) == 0)
 		{
 			int indexOffset = Vertices.Count;
 			for (int i = 0; i < 6; i++)
@@ -152,7 +152,7 @@ public static class Rendering
 		}
 
 		//-x
-		if ((flags & ChunkMesh.BufferData.NoX2) == 0)
+		if ((flags & ChunkMesh.BufferData.XNegExists) == 0)
 		{
 			int indexOffset = Vertices.Count;
 			for (int i = 0; i < 6; i++)
@@ -178,7 +178,7 @@ public static class Rendering
 		}
 
 		//y
-		if ((flags & ChunkMesh.BufferData.NoY1) == 0)
+		if ((flags & ChunkMesh.BufferData.YPosExists) == 0)
 		{
 			int indexOffset = Vertices.Count;
 			for (int i = 0; i < 6; i++)
@@ -204,7 +204,7 @@ public static class Rendering
 		}
 
 		//-y
-		if ((flags & ChunkMesh.BufferData.NoY2) == 0)
+		if ((flags & ChunkMesh.BufferData.YNegExists) == 0)
 		{
 			int indexOffset = Vertices.Count;
 			for (int i = 0; i < 6; i++)
@@ -231,7 +231,7 @@ public static class Rendering
 
 
 		//z
-		if ((flags & ChunkMesh.BufferData.NoZ1) == 0)
+		if ((flags & ChunkMesh.BufferData.ZPosExists) == 0)
 		{
 			int indexOffset = Vertices.Count;
 			for (int i = 0; i < 6; i++)
@@ -257,7 +257,7 @@ public static class Rendering
 		}
 
 		//-z
-		if ((flags & ChunkMesh.BufferData.NoZ2) == 0)
+		if ((flags & ChunkMesh.BufferData.ZNegExists) == 0)
 		{
 			int indexOffset = Vertices.Count;
 			for (int i = 0; i < 6; i++)

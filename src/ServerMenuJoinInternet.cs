@@ -178,14 +178,14 @@ public class ServerMenuJoinInternet : MonoBehaviour
     [SerializeField]
     public void ConnectLocalServer()
     {
-        GameManager.StartNetworking(ConnectionScreen.ConnectionType.LocalHost, null);
+        GameManager.StartNetworking(Scenes.ConnectionScreen.ConnectionType.LocalHost, null);
     }
 
     public void JoinServer()
     {
         if(currentSelectedServerIsValid)
         {
-            GameManager.StartNetworking(ConnectionScreen.ConnectionType.Steam, currentSelectedServer);
+            GameManager.StartNetworking(Scenes.ConnectionScreen.ConnectionType.Steam, currentSelectedServer);
         }
     }
 

@@ -112,7 +112,7 @@ public class TimeCycle : MonoBehaviour
 
 	private void Update()
 	{
-		TimeSinceUpdate += Time.unscaledDeltaTime;
+		TimeSinceUpdate += UnityEngine.Time.unscaledDeltaTime;
 
 		if (ShouldUpdateSettings)
 		{

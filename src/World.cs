@@ -61,7 +61,7 @@ public class World
 
 		using (Welremex.ByteBuilder builder = Welremex.ByteBuilder.Get())
 		{
-			builder.Write((UInt16)ServerMessageType.RequestArea);
+			builder.Write((UInt16)ServerMessageType.RequestChunkBox);
 			builder.Write(minimumCorner);
 			builder.Write(maximumCorner);
 			ClientWrapper.Send(builder.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
@@ -259,7 +259,7 @@ public class World
 			{
 				// One bool per chunk follows, in the same x, y, z order as these loops. The
 				// receiver has to read them in that order.
-				builder.Write((UInt16)ServerMessageType.RequestAreaShift);
+				builder.Write((UInt16)ServerMessageType.RequestChunkBoxMasked);
 				builder.Write(minimumCorner);
 				builder.Write(maximumCorner);
 
@@ -304,7 +304,7 @@ public class World
 
 		using (Welremex.ByteBuilder builder = Welremex.ByteBuilder.Get())
 		{
-			builder.Write((UInt16)ServerMessageType.RequestArea);
+			builder.Write((UInt16)ServerMessageType.RequestChunkBox);
 			builder.Write(to);
 			builder.Write(minimumCorner.y);
 			builder.Write(minimumCorner.z);
@@ -337,7 +337,7 @@ public class World
 		{
 			using (Welremex.ByteBuilder builder = Welremex.ByteBuilder.Get())
 			{
-				builder.Write((UInt16)ServerMessageType.RequestArea);
+				builder.Write((UInt16)ServerMessageType.RequestChunkBox);
 				builder.Write(minimumCorner.x);
 				builder.Write(to);
 				builder.Write(minimumCorner.z);
@@ -366,7 +366,7 @@ public class World
 
 		using (Welremex.ByteBuilder builder = Welremex.ByteBuilder.Get())
 		{
-			builder.Write((UInt16)ServerMessageType.RequestArea);
+			builder.Write((UInt16)ServerMessageType.RequestChunkBox);
 			builder.Write(minimumCorner.x);
 			builder.Write(minimumCorner.y);
 			builder.Write(to);

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using ColonySurvival.Client;
-using ColonySurvival.UI;
 
 namespace Chat
 {

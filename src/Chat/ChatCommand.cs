@@ -1,4 +1,3 @@
-using ColonySurvival.UI;
 
 #pragma warning disable 1591
 

@@ -15,6 +15,11 @@ namespace Welremex
         VisibleUnlocked = 2,
         HiddenUnlocked = 0
     }
+
+    public enum LayerWelremex
+    {
+        VoxelColliderOnly = 11
+    }
 }
 
 namespace Welremex.AI.Areas

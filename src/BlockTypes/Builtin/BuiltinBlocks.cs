@@ -7,6 +7,7 @@ namespace BlockTypes.Builtin
     /// </summary>
     public static class BuiltinBlocks
     {
+        public const ushort Air = 0;
         public static ushort Banner, Dirt,
             WheatStage1, WheatStage2, WheatStage3,
             GrassTemperate, GrassRainForest, GrassSavanna, GrassTaiga, GrassTundra,

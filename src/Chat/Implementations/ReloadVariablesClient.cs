@@ -1,4 +1,3 @@
-using ColonySurvival.UI;
 
 namespace Chat.Implementations
 {

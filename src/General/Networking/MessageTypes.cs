@@ -98,6 +98,7 @@ namespace General.Networking
         RequestMintingLimits = 33,
         RequestShoppingLimits = 34,
         SetCraftingLimit = 35,
-        ResetColony = 36
+        ResetColony = 36,
+        ConnectionRequest = 37
     }
 }

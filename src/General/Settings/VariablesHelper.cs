@@ -140,7 +140,7 @@ namespace General.Settings
         public JSONNode ToJSON()
         {
             JSONNode root = new JSONNode(NodeType.Object);
-            MethodInfo info = ((Func<string, object, JSONNode>)root.SetAs<object>).Method;
+            MethodInfo info = ((Func<string, object, JSONNode>)root.SetAs<object>).Method.GetGenericMethodDefinition();
             bool hasClassAttribute = Attribute.GetCustomAttribute(GetType(), typeof(AutoVariable)) != null;
             object[] param = new object[2];
 

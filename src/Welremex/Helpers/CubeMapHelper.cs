@@ -48,7 +48,7 @@ namespace Welremex.Helpers
 			dot += compensation;
 			posProj += compensation * direction;
 
-			Vector3 posPointedTo = sphere.position + compensation * direction;
+			Vector3 posPointedTo = (Vector3)sphere.position + compensation * direction;
 			// A centre on the axis gives a zero offset, and normalized then yields the zero
 			// vector.
 			posPointedTo += 0.3f * sphere.radius * (posPointedTo - posProj).normalized; //take extra left/right/forward/... based on radius

@@ -3,10 +3,7 @@ using General;
 using Welremex.Meshing;
 using UnityEngine;
 using UnityEngine.Rendering;
-using Recipes;
-using Monitoring;
 using BlockTypes;
-using Chatting.Commands;
 namespace Welremex.Selecting
 {
     /// <summary>

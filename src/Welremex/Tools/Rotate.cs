@@ -80,7 +80,7 @@ namespace Welremex.Tools
         public static ushort GetRotatedType(ushort type)
         {
             // Indexed by the raw type. The default branch returns the type unchanged.
-            ItemTypesClient.RotatableSubTypes rotatableSubTypes = ItemTypesClient.RotatableData[(int)type];
+            ItemTypesClient.RotatableSubTypes rotatableSubTypes = ItemTypesClient.RotatableData[type];
             switch (rotationSide)
             {
                 case RotationSide.XNegative:

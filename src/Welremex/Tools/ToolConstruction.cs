@@ -4,7 +4,6 @@ using ColonySurvival.Client.UI.Ingame;
 using Welremex;
 using Welremex.AI.Areas;
 using Welremex.Selecting;
-using Welremex.Exceptions;
 using UnityEngine;
 using Welremex.JSON;
 using System.Runtime.CompilerServices;
@@ -80,7 +79,7 @@ namespace Welremex.Tools
 		private static void CheckSelection()
 		{
 			if(selection == null) {
-                selection = Selection.New(SelectionType.ThreeD);
+                selection = Selection.New(Welremex.Selecting.SelectionType.ThreeD);
 
 			}
 		}

@@ -91,7 +91,7 @@ namespace Welremex.Tools
         static void CheckSelection()
         {
             if (selection == null)
-                selection = Selection.New(SelectionType.TwoD);
+                selection = Selection.New(Welremex.Selecting.SelectionType.TwoD);
         }
 
         static void SetSelection(Color color, int x, int z, string text)
@@ -327,7 +327,7 @@ namespace Welremex.Tools
                         {
                             // The message layout is a ushort message kind, a ushort selection
                             // type, then the bounds centre and size.
-                            bb.Write((ushort)AIType.AREA_NOTIFY);
+                            bb.Write((ushort)General.Networking.ServerMessageType.SelectionMade);
                             bb.Write((ushort)area);
                             bb.Write(b.center);
                             bb.Write(b.size);
@@ -380,7 +380,7 @@ namespace Welremex.Tools
 
                         using (ByteBuilder bb = ByteBuilder.Get())
                         {
-                            bb.Write((ushort)AIType.AREA_NOTIFY);
+                            bb.Write((ushort)General.Networking.ServerMessageType.SelectionMade);
                             bb.Write((ushort)area);
                             bb.Write(b.center);
                             bb.Write(b.size);

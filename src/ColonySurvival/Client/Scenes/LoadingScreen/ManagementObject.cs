@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ColonySurvival.Common;
 using Welremex;
 using Welremex.UI.Localization;
 using Welremex.UI.SettingsMenu;

@@ -94,7 +94,7 @@ namespace ColonySurvival.Client.UI.Ingame
 			using(Welremex.ByteBuilder builder = Welremex.ByteBuilder.Get())
 			{
 				// Packet is the Chat message id followed by the text.
-				builder.Write((ushort)NetworkID.Config.Type.Chat);
+				builder.Write((ushort)General.Networking.ServerMessageType.Chat);
 				builder.Write(text);
 				ClientWrapper.Send(builder.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
 			}

@@ -30,7 +30,7 @@ namespace ColonySurvival.Client.UI.Ingame
 			// Sent to server
 			using(Welremex.ByteBuilder write = Welremex.ByteBuilder.Get())
 			{
-				write.Write((ushort)NetworkID.Config.Type.RecruitUnit);
+				write.Write((ushort)General.Networking.ServerMessageType.AddLaborer);
 				ClientWrapper.Send(write.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
 			}
 		}
@@ -40,8 +40,7 @@ namespace ColonySurvival.Client.UI.Ingame
             // Sent to server
             using (Welremex.ByteBuilder write = Welremex.ByteBuilder.Get())
             {
-                // This button sends the BuildChest message id.
-                write.Write((ushort)NetworkID.Config.Type.BuildChest);
+                write.Write((ushort)General.Networking.ServerMessageType.ResetColony);
                 ClientWrapper.Send(write.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
             }
         }

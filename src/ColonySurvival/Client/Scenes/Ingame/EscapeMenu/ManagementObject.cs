@@ -76,14 +76,14 @@ namespace ColonySurvival.Client.Scenes.Ingame.EscapeMenu
 		public static void OnLoad()
 		{
 			state = EscapeMenuState.Base;
-			CursorWrapper.Unlock();
+			global::CursorWrapper.Unlock();
 			Helper.ForceGarbageCollect();
 		}
 
 		public static void OnUnload()
 		{
 			state = EscapeMenuState.Unloaded;
-			CursorWrapper.Lock();
+			global::CursorWrapper.Lock();
 			Helper.ForceGarbageCollect();
 		}
 
