@@ -140,14 +140,13 @@ namespace Player
 			return new Node[]
 			{
 				N("SingleplayerMenu", typeof(Canvas), typeof(SingleplayerMenu), typeof(SubMenuUnloader)).With(
+					Label("Back", "mainmenu.back"),
 					N("NewWorld").As("newWorldMenu").With(
-						Label("Header", "singleplayermenu.newworld"),
 						N("ColonyName", typeof(InputField)).Wire("SetColonyName"),
 						N("Monsters", typeof(Toggle)).Set("isOn", true).Wire("SetZombiesEnabled"),
 						N("MonstersDoubled", typeof(Toggle)).Wire("SetMonstersDoubled"),
 						N("MonstersDaytime", typeof(Toggle)).Wire("SetMonstersDaytime")),
 					N("LoadWorld", typeof(LoadingMenu)).Off().With(
-						Label("Header", "singleplayermenu.loadworld"),
 						N("ItemPrototype", typeof(Image), typeof(Button), typeof(LoadingMenuItem)).Off().With(
 							N("Name", typeof(Text)).As("worldName"),
 							N("Date", typeof(Text)).As("worldDate")))),
@@ -159,6 +158,7 @@ namespace Player
 			return new Node[]
 			{
 				N("MultiplayerMenu", typeof(Canvas), typeof(MultiplayerMenu), typeof(SubMenuUnloader)).With(
+					Label("Back", "mainmenu.back"),
 					N("Host").Off().As("hostObject"),
 					N("ServerList", typeof(ServerMenuJoinInternet)).With(
 						N("Header", typeof(Text), typeof(LocalizedText)).As("Header"),
@@ -180,9 +180,11 @@ namespace Player
 			return new Node[]
 			{
 				N("SettingsMenu", typeof(Canvas), typeof(SettingsMenu), typeof(SubMenuUnloader)).With(
+					Label("Back", "mainmenu.back"),
 					Label("Video", "settingsmenu.video"),
 					Label("Audio", "settingsmenu.audio"),
-					Label("Gameplay", "settingsmenu.gameplay"),
+					Label("Mouse", "settingsmenu.mouse"),
+					Label("Controls", "settingsmenu.controls"),
 					Label("Language", "settingsmenu.language"),
 					N("VideoPage", typeof(SettingsVideo)).As("videoMenu").With(
 						Setting("Resolution", typeof(VideoResolution), typeof(Dropdown)),
@@ -200,17 +202,20 @@ namespace Player
 						Setting("DepthOfField", typeof(VideoDepthOfField), typeof(Toggle)),
 						Setting("AmbientOcclusion", typeof(VideoAmbientOcclusion), typeof(Toggle)),
 						Setting("EyeAdaptation", typeof(VideoEyeAdaptation), typeof(Toggle)),
-						Setting("Bloom", typeof(VideoBloom), typeof(Toggle))),
+						Setting("Bloom", typeof(VideoBloom), typeof(Toggle)),
+						Label("Apply", "settingsmenu.apply")),
 					N("AudioPage", typeof(SettingsAudio)).Off().As("audioMenu").With(
 						N("Master", typeof(Slider)).As("masterVolume").Wire("SetMasterVolume"),
 						N("Effects", typeof(Slider)).As("effectsVolume").Wire("SetEffectsVolume"),
 						N("Ambient", typeof(Slider)).As("ambientVolume").Wire("SetAmbientVolume"),
 						N("Torch", typeof(Slider)).As("torchVolume").Wire("SetTorchVolume"),
-						N("Menu", typeof(Slider)).As("menuVolume").Wire("SetMenuVolume")),
+						N("Menu", typeof(Slider)).As("menuVolume").Wire("SetMenuVolume"),
+						Label("Apply", "settingsmenu.apply"),
+						Label("Reset", "settingsmenu.reset")),
 					N("GameplayPage", typeof(SettingsGameplay)).Off().As("gameplayMenu").With(
 						N("Mouse", typeof(SettingsGameplayMouse)).Off().As("GameplayMouse").With(
-							N("SensitivityX", typeof(Slider)).Set("maxValue", 2f).As("uiMouseSensitivityX").Wire("SetMouseSensitivityX"),
-							N("SensitivityY", typeof(Slider)).Set("maxValue", 2f).As("uiMouseSensitivityY").Wire("SetMouseSensitivityY"),
+							N("SensitivityX", typeof(Slider)).As("uiMouseSensitivityX").Wire("SetMouseSensitivityX"),
+							N("SensitivityY", typeof(Slider)).As("uiMouseSensitivityY").Wire("SetMouseSensitivityY"),
 							N("SensitivityLockAxes", typeof(Toggle)).As("uiMouseSensitivityLockAxes").Wire("SetMouseSensitivityLockAxes"),
 							N("InvertX", typeof(Toggle)).As("uiMouseSensitivityInvertX").Wire("SetMouseInvertX"),
 							N("InvertY", typeof(Toggle)).As("uiMouseSensitivityInvertY").Wire("SetMouseInvertY"),
@@ -224,7 +229,9 @@ namespace Player
 								N("Description", typeof(Text)).As("uiKeyDescription"),
 								N("Key", typeof(Text)).As("uiKeySetText")))),
 					N("LanguagePage", typeof(SettingsLanguage)).Off().As("languageMenu").With(
-						N("Languages", typeof(Dropdown)).As("languages").Wire("SetIndex"))),
+						N("Languages", typeof(Dropdown)).As("languages").Wire("SetIndex"),
+						Label("Apply", "settingsmenu.apply"),
+						Label("Reset", "settingsmenu.reset"))),
 			};
 		}
 
@@ -245,8 +252,8 @@ namespace Player
 			return new Node[]
 			{
 				N("InfoMenu", typeof(Canvas), typeof(InfoMenuManager), typeof(SubMenuUnloader)).With(
+					Label("Back", "mainmenu.back"),
 					N("MainButtons").As("MainButtons").With(
-						Label("QuickStart", "infomenu.quickstart"),
 						Label("Credits", "infomenu.credits"),
 						Label("Changelog", "infomenu.changelog"),
 						Label("Manual", "infomenu.manual")),
@@ -254,6 +261,8 @@ namespace Player
 					N("Credits", typeof(CreditsMenuManager)).Off().As("CreditsMenu").With(
 						N("Image", typeof(RawImage)).As("image")),
 					N("Changelog", typeof(ChangelogMenuManager)).Off().As("ChangelogMenu").With(
+						Label("Previous", "infomenu.previous"),
+						Label("Next", "infomenu.next"),
 						N("Text", typeof(Text)).As("changelogText"))),
 			};
 		}

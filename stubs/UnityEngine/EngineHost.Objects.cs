@@ -41,6 +41,11 @@ namespace UnityEngine
 			return live;
 		}
 
+		public static string SceneOf(GameObject go)
+		{
+			return go.Root.m_Scene;
+		}
+
 		public static bool IsRunning(Behaviour behaviour)
 		{
 			return behaviour && behaviour.m_Enabled && behaviour.m_GameObject.activeInHierarchy;

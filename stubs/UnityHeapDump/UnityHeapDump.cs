@@ -33,8 +33,9 @@ public static class UnityHeapDump
 				{
 					value = field.GetValue(null);
 				}
-				catch (TypeInitializationException)
+				catch (TargetInvocationException)
 				{
+					// The type's initializer failed; it holds nothing to count.
 					continue;
 				}
 				long size = RootSize(field.FieldType, value);

@@ -1,7 +1,6 @@
 using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
-using System.Text.RegularExpressions;
 using General.Networking;
 using UnityEngine;
 using Welremex;
@@ -19,12 +18,12 @@ public class ChunkManagerTests
 		ushort dirt = LoadTypes();
 		var listener = new TcpListener(IPAddress.Loopback, 42060);
 		listener.Start();
-		Assert.True(ClientWrapper.InitializeAsLocal());
-		var server = new Welremex.Networking.TcpClient(listener.AcceptTcpClient(), () => { });
-		listener.Stop();
+		Welremex.Networking.TcpClient server = null;
 		ChunkManager.Initialize();
 		try
 		{
+			Assert.True(ClientWrapper.InitializeAsLocal());
+			server = new Welremex.Networking.TcpClient(listener.AcceptTcpClient(), () => { });
 			// What ReceiveWorldData does with the player's position.
 			var spawn = new UnityEngine.Vector3(8, 20, 8);
 			FloatingOrigin.SetOriginTo(spawn);
@@ -68,25 +67,19 @@ public class ChunkManagerTests
 		{
 			ChunkManager.Release();
 			ClientWrapper.Release();
-			server.Dispose();
-			Data.World.Release();
+			server?.Dispose();
+			listener.Stop();
+			Data.World?.Release();
 			Data.World = null;
 			ThreadManager.Clear();
 			WorldRenderer.Release();
 		}
 	}
 
-	// Registers air as 0 as the server's type table does. Without a shipped types.json, a small one
-	// names every built-in block, which BuiltinBlocks and the client's action table look up.
+	// Loads gamedata/types.json with air registered as 0, as the server's type table does, and the
+	// hooks the loading screen adds.
 	static ushort LoadTypes()
 	{
-		if (!File.Exists("gamedata/types.json"))
-		{
-			string source = File.ReadAllText(Path.Combine(TestSetup.RepoRoot, "src/BlockTypes/Builtin/BuiltinBlocks.cs"));
-			var names = Regex.Matches(source, "ToIndex\\(\"([^\"]+)\"\\)").Select(m => $"\"{m.Groups[1].Value}\": {{}}");
-			Directory.CreateDirectory("gamedata");
-			File.WriteAllText("gamedata/types.json", "{\"air\": {\"isSolid\": false}, " + string.Join(", ", names) + "}");
-		}
 		ItemTypes.OnBeforeLoadingTypes.Add(ItemTypesClient.Clear);
 		ItemTypes.OnAfterLoadingTypes.Add(ItemTypesClient.InitializeActionTable);
 		try

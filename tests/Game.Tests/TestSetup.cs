@@ -1,3 +1,4 @@
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using Xunit;
 
@@ -14,10 +15,7 @@ static class TestSetup
 	[ModuleInitializer]
 	internal static void Init()
 	{
-		string dir = AppContext.BaseDirectory;
-		while (dir != null && !File.Exists(Path.Combine(dir, "Game.slnx")))
-			dir = Path.GetDirectoryName(dir);
-		RepoRoot = dir;
+		RepoRoot = typeof(TestSetup).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(a => a.Key == "RepoRoot").Value;
 		string work = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(work);
 		string gamedata = Path.Combine(RepoRoot, "gamedata");
