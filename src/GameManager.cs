@@ -300,7 +300,6 @@ public class GameManager : MonoBehaviour {
             
 			info.WorkingDirectory = string.Empty;
 			info.Arguments = args;
-			info.Domain = string.Empty;
 			Process.Start(info);
 		}
 	}

@@ -32,7 +32,7 @@ public class NetworkSteam : NetworkAbstracter
 	/// <summary>
 	/// A bare BufferFlush type id encoded with BitConverter, which uses the machine's byte order.
 	/// </summary>
-	private readonly byte[] flushMessage = BitConverter.GetBytes((ushort)ClientMessageType.BufferFlush);
+	private readonly byte[] flushMessage = BitConverter.GetBytes((ushort)ServerMessageType.BufferFlush);
 
 	public NetworkSteam(gameserveritem_t steamID)
 	{

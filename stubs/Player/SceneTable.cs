@@ -161,7 +161,7 @@ namespace Player
 					Label("Back", "mainmenu.back"),
 					N("Host").Off().As("hostObject"),
 					N("ServerList", typeof(ServerMenuJoinInternet)).With(
-						N("Header", typeof(Text), typeof(LocalizedText)).As("Header"),
+						N("Header", typeof(Text), typeof(LocalizedText)).Set("KeyPhrase", "multiplayermenu.joininternet").As("Header"),
 						N("Refreshing").As("RefreshingObj"),
 						N("ItemPrototype", typeof(Image), typeof(Button), typeof(ServerMenuItem)).Off().With(
 							N("Name", typeof(Text)).As("serverName"),
