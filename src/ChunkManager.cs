@@ -99,7 +99,7 @@ public static class ChunkManager
 	}
 
 	/// <summary>
-	/// Runs on the meshing thread. A chunk without data (reset by Clean since it was queued) is
+	/// Runs on the meshing thread. A chunk without data (not received yet, or reset by Clean) is
 	/// skipped. The chunk is Full while its mesh is built, so CompleteMakeBlocks writes it unless
 	/// Clean resets the chunk in the meantime.
 	/// </summary>

@@ -101,10 +101,10 @@ namespace Player
 
 		public List<GameObject> Build(IEnumerable<Node> roots)
 		{
-			List<KeyValuePair<Built, bool>> rootObjects = new List<KeyValuePair<Built, bool>>();
+			List<Built> rootObjects = new List<Built>();
 			foreach (Node root in roots)
 			{
-				rootObjects.Add(new KeyValuePair<Built, bool>(Make(root, null), root.Active));
+				rootObjects.Add(Make(root, null));
 			}
 			foreach (Built item in built.ToArray())
 			{
@@ -124,13 +124,13 @@ namespace Player
 				Wire(item);
 			}
 			List<GameObject> result = new List<GameObject>();
-			foreach (KeyValuePair<Built, bool> root in rootObjects)
+			foreach (Built root in rootObjects)
 			{
-				if (!root.Key.Node.IsAsset)
+				if (!root.Node.IsAsset)
 				{
-					root.Key.GameObject.SetActive(root.Value);
+					root.GameObject.SetActive(root.Node.Active);
 				}
-				result.Add(root.Key.GameObject);
+				result.Add(root.GameObject);
 			}
 			return result;
 		}
@@ -342,7 +342,7 @@ namespace Player
 				}
 				foreach (FieldInfo field in type.GetFields(InstanceFields))
 				{
-					if (field.IsNotSerialized || field.IsInitOnly || !(field.IsPublic || field.IsDefined(typeof(SerializeField), false)))
+					if (field.IsDefined(typeof(NonSerializedAttribute), false) || field.IsInitOnly || !(field.IsPublic || field.IsDefined(typeof(SerializeField), false)))
 					{
 						continue;
 					}

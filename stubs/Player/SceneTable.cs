@@ -44,11 +44,6 @@ namespace Player
 			{ SceneNames.FirstPersonMenu, FirstPerson },
 		};
 
-		public static IEnumerable<string> SceneNamesKnown
-		{
-			get { return scenes.Keys; }
-		}
-
 		public static void Load(string sceneName, LoadSceneMode mode)
 		{
 			Func<Node[]> scene;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using System.Text;
 using System.Text.Json;
 using ColonySurvival.Client.Scenes;
@@ -29,6 +30,12 @@ public class PlayerStartTests
 		if (Host.Started)
 		{
 			return;
+		}
+		// The program checks the version once; a test before this one may have used up the table.
+		FieldInfo updaters = typeof(VersionTracker).GetField("versionUpdaters", BindingFlags.NonPublic | BindingFlags.Static);
+		if (updaters.GetValue(null) == null)
+		{
+			updaters.SetValue(null, Activator.CreateInstance(updaters.FieldType));
 		}
 		TextWriter console = Console.Out;
 		StringWriter log = new StringWriter();
@@ -120,40 +127,67 @@ public class PlayerStartTests
 		Assert.Equal(SceneStateMainMenu.Base, ManagementObject.GetState());
 		Assert.DoesNotContain(scene, EngineHost.LoadedScenes);
 		Assert.DoesNotContain(script, Run("list"));
-		File.AppendAllText("/tmp/h10debug.txt", menu + "\n" + Run("text") + "\n" + Run("list") + "\n=====\n");
 		Assert.Contains("MainMenu/MainMenuButtons/Settings/Label", Run("text"));
 	}
 
 	[Fact]
-	public void QuitRunsTheQuitActionsAndEndsTheProgram()
+	public void TheStartCommandStartsInAFreshFolderAndQuitEndsIt()
 	{
+		string folder = Path.Combine(Path.GetTempPath(), "player-start-" + Guid.NewGuid().ToString("N"));
+		CopyDirectory(Path.Combine(TestSetup.RepoRoot, "gamedata"), Path.Combine(folder, "gamedata"));
 		ProcessStartInfo info = new ProcessStartInfo("dotnet");
 		info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Player.dll"));
-		info.WorkingDirectory = Directory.GetCurrentDirectory();
+		info.WorkingDirectory = folder;
 		info.RedirectStandardInput = true;
 		info.RedirectStandardOutput = true;
 		info.UseShellExecute = false;
 		StringBuilder output = new StringBuilder();
-		using (Process player = Process.Start(info))
+		try
 		{
-			player.OutputDataReceived += (sender, e) => { lock (output) { output.AppendLine(e.Data); } };
-			player.BeginOutputReadLine();
-			player.StandardInput.WriteLine("frames 1000");
-			player.StandardInput.WriteLine("call " + MainMenuObject + " Quit");
-			player.StandardInput.Flush();
-			// Standard input stays open: the program ends because Quit was called.
-			bool ended = player.WaitForExit(120000);
-			if (!ended)
+			using (Process player = Process.Start(info))
 			{
-				player.Kill(true);
-			}
-			player.WaitForExit();
-			lock (output)
-			{
-				Assert.True(ended, output.ToString());
+				player.OutputDataReceived += (sender, e) => { lock (output) { output.AppendLine(e.Data); } };
+				player.BeginOutputReadLine();
+				player.StandardInput.WriteLine("frames 1000");
+				player.StandardInput.WriteLine("text");
+				player.StandardInput.WriteLine("call " + MainMenuObject + " Quit");
+				player.StandardInput.Flush();
+				// Standard input stays open: the program ends because Quit was called.
+				bool ended = player.WaitForExit(120000);
+				if (!ended)
+				{
+					player.Kill(true);
+				}
+				player.WaitForExit();
+				string text;
+				lock (output)
+				{
+					text = output.ToString();
+				}
+				Assert.True(ended, text);
 				Assert.Equal(0, player.ExitCode);
-				Assert.Contains("OnQuit complete.", output.ToString());
+				Assert.Contains("GameManager/VersionText: " + VersionTrackerClient.CurrentVersion + " on ", text);
+				Assert.Contains("MainMenu/MainMenuButtons/Quit/Label: Quit", text);
+				Assert.Contains("OnQuit complete.", text);
+				Assert.True(File.Exists(Path.Combine(folder, "gamedata/savegames/clientversion.json")));
 			}
+		}
+		finally
+		{
+			Directory.Delete(folder, true);
+		}
+	}
+
+	static void CopyDirectory(string from, string to)
+	{
+		Directory.CreateDirectory(to);
+		foreach (string file in Directory.GetFiles(from))
+		{
+			File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
+		}
+		foreach (string sub in Directory.GetDirectories(from))
+		{
+			CopyDirectory(sub, Path.Combine(to, Path.GetFileName(sub)));
 		}
 	}
 

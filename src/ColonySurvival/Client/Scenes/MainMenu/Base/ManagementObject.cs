@@ -165,9 +165,8 @@ namespace ColonySurvival.Client.Scenes.MainMenu.Base
 
         public static void ClearMainMenu()
         {
-            // Relies on every sub-menu value ordering at or after Multiplayer, above Base and
-            // Unloaded.
-            if (currentState >= SceneStateMainMenu.Multiplayer)
+            // Relies on every sub-menu value ordering above Base and Unloaded.
+            if (currentState > SceneStateMainMenu.Base)
             {
                 ClearMainMenuSub();
             }
@@ -177,7 +176,7 @@ namespace ColonySurvival.Client.Scenes.MainMenu.Base
 
         public static void TryClearMainMenuSub()
         {
-            if (currentState >= SceneStateMainMenu.Multiplayer)
+            if (currentState > SceneStateMainMenu.Base)
             {
                 // The Info menu handled the escape internally, so the main buttons stay hidden.
                 if (!ClearMainMenuSub())
