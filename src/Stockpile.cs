@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 using ColonySurvival.Client.UI.Ingame;
 
@@ -46,6 +47,7 @@ public static class Stockpile
 		for (int i = 0; i < count; i++)
 			storage.Add(new InventoryItem(data));
 		InventoryStockpileMenu.Refresh();
+		FirstPersonData.SetFoodCount(storage.Sum(InventoryItem.FuncGetFoodValue));
 	}
 
 	/// <summary>

@@ -64,7 +64,10 @@ namespace Player
 			switch (path)
 			{
 				case "GenericBody":
-					prefab = N("GenericBody").With(N("Body", typeof(SkinnedMeshRenderer), typeof(Animator)));
+					// Child 0 is the ragdoll NPCBody.OnRagdoll switches on: a body and three parts.
+					prefab = N("GenericBody", typeof(BoxCollider)).With(
+						N("Ragdoll", typeof(Rigidbody), typeof(BoxCollider)).Off().Set("isKinematic", true).Set("enabled", false).With(N("Head").Off(), N("ArmLeft").Off(), N("ArmRight").Off()),
+						N("Body", typeof(SkinnedMeshRenderer), typeof(Animator)));
 					break;
 				case "NetworkBodyNamePrefab":
 					prefab = N("NetworkBodyName", typeof(NetworkBodyName)).With(N("Name", typeof(Text)));
@@ -307,13 +310,15 @@ namespace Player
 					N("HealthBar", typeof(HealthBar)),
 					N("InventoryHover", typeof(InventoryHover)).Off(),
 					N("InventoryBar", typeof(InventoryBar)).With(
-						Slot("Slot1", "InventorySpots"), Slot("Slot2", "InventorySpots"), Slot("Slot3", "InventorySpots"), Slot("Slot4", "InventorySpots"),
-						Slot("Slot5", "InventorySpots"), Slot("Slot6", "InventorySpots"), Slot("Slot7", "InventorySpots"), Slot("Slot8", "InventorySpots"),
+						Slot("Slot1", "InventorySpots").Set("Index", 0), Slot("Slot2", "InventorySpots").Set("Index", 1),
+						Slot("Slot3", "InventorySpots").Set("Index", 2), Slot("Slot4", "InventorySpots").Set("Index", 3),
+						Slot("Slot5", "InventorySpots").Set("Index", 4), Slot("Slot6", "InventorySpots").Set("Index", 5),
+						Slot("Slot7", "InventorySpots").Set("Index", 6), Slot("Slot8", "InventorySpots").Set("Index", 7),
 						Slot("Special0", "SpecialSpot0"), Slot("Special1", "SpecialSpot1"),
 						N("Selection", typeof(RawImage)).As("SelectionSpot")),
 					N("Inventory", typeof(InventoryMenu)).Off().With(
 						N("Stockpile", typeof(InventoryStockpileMenu)).With(
-							Slot("Prototype", "prototype").Off()),
+							Slot("Prototype", "prototype").Set("Type", StockpileItem.StockPileItemType.Stockpile).Off()),
 						N("Crafting", typeof(InventoryCraftingMenu)).With(
 							N("Prototype", typeof(RawImage), typeof(Button), typeof(OnHoverExtension)).Off().As("prototype").With(N("Amount", typeof(Text))))),
 					N("ChatBox", typeof(ChatBox)).Off().With(

@@ -131,13 +131,11 @@ namespace ColonyServer
 						Send(from, b);
 					}
 					SendRecipes(from);
-					if (world.Banner.IsValid)
+					// Sent also when there is none (invalidPos): the client places a banner only then.
+					using (ByteBuilder b = Begin(ClientMessageType.ReceiveBannerPosition))
 					{
-						using (ByteBuilder b = Begin(ClientMessageType.ReceiveBannerPosition))
-						{
-							b.Write(world.Banner);
-							Send(from, b);
-						}
+						b.Write(world.Banner);
+						Send(from, b);
 					}
 					break;
 
@@ -177,6 +175,11 @@ namespace ColonyServer
 					world.Banner = Vector3Int.invalidPos;
 					Changed = true;
 					SendColonyCounts();
+					using (ByteBuilder b = Begin(ClientMessageType.ReceiveBannerPosition))
+					{
+						b.Write(world.Banner);
+						SendAll(b);
+					}
 					break;
 
 				case ServerMessageType.RequestStockpile:

@@ -25,7 +25,7 @@ public class PlayerStartTests
 	static string startLog;
 	static bool versionFileAfterStart;
 
-	static void Start()
+	internal static void Start()
 	{
 		if (Host.Started)
 		{

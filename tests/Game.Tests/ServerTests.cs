@@ -12,7 +12,7 @@ namespace Game.Tests;
 // GameManager.StartServer runs colonyserver.x86_64 from the working folder, the server connects in.
 public class ServerTests
 {
-	static string ServerDll()
+	internal static string ServerDll()
 	{
 		string baseDir = AppContext.BaseDirectory.TrimEnd('/');
 		string artifacts = Path.Combine(baseDir, "..", "..", "Server", Path.GetFileName(baseDir), "colonyserver.dll");
