@@ -33,7 +33,7 @@ public class GameManager : MonoBehaviour {
 
 		[NonSerialized] public static ulong QueuedServerID;
 
-		[NonSerialized] public List<Material> LastMadeMaterial;
+		[NonSerialized] public List<Material> LastMadeMaterial = new List<Material>();
 
 		public Texture2D Crosshair;
 

@@ -99,7 +99,7 @@ public class NetworkLocal : NetworkAbstracter
 						Log.WriteWarning("NetworkLocal lost connection in an unintended way (not connected).");
 					}
 					// Ends the thread. A warning is written only when the close was not clean.
-					keepAlive = false;
+					return;
 				}
 				else if (client.PacketWaiting)
 				{

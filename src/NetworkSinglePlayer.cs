@@ -126,7 +126,7 @@ public class NetworkSinglePlayer : NetworkAbstracter
 					{
 						Log.WriteWarning("NetworkSinglePlayer stopping. Lost connection in an unintended way (!IsConnected)");
 					}
-					keepAlive = false;
+					return;
 				}
 			}
 		}

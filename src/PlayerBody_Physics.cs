@@ -233,24 +233,31 @@ public partial class PlayerBody : MonoBehaviour
                     // Movement on the hit axis stops 0.01 short of the face, never reverses, and
                     // never grows beyond what was asked.
                     deltaPos.x = Math.Min(Math.Max(0, distBeyondMin.x - checkDistanceMinusDigitalPadding), deltaPos.x);
+                    resultingSide = VoxelSide.xPlus;
                     break;
                 case VoxelSide.xPlus:
                     deltaPos.x = Math.Max(Math.Min(0, distBeyondMin.x + checkDistanceMinusDigitalPadding), deltaPos.x);
+                    resultingSide = VoxelSide.xMin;
                     break;
                 case VoxelSide.yMin:
                     deltaPos.y = Math.Min(Math.Max(0, distBeyondMin.y - checkDistanceMinusDigitalPadding), deltaPos.y);
+                    resultingSide = VoxelSide.yPlus;
                     break;
                 case VoxelSide.yPlus:
                     deltaPos.y = Math.Max(Math.Min(0, distBeyondMin.y + checkDistanceMinusDigitalPadding), deltaPos.y);
+                    resultingSide = VoxelSide.yMin;
                     break;
                 case VoxelSide.zMin:
                     deltaPos.z = Math.Min(Math.Max(0, distBeyondMin.z - checkDistanceMinusDigitalPadding), deltaPos.z);
+                    resultingSide = VoxelSide.zPlus;
                     break;
                 case VoxelSide.zPlus:
                     deltaPos.z = Math.Max(Math.Min(0, distBeyondMin.z + checkDistanceMinusDigitalPadding), deltaPos.z);
+                    resultingSide = VoxelSide.zMin;
                     break;
             }
-            return hit.voxelSideHit;
+            // The side of the body that met the block, as CheckDirectionAligned reports it.
+            return resultingSide;
         }
         return VoxelSide.None;
     }

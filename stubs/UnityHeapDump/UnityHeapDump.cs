@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 
 public static class UnityHeapDump
 {
@@ -11,6 +12,7 @@ public static class UnityHeapDump
 	const BindingFlags InstanceFields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
 	static readonly Dictionary<Type, List<FieldInfo>> fieldCache = new Dictionary<Type, List<FieldInfo>>();
+	static readonly Dictionary<Type, bool> referenceCache = new Dictionary<Type, bool>();
 
 	public static void Create()
 	{
@@ -145,6 +147,11 @@ public static class UnityHeapDump
 			{
 				return size + array.LongLength * (element.IsPointer ? IntPtr.Size : PrimitiveSize(element.IsEnum ? Enum.GetUnderlyingType(element) : element));
 			}
+			// Structs holding no references (vertices, colours...) are all the same size.
+			if (element.IsValueType && !HoldsReferences(element))
+			{
+				return size + array.LongLength * ValueSize(element, null, pending, seen);
+			}
 			foreach (object item in array)
 			{
 				size += SlotSize(element, item, pending, seen);
@@ -166,6 +173,17 @@ public static class UnityHeapDump
 			total += SlotSize(field.FieldType, field.FieldType.IsPointer ? null : field.GetValue(obj), pending, seen);
 		}
 		return total;
+	}
+
+	static bool HoldsReferences(Type type)
+	{
+		bool holds;
+		if (!referenceCache.TryGetValue(type, out holds))
+		{
+			holds = (bool)typeof(RuntimeHelpers).GetMethod("IsReferenceOrContainsReferences").MakeGenericMethod(type).Invoke(null, null);
+			referenceCache[type] = holds;
+		}
+		return holds;
 	}
 
 	static List<FieldInfo> Fields(Type type)

@@ -27,7 +27,15 @@ public sealed class InGameFixture : IDisposable
 	public void Enter()
 	{
 		if (InWorld)
+		{
+			// A popup left open (by a failed test) is closed as a person would.
+			for (int i = 0; i < 3 && InGameMenu.Instance.IsMenu; i++)
+			{
+				Command("key press Escape");
+				Frames(2);
+			}
 			return;
+		}
 		PlayerStartTests.Start();
 		File.Copy(Path.Combine(TestSetup.RepoRoot, "colonyserver.x86_64"), "colonyserver.x86_64", true);
 		File.SetUnixFileMode("colonyserver.x86_64", UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);

@@ -31,12 +31,13 @@ public class InGameTestsA : IClassFixture<InGameFixture>
 	}
 
 	// The first air layer of the flat world.
-	static int Ground
+	int Ground
 	{
 		get
 		{
+			Assert.True(game.WaitUntil(() => Data.World.TryGetTypeAt(new Vector3Int(100, 0, 100), out ushort _), 20), "no ground");
 			int y = 0;
-			while (At(100, y, 100) != 0)
+			while (y < 32 && At(100, y, 100) != 0)
 				y++;
 			return y;
 		}
@@ -168,5 +169,306 @@ public class InGameTestsA : IClassFixture<InGameFixture>
 		Assert.True(game.WaitUntil(() => Data.World.GetChunk(new Vector3Int(16, 0, slab)).chunkType >= ChunkType.Data, 10));
 		Assert.Equal(Type("stoneblock"), At(16, 0, slab));
 		Press("F");
+	}
+
+	[Fact]
+	public void FallingHurtsThroughTheServerAForceLiftsAndDeathShowsThePopupUntilRespawn()
+	{
+		Stand(-20, 0);
+		double rest = Eye;
+		float before = PlayerBody.Health;
+		game.ClearSent();
+
+		// A fall from 15 blocks: the damage goes to the server, whose new health comes back.
+		game.Receive(ClientMessageType.SetFlight, b => b.Write(true));
+		Press("F");
+		Hold("Q", 90);
+		Assert.True(Eye > rest + 10, "flew to " + Eye);
+		Press("F");
+		List<double> path = new List<double>();
+		Assert.True(game.WaitUntil(() => { path.Add(Eye); return Eye < rest + 0.01; }, 5));
+		Assert.True(game.Sent(ServerMessageType.TakePlayerDamage).Count == 1, "DBG " + string.Join(" ", path.TakeLast(8)) + " rest " + rest);
+		float damage = Assert.Single(game.Sent(ServerMessageType.TakePlayerDamage)).ReadF32();
+		Assert.InRange(damage, 15f, 40f);
+		Assert.True(game.WaitUntil(() => PlayerBody.Health == before - damage, 5));
+		game.Frames(2);
+		Assert.Contains("HealthBar/percentageText: " + (int)(before - damage) + "%", game.Command("text"));
+
+		// A force from the server throws the body up; it lands unhurt.
+		game.Receive(ClientMessageType.ReceiveForce, b => b.Write(new Vector3(0f, 8f, 0f)));
+		double top = rest;
+		Assert.True(game.WaitUntil(() => (top = System.Math.Max(top, Eye)) > rest + 1 && Eye < rest + 0.01, 5));
+		Assert.Single(game.Sent(ServerMessageType.TakePlayerDamage));
+
+		// At no health the death popup shows, and only respawning closes it.
+		game.Receive(ClientMessageType.SetPlayerHealth, b => b.Write(0f));
+		Assert.Single(game.Sent(ServerMessageType.OnPlayerDeath));
+		Press("Escape");
+		Assert.True(PopupOpen("Death"));
+		game.Command("call PopupDeath DoRespawn");
+		Assert.Single(game.Sent(ServerMessageType.OnPlayerDeathReset));
+		Assert.True(game.WaitUntil(() => PlayerBody.Health == 100f && System.Math.Abs(PlayerBody.PositionReal.x - 0.5) < 0.01, 5));
+		Assert.False(InGameMenu.Instance.IsMenu);
+		game.Frames(2);
+		Assert.Contains("HealthBar/percentageText: 100%", game.Command("text"));
+	}
+
+	[Fact]
+	public void DiggingTakesTheBlockPlacingPutsItBackAndTorchesFromTheServerLightUp()
+	{
+		int g = Ground;
+		GiveInventory();
+		Aim(40, 0);
+		Press("Alpha3");
+		game.ClearSent();
+
+		// Holding the primary button digs the aimed block: sent, gone here, and its drop held.
+		game.Command("key hold Mouse0");
+		Assert.True(game.WaitUntil(() => game.Sent(ServerMessageType.ChangeBlock).Count > 0, 5));
+		game.Command("key release Mouse0");
+		Vector3Int dug = new Vector3Int(40, g - 1, 1);
+		ByteReader change = Assert.Single(game.Sent(ServerMessageType.ChangeBlock));
+		Assert.Equal(dug, change.ReadVector3Int());
+		Assert.Equal(0, change.ReadU16());
+		Assert.Equal(0, At(40, g - 1, 1));
+		Assert.Equal(new InventoryItem(Type("dirt"), 1), Inventory.GetAt(0));
+		Assert.NotEmpty(game.Sent(ServerMessageType.SetInventory));
+
+		// The secondary button puts the held block into the hole.
+		game.ClearSent();
+		Press("Mouse1");
+		change = Assert.Single(game.Sent(ServerMessageType.ChangeBlock));
+		Assert.Equal(dug, change.ReadVector3Int());
+		Assert.Equal(Type("dirt"), change.ReadU16());
+		Assert.Equal(Type("dirt"), At(40, g - 1, 1));
+		Assert.Equal(0, Inventory.GetAt(0).Amount);
+
+		// A torch the server reports gets a light above it; its removal takes the light away.
+		Place(42, g, 3, "torchy+");
+		Transform lights = GameObject.Find("LightWrapperParent").transform;
+		Vector3 expected = FloatingOrigin.RealToFake(new Vector3Double(42, g + 0.16, 3));
+		Assert.Contains(Enumerable.Range(0, lights.childCount), i => (lights.GetChild(i).position - expected).magnitude < 0.01f);
+		Place(42, g, 3, "air");
+		game.Frames(2);
+		Assert.DoesNotContain(Enumerable.Range(0, lights.childCount), i => (lights.GetChild(i).position - expected).magnitude < 0.01f);
+	}
+
+	// The n-th live StockpileItem as the Player's commands count them.
+	static string Slot(StockpileItem.StockPileItemType type, int index)
+	{
+		int n = 0;
+		foreach (MonoBehaviour behaviour in EngineHost.LiveBehaviours())
+		{
+			if (behaviour is StockpileItem item && EngineHost.IsRunning(item))
+			{
+				n++;
+				var fields = typeof(StockpileItem);
+				if ((StockpileItem.StockPileItemType)fields.GetField("Type", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(item) == type
+					&& (int)fields.GetField("Index", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(item) == index)
+					return "StockpileItem#" + n;
+			}
+		}
+		throw new InvalidOperationException("no slot " + type + " " + index);
+	}
+
+	[Fact]
+	public void TheBarShowsTheServersInventoryKeysAndWheelSelectAndTheMenuMovesItemsThroughTheStockpile()
+	{
+		Stand(60, 0);
+		GiveInventory(("dirt", 5), (null, 0), ("stoneblock", 3));
+		string text = game.Command("text");
+		Assert.Contains("InventoryBar/Slot1/Amount: 5", text);
+		Assert.Contains("InventoryBar/Slot3/Amount: 3", text);
+
+		Press("Alpha5");
+		Assert.Equal(Type("stoneblock"), Inventory.GetSelectedType());
+		game.Command("axis Mouse ScrollWheel -0.1");
+		game.Frames(2);
+		Assert.Equal(3, Inventory.GetSelectedAmount() + 3);
+		Press("Alpha3");
+		game.Command("axis Mouse ScrollWheel 0.1");
+		game.Frames(2);
+		Assert.Equal(BlockTypes.Builtin.BuiltinBlocks.BannerTool, Inventory.GetSelectedType());
+		Press("Alpha1");
+		Assert.Equal(BlockTypes.Builtin.BuiltinBlocks.CommandTool, Inventory.GetSelectedType());
+
+		// The menu: the dirt goes from the bar into the stockpile and back into another slot.
+		Press("I");
+		Assert.True(PopupOpen("Inventory"));
+		int stored = Stockpile.Count;
+		game.ClearSent();
+		game.Command("click " + Slot(StockpileItem.StockPileItemType.Inventory, 0));
+		Assert.Equal(new InventoryItem(Type("dirt"), 5), Stockpile.DraggedItems);
+		Assert.Equal(0, Inventory.GetAt(0).Amount);
+		game.Command("click " + Slot(StockpileItem.StockPileItemType.Stockpile, stored));
+		Assert.True(game.WaitUntil(() => Stockpile.Count == stored + 1 && !Stockpile.IsDraggingQueued, 5));
+		Assert.Equal(new InventoryItem(Type("dirt"), 5), Stockpile.GetAt(stored));
+		Assert.Equal(0, Stockpile.DraggedItems.Amount);
+		game.Command("click " + Slot(StockpileItem.StockPileItemType.Stockpile, stored));
+		Assert.True(game.WaitUntil(() => Stockpile.Count == stored && Stockpile.DraggedItems.Amount == 5, 5));
+		game.Command("click " + Slot(StockpileItem.StockPileItemType.Inventory, 1));
+		Assert.Equal(new InventoryItem(Type("dirt"), 5), Inventory.GetAt(1));
+		Assert.Equal(0, Stockpile.DraggedItems.Amount);
+		Assert.Single(game.Sent(ServerMessageType.StockpileAddItemsWithCallback));
+		Assert.Single(game.Sent(ServerMessageType.StockpileGrabIndex));
+		Press("I");
+		Assert.False(InGameMenu.Instance.IsMenu);
+	}
+
+	[Fact]
+	public void AWorkbenchShowsTheServersCraftingLimitsAndAChangedLimitIsSentAndKept()
+	{
+		int g = Ground;
+		Place(80, g, 1, "workbench");
+		GiveInventory();
+		Stand(80, 0);
+		Pitch(-60);
+		Press("Alpha3");
+		game.ClearSent();
+
+		Press("Mouse1");
+		Assert.True(PopupOpen("CraftingLimits"));
+		Assert.Single(game.Sent(ServerMessageType.RequestCraftingLimits));
+		Assert.True(game.WaitUntil(() => game.Command("text").Split("UsedInput").Length == 3, 5), game.Command("text"));
+		Assert.Contains("UsedInput: \"Inf\"", game.Command("text"));
+
+		game.Command("call PopupCraftingLimitItem SetLimit 10");
+		ByteReader limit = Assert.Single(game.Sent(ServerMessageType.SetCraftingLimit));
+		Assert.Equal(Type("bow"), limit.ReadU16());
+		Assert.Equal(10, limit.ReadS32());
+
+		// Opened again, the server's answer shows the new limit.
+		Press("Escape");
+		Assert.False(InGameMenu.Instance.IsMenu);
+		Press("Mouse1");
+		Assert.True(game.WaitUntil(() => game.Command("text").Contains("UsedInput: \"10\""), 5), game.Command("text"));
+		Press("Escape");
+	}
+
+	[Fact]
+	public void TheJobToolMarksAnAreaTheServerKeepsAndRemovesAndTheConstructionToolSelectsABox()
+	{
+		int g = Ground;
+		GiveInventory(("constructiontool", 1));
+		Press("Alpha1");
+		Aim(-40, 10);
+		Press("Mouse0");
+		Assert.True(PopupOpen("ToolJob"));
+		game.Command("call PopupToolJob SetAreaType " + (int)AreaType.WheatFarm);
+		Assert.False(InGameMenu.Instance.IsMenu);
+		game.ClearSent();
+
+		// Two corners five blocks apart make a 5 x 5 farm on the grass.
+		Press("Mouse1");
+		Aim(-36, 14);
+		Assert.Contains("5 x 5 (25)", game.Command("text"));
+		Press("Mouse1");
+		ByteReader made = Assert.Single(game.Sent(ServerMessageType.SelectionMade));
+		Assert.Equal((ushort)SelectionType.WheatFarmer, made.ReadU16());
+		Assert.Equal(new Vector3(-38, g, 13), made.ReadVector3Single());
+		Assert.Equal(new Vector3(4, 0, 4), made.ReadVector3Single());
+
+		// The server's area data, asked for as on connecting, shows it again.
+		AreaTracker.Release();
+		AreaTracker.RequestUpdate();
+		Assert.True(game.WaitUntil(() => AreaTracker.IsArea(new Vector3Int(-38, g, 13)), 5));
+
+		// Clicking into the area offers its removal, which the server is told.
+		Aim(-38, 11);
+		Press("Mouse0");
+		Assert.True(PopupOpen("AreaSelection"));
+		game.Command("call PopupAreaSelection RemoveArea");
+		Assert.False(AreaTracker.IsArea(new Vector3Int(-38, g, 13)));
+		Assert.Equal((ushort)SelectionType.WheatFarmerDeletion, game.Sent(ServerMessageType.SelectionMade).Last().ReadU16());
+		AreaTracker.RequestUpdate();
+		Assert.True(game.WaitUntil(() => game.Sent(ServerMessageType.RequestAreaData).Count == 2, 5));
+		game.Frames(20);
+		Assert.False(AreaTracker.IsArea(new Vector3Int(-38, g, 13)));
+
+		// The construction tool picks its kind, then spans a box between two aimed blocks.
+		Press("Alpha3");
+		Aim(-50, 10);
+		Press("Mouse0");
+		Assert.True(PopupOpen("ToolConstruction"));
+		game.Command("call PopupToolConstruction SetAreaType " + (int)AreaType.BuildArea);
+		Press("Mouse1");
+		Aim(-48, 12);
+		Assert.Contains("Build Area\n    3 x 1 x 3 (9)", game.Command("text"));
+		Press("Mouse1");
+		Assert.DoesNotContain("3 x 1 x 3", game.Command("text"));
+	}
+
+	[Fact]
+	public void TheSaveToolWritesTheBlocksBetweenTwoCornersAndRotationTurnsPlacedBlocks()
+	{
+		int g = Ground;
+		Place(-60, g, 12, "stoneblock");
+		Place(-58, g, 15, "stoneblock");
+		Place(-58, g + 1, 15, "stoneblock");
+		GiveInventory(("savetool", 1), ("furnace", 2));
+		Press("Alpha3");
+		Aim(-62, 10);
+		Press("Mouse1");
+		string chat = game.Command("text");
+		Assert.True(chat.Contains("Selected first position"), chat);
+		Stand(-58, 14);
+		Pitch(-30);
+		Press("Mouse1");
+		Assert.Contains("Saved structure with 1 blocks", game.Command("text"));
+		string saved = new DirectoryInfo("gamedata/structures").GetFiles("*.json").OrderBy(f => f.LastWriteTime).Last().FullName;
+		Welremex.JSON.JSONNode block = Assert.Single(Welremex.JSON.JSON.Deserialize(saved).LoopArray());
+		Assert.Equal((0, 0, -1, "stoneblock"), (block.GetAs<int>("x"), block.GetAs<int>("y"), block.GetAs<int>("z"), block.GetAs<string>("t")));
+
+		// Each press of the rotate key turns the next placed furnace a quarter further.
+		Press("Alpha4");
+		game.ClearSent();
+		Aim(-66, 10);
+		Press("Mouse1");
+		Press("R");
+		Aim(-68, 10);
+		Press("Mouse1");
+		List<ushort> placed = game.Sent(ServerMessageType.ChangeBlock).Select(r => { r.ReadVector3Int(); return r.ReadU16(); }).ToList();
+		ItemTypesClient.RotatableSubTypes turns = ItemTypesClient.RotatableData[Type("furnace")];
+		List<ushort> order = new List<ushort> { turns.typeXPlus, turns.typeZPlus, turns.typeXMinus, turns.typeZMinus };
+		Assert.Equal(2, placed.Count);
+		Assert.Equal((order.IndexOf(placed[0]) + 1) % 4, order.IndexOf(placed[1]));
+		Assert.Equal(0, Inventory.GetAt(1).Amount);
+	}
+
+	[Fact]
+	public void TheBannerToolPlacesTheBannerWhosePopupsRecruitResetAndRemove()
+	{
+		int g = Ground;
+		Press("Alpha2");
+		game.ClearSent();
+		Aim(-80, 10);
+		Press("Mouse1");
+		ByteReader change = Assert.Single(game.Sent(ServerMessageType.ChangeBlock));
+		Assert.Equal(new Vector3Int(-80, g, 11), change.ReadVector3Int());
+		Assert.Equal(BlockTypes.Builtin.BuiltinBlocks.Banner, change.ReadU16());
+
+		// With a banner, the tool opens its popup: recruiting counts a colonist at the server.
+		Press("Mouse1");
+		Assert.True(PopupOpen("Banner"));
+		game.Command("call PopupBanner RecruitColonist");
+		Assert.True(game.WaitUntil(() => game.Command("text").Contains("colonistCountDynamic: 1"), 5));
+		game.Command("call PopupBanner ClosePopup");
+
+		// Hitting the banner asks to remove it; removing takes the block away.
+		Pitch(-60);
+		Press("Mouse0");
+		Assert.True(PopupOpen("BannerRemoval"));
+		game.ClearSent();
+		game.Command("call PopupBannerRemoval DoRemove");
+		Assert.Equal(0, At(-80, g, 11));
+		Assert.Equal(Welremex.Vector3Int.invalidPos, Banner.Location);
+		Assert.Single(game.Sent(ServerMessageType.ChangeBlock));
+
+		// A new banner, then a colony reset: no colonists, and the banner may be placed anew.
+		Press("Mouse1");
+		Press("Mouse1");
+		game.Command("call PopupBanner ResetColony");
+		Assert.True(game.WaitUntil(() => game.Command("text").Contains("colonistCountDynamic: 0") && Banner.Location == Welremex.Vector3Int.invalidPos, 5));
+		game.Command("call PopupBanner ClosePopup");
 	}
 }

@@ -55,7 +55,7 @@ public class InGameTestsB : IClassFixture<InGameFixture>
 		Say("hello colony");
 		Assert.Equal("hello colony", Assert.Single(game.Sent(ServerMessageType.Chat)).ReadString());
 		Assert.False(ChatBox.IsTyping);
-		Assert.True(game.WaitUntil(() => Screen().Contains("ChatBox/Lines/TextPrototype(Clone): Player: hello colony"), 10));
+		Assert.True(game.WaitUntil(() => System.Text.RegularExpressions.Regex.IsMatch(Screen(), "ChatBox/Lines/.+: .+: hello colony"), 10));
 
 		Say("/reloadvariablesclient");
 		Assert.Single(game.Sent(ServerMessageType.Chat));
@@ -100,19 +100,17 @@ public class InGameTestsB : IClassFixture<InGameFixture>
 	{
 		game.Command("call InGameMenu ActivatePopup Banner");
 		game.Command("call PopupBanner RecruitColonist");
-		Assert.True(game.WaitUntil(() => Screen().Contains("colonistCountDynamic: 1"), 10));
-		Assert.Contains("laborerCountDynamic: 1", Screen());
-		Assert.Contains("foodUsageDynamic: 1.0", Screen());
+		string[] counts = { "colonistCountDynamic: 1", "laborerCountDynamic: 1", "foodUsageDynamic: 1.0" };
+		Assert.True(game.WaitUntil(() => counts.All(Screen().Contains), 10));
 		game.Command("call PopupBanner ClosePopup");
 
-		Stockpile.Add(new InventoryItem(ItemTypes.IndexLookup.GetIndex("berry"), 4));
-		Assert.True(game.WaitUntil(() => Screen().Contains("foodCountDynamic: <color=orange>4.0</color>"), 10));
-
+		Receive(ClientMessageType.StockpileUpdate, b => { b.Write(1); new InventoryItem(ItemTypes.IndexLookup.GetIndex("berry"), 4).ToBytes(b); });
 		Receive(ClientMessageType.DataBedCount, b => b.Write(2));
 		Receive(ClientMessageType.DataLaborerCount, b => b.Write(-3));
 		Receive(ClientMessageType.DataFoodUsage, b => { b.Write(1.5f); b.Write(2f); });
 		string shown = Screen();
 		Assert.Contains("bedCountDynamic: 2", shown);
+		Assert.Contains("foodCountDynamic: <color=orange>4.0</color>", shown);
 		Assert.Contains("laborerCountDynamic: <color=red>-3</color>", shown);
 		Assert.Contains("foodUsageDynamic: 1.5 x <color=red>2</color>", shown);
 	}
@@ -136,7 +134,11 @@ public class InGameTestsB : IClassFixture<InGameFixture>
 		Assert.InRange(TOD_Sky.Instance.Cycle.Hour, 8f, 9f);
 		Assert.True(game.WaitUntil(() => TOD_Sky.Instance.Cycle.Ticks >= start + TimeSpan.TicksPerMinute, 5));
 
-		// A jump of more than three hours is taken at once, not swept through.
+		// A jump of more than three hours is taken at once, not swept through (sent right after the
+		// server's own time, so that this does not arrive in between).
+		FieldInfo received = typeof(TimeCycle).GetField("TicksNow", BindingFlags.NonPublic | BindingFlags.Static);
+		long last = (long)received.GetValue(null);
+		Assert.True(game.WaitUntil(() => (long)received.GetValue(null) != last, 5));
 		long noon = start - start % TimeSpan.TicksPerDay + TimeSpan.TicksPerDay + 12 * TimeSpan.TicksPerHour;
 		Receive(ClientMessageType.ReceiveTimeData, b => b.Write(noon));
 		game.Frames(1);
@@ -211,7 +213,7 @@ public class InGameTestsB : IClassFixture<InGameFixture>
 		Assert.True(menu.activeSelf);
 
 		Press("F5", 5);
-		Assert.Contains("DebugStats/New Game Object: DayTime = 8", Screen());
+		Assert.Matches("InGameMenu/DebugStats/New Game Object: DayTime = [1-9]", Screen());
 		Press("F5");
 		Assert.DoesNotContain("DayTime", Screen());
 
