@@ -26,40 +26,38 @@ public sealed class InGameFixture : IDisposable
 	// Enters a new world unless one is entered, and leaves it in plain first person (no popup).
 	public void Enter()
 	{
-		if (InWorld)
+		if (!InWorld)
 		{
-			// A popup left open (by a failed test) is closed as a person would.
-			for (int i = 0; i < 3 && InGameMenu.Instance.IsMenu; i++)
+			PlayerStartTests.Start();
+			File.Copy(Path.Combine(TestSetup.RepoRoot, "colonyserver.x86_64"), "colonyserver.x86_64", true);
+			File.SetUnixFileMode("colonyserver.x86_64", UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+			Environment.SetEnvironmentVariable("COLONYSERVER_DLL", ServerTests.ServerDll());
+			for (int i = 0; i < 3 && ManagementObject.GetState() != SceneStateMainMenu.Base; i++)
 			{
 				Command("key press Escape");
 				Frames(2);
 			}
-			return;
-		}
-		PlayerStartTests.Start();
-		File.Copy(Path.Combine(TestSetup.RepoRoot, "colonyserver.x86_64"), "colonyserver.x86_64", true);
-		File.SetUnixFileMode("colonyserver.x86_64", UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
-		Environment.SetEnvironmentVariable("COLONYSERVER_DLL", ServerTests.ServerDll());
-		for (int i = 0; i < 3 && ManagementObject.GetState() != SceneStateMainMenu.Base; i++)
-		{
-			Command("key press Escape");
+			Command("call MainMenu.Base.ManagementObject LoadMenuSub " + (int)SceneStateMainMenu.Singleplayer);
+			Frames(2);
+			Command("call SingleplayerMenu SetColonyName World" + Guid.NewGuid().ToString("N").Substring(0, 8));
+			Command("call SingleplayerMenu MakeWorld");
+			Assert.True(WaitUntil(() => InWorld, 60), "the world was not entered");
 			Frames(2);
 		}
-		Command("call MainMenu.Base.ManagementObject LoadMenuSub " + (int)SceneStateMainMenu.Singleplayer);
-		Frames(2);
-		Command("call SingleplayerMenu SetColonyName World" + Guid.NewGuid().ToString("N").Substring(0, 8));
-		Command("call SingleplayerMenu MakeWorld");
-		Assert.True(WaitUntil(() => InWorld, 60), "the world was not entered");
-		if (InGameMenu.Instance.IsActivePopup("QuickStart"))
+		// The quick-start guide shown on entering closes only with its own key; other popups (left
+		// open by a failed test) with Escape.
+		for (int i = 0; i < 3 && InGameMenu.Instance.IsMenu; i++)
 		{
-			// The quick-start guide shown on entering closes only with its own key.
-			Command("key press F1");
+			Command(InGameMenu.Instance.IsActivePopup("QuickStart") ? "key press F1" : "key press Escape");
 			Frames(2);
 		}
 		Assert.False(InGameMenu.Instance.IsMenu);
-		FieldInfo manager = typeof(ClientWrapper).GetField("manager", BindingFlags.NonPublic | BindingFlags.Instance);
-		object wrapper = typeof(ClientWrapper).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-		manager.SetValue(wrapper, new Tap(ClientWrapper.GetManager()));
+		if (!(ClientWrapper.GetManager() is Tap))
+		{
+			FieldInfo manager = typeof(ClientWrapper).GetField("manager", BindingFlags.NonPublic | BindingFlags.Instance);
+			object wrapper = typeof(ClientWrapper).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			manager.SetValue(wrapper, new Tap(ClientWrapper.GetManager()));
+		}
 	}
 
 	// A message as the server sends it, handled as ClientWrapper handles what arrives.

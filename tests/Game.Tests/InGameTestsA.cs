@@ -169,6 +169,7 @@ public class InGameTestsA : IClassFixture<InGameFixture>
 		Assert.True(game.WaitUntil(() => Data.World.GetChunk(new Vector3Int(16, 0, slab)).chunkType >= ChunkType.Data, 10));
 		Assert.Equal(Type("stoneblock"), At(16, 0, slab));
 		Press("F");
+		Stand(20, 20);
 	}
 
 	[Fact]
@@ -179,15 +180,13 @@ public class InGameTestsA : IClassFixture<InGameFixture>
 		float before = PlayerBody.Health;
 		game.ClearSent();
 
-		// A fall from 15 blocks: the damage goes to the server, whose new health comes back.
+		// A fall of over ten blocks: the damage goes to the server, whose new health comes back.
 		game.Receive(ClientMessageType.SetFlight, b => b.Write(true));
 		Press("F");
 		Hold("Q", 90);
 		Assert.True(Eye > rest + 10, "flew to " + Eye);
 		Press("F");
-		List<double> path = new List<double>();
-		Assert.True(game.WaitUntil(() => { path.Add(Eye); return Eye < rest + 0.01; }, 5));
-		Assert.True(game.Sent(ServerMessageType.TakePlayerDamage).Count == 1, "DBG " + string.Join(" ", path.TakeLast(8)) + " rest " + rest);
+		Assert.True(game.WaitUntil(() => Eye < rest + 0.01, 5));
 		float damage = Assert.Single(game.Sent(ServerMessageType.TakePlayerDamage)).ReadF32();
 		Assert.InRange(damage, 15f, 40f);
 		Assert.True(game.WaitUntil(() => PlayerBody.Health == before - damage, 5));
@@ -240,7 +239,8 @@ public class InGameTestsA : IClassFixture<InGameFixture>
 		change = Assert.Single(game.Sent(ServerMessageType.ChangeBlock));
 		Assert.Equal(dug, change.ReadVector3Int());
 		Assert.Equal(Type("dirt"), change.ReadU16());
-		Assert.Equal(Type("dirt"), At(40, g - 1, 1));
+		// (The server's echo of the dig may still arrive first.)
+		Assert.True(game.WaitUntil(() => At(40, g - 1, 1) == Type("dirt"), 5));
 		Assert.Equal(0, Inventory.GetAt(0).Amount);
 
 		// A torch the server reports gets a light above it; its removal takes the light away.
@@ -253,22 +253,15 @@ public class InGameTestsA : IClassFixture<InGameFixture>
 		Assert.DoesNotContain(Enumerable.Range(0, lights.childCount), i => (lights.GetChild(i).position - expected).magnitude < 0.01f);
 	}
 
-	// The n-th live StockpileItem as the Player's commands count them.
+	// The inventory or stockpile slot with that index, as the Player's commands count live scripts.
 	static string Slot(StockpileItem.StockPileItemType type, int index)
 	{
-		int n = 0;
-		foreach (MonoBehaviour behaviour in EngineHost.LiveBehaviours())
-		{
-			if (behaviour is StockpileItem item && EngineHost.IsRunning(item))
-			{
-				n++;
-				var fields = typeof(StockpileItem);
-				if ((StockpileItem.StockPileItemType)fields.GetField("Type", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(item) == type
-					&& (int)fields.GetField("Index", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(item) == index)
-					return "StockpileItem#" + n;
-			}
-		}
-		throw new InvalidOperationException("no slot " + type + " " + index);
+		const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+		List<StockpileItem> slots = EngineHost.LiveBehaviours().OfType<StockpileItem>().Where(EngineHost.IsRunning).ToList();
+		int n = slots.FindIndex(item => (StockpileItem.StockPileItemType)typeof(StockpileItem).GetField("Type", flags).GetValue(item) == type
+			&& (int)typeof(StockpileItem).GetField("Index", flags).GetValue(item) == index);
+		Assert.True(n >= 0, "no slot " + type + " " + index);
+		return "StockpileItem#" + (n + 1);
 	}
 
 	[Fact]
@@ -284,7 +277,7 @@ public class InGameTestsA : IClassFixture<InGameFixture>
 		Assert.Equal(Type("stoneblock"), Inventory.GetSelectedType());
 		game.Command("axis Mouse ScrollWheel -0.1");
 		game.Frames(2);
-		Assert.Equal(3, Inventory.GetSelectedAmount() + 3);
+		Assert.Equal(0, Inventory.GetSelectedType());
 		Press("Alpha3");
 		game.Command("axis Mouse ScrollWheel 0.1");
 		game.Frames(2);
@@ -358,8 +351,12 @@ public class InGameTestsA : IClassFixture<InGameFixture>
 		Assert.False(InGameMenu.Instance.IsMenu);
 		game.ClearSent();
 
-		// Two corners five blocks apart make a 5 x 5 farm on the grass.
+		// Two corners five blocks apart make a 5 x 5 farm on the grass; 3 x 3 is too small.
 		Press("Mouse1");
+		Aim(-38, 12);
+		Assert.Contains("3 x 3 (9)\n    The area is too small", game.Command("text"));
+		Press("Mouse1");
+		Assert.Empty(game.Sent(ServerMessageType.SelectionMade));
 		Aim(-36, 14);
 		Assert.Contains("5 x 5 (25)", game.Command("text"));
 		Press("Mouse1");
