@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using General.Networking;
 using UnityEngine;
 using Welremex;
@@ -72,6 +73,11 @@ public class ChunkManagerTests
 			Data.World?.Release();
 			Data.World = null;
 			ThreadManager.Clear();
+			// WorldRenderer.Release keeps the renderers' GameObjects (in the game, leaving the scene
+			// destroys them); this test made them outside any world, so it destroys them itself.
+			Transform renderers = (Transform)typeof(WorldRenderer).GetField("ParentObject", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			if (renderers != null)
+				UnityEngine.Object.DestroyImmediate(renderers.gameObject);
 			WorldRenderer.Release();
 		}
 	}

@@ -33,6 +33,20 @@ public class GamedataTests
 
 	static object Field(Type type, string name) => type.GetField(name, Static).GetValue(null);
 
+	// Empties what the game loads once per program (a Player started earlier in this run has
+	// filled it) and returns what puts the program's own entries back.
+	static Action Emptied(IDictionary loaded)
+	{
+		(object Key, object Value)[] kept = loaded.Keys.Cast<object>().Select(key => (key, loaded[key])).ToArray();
+		loaded.Clear();
+		return () =>
+		{
+			loaded.Clear();
+			foreach ((object key, object value) in kept)
+				loaded.Add(key, value);
+		};
+	}
+
 	static IEnumerable<string> SourceMatches(string pattern) =>
 		Directory.GetFiles(Path.Combine(TestSetup.RepoRoot, "src"), "*.cs", SearchOption.AllDirectories)
 			.SelectMany(f => Regex.Matches(File.ReadAllText(f), pattern).Select(m => m.Groups[1].Value)).Distinct();
@@ -58,16 +72,19 @@ public class GamedataTests
 	[Fact]
 	public void TypesResolveEveryBuiltinBlockWithItsTexturesMeshesAndLights()
 	{
+		// The hooks the loading screen adds, once each (a Player started in this run has added them already).
 		List<Action> before = ItemTypes.OnBeforeLoadingTypes, after = ItemTypes.OnAfterLoadingTypes;
+		List<Action<ItemTypes.ItemTypeRaw>> process = ItemTypes.OnProcessType;
 		ItemTypes.OnBeforeLoadingTypes = new List<Action> { ItemTypesClient.Clear };
 		ItemTypes.OnAfterLoadingTypes = new List<Action> { ItemTypesClient.InitializeActionTable, Rendering.ResolveImports };
-		ItemTypes.OnProcessType.Add(ItemTypesClient.ProcessType);
-		IDictionary lookup = (IDictionary)Field(typeof(TerrainMaterial), "Lookup");
+		ItemTypes.OnProcessType = new List<Action<ItemTypes.ItemTypeRaw>>(process);
+		if (!process.Contains(ItemTypesClient.ProcessType))
+			ItemTypes.OnProcessType.Add(ItemTypesClient.ProcessType);
+		Action restoreLookup = Emptied((IDictionary)Field(typeof(TerrainMaterial), "Lookup"));
 		try
 		{
 			Logged(() =>
 			{
-				lookup.Clear();
 				TerrainMaterial.Initialize();
 				WaterMaterial.Initialize();
 				Rendering.Initialize();
@@ -84,10 +101,10 @@ public class GamedataTests
 		}
 		finally
 		{
-			ItemTypes.OnProcessType.Remove(ItemTypesClient.ProcessType);
-			(ItemTypes.OnBeforeLoadingTypes, ItemTypes.OnAfterLoadingTypes) = (before, after);
-			lookup.Clear();
-			Directory.Delete("gamedata/savegames/gamedata-test", true);
+			(ItemTypes.OnBeforeLoadingTypes, ItemTypes.OnAfterLoadingTypes, ItemTypes.OnProcessType) = (before, after, process);
+			restoreLookup();
+			if (Directory.Exists("gamedata/savegames/gamedata-test"))
+				Directory.Delete("gamedata/savegames/gamedata-test", true);
 		}
 	}
 
@@ -101,6 +118,14 @@ public class GamedataTests
 		List<Action> queue = (List<Action>)typeof(LoadingScreen).GetField("thingsToLoad", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(loading);
 		IDictionary materials = (IDictionary)Field(typeof(Materials), "database");
 		IDictionary sounds = (IDictionary)Field(typeof(AudioManager), "clipCollections");
+		// As at the program's start: a Player started earlier in this run has loaded these, and its
+		// loading screen's MaterialCache.Clear has left the cache's lists null.
+		Action restoreMaterials = Emptied(materials), restoreIcons = Emptied(ItemTypesClient.IconData);
+		Texture2D iconError = ItemTypesClient.IconError;
+		FieldInfo[] cacheLists = { typeof(MaterialCache).GetField("CachedValues", Static), typeof(MaterialCache).GetField("CachedTextures", Static) };
+		object[] cacheKept = cacheLists.Select(f => f.GetValue(null)).ToArray();
+		foreach (FieldInfo list in cacheLists)
+			list.SetValue(null, Activator.CreateInstance(list.FieldType));
 		try
 		{
 			Logged(() =>
@@ -128,9 +153,11 @@ public class GamedataTests
 		finally
 		{
 			typeof(LoadingScreen).GetField("Instance", Static).SetValue(null, null);
-			materials.Clear();
-			ItemTypesClient.IconData.Clear();
-			ItemTypesClient.IconError = null;
+			restoreMaterials();
+			restoreIcons();
+			ItemTypesClient.IconError = iconError;
+			for (int i = 0; i < cacheLists.Length; i++)
+				cacheLists[i].SetValue(null, cacheKept[i]);
 		}
 	}
 

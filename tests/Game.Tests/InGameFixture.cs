@@ -156,5 +156,8 @@ public sealed class InGameFixture : IDisposable
 		if (SceneManagerWrapper.GetStateGeneral() == SceneManagerWrapper.SceneStateGeneral.Ingame)
 			GameManager.ReloadToMainMenu();
 		WaitUntil(() => ManagementObject.GetState() == SceneStateMainMenu.Base, 10);
+		// As a person's next frames would: the left world's objects are destroyed at the end of a
+		// frame, and the main menu's scripts start (showing the version) in the next.
+		Frames(2);
 	}
 }
