@@ -336,7 +336,15 @@ namespace Player
 					N("Death", typeof(PopupDeath)).Off(),
 					N("ToolConstruction", typeof(PopupToolConstruction)).Off(),
 					N("ToolJob", typeof(PopupToolJob)).Off(),
-					N("DevMenu", typeof(ShaderFeatures)).Off().As("devMenu"),
+					N("DevMenu", typeof(ShaderFeatures)).Off().As("devMenu").With(
+						N("Height", typeof(Toggle)).As("HeightToggle").Wire("SetHeight"),
+						N("Alpha", typeof(Toggle)).As("AlphaToggle").Wire("SetAlpha"),
+						N("Normal", typeof(Toggle)).As("NormalToggle").Wire("SetNormal"),
+						N("Albedo", typeof(Toggle)).As("AlbedoToggle").Wire("SetAlbedo"),
+						N("Specularity", typeof(Toggle)).As("SpecularityToggle").Wire("SetSpecularity"),
+						N("Smoothness", typeof(Toggle)).As("SmoothnessToggle").Wire("SetSmoothness"),
+						N("Ambient", typeof(Toggle)).As("AmbientToggle").Wire("SetAmbient"),
+						N("Mask", typeof(Toggle)).As("MaskToggle").Wire("SetMask")),
 					N("DebugStats", typeof(DebugStats)).Off().With(
 						N("GraphPrototype", typeof(RawImage), typeof(Graph)).Off().As("graphPrototype"))),
 			};

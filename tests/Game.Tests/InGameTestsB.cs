@@ -218,10 +218,10 @@ public class InGameTestsB : IClassFixture<InGameFixture>
 		Assert.DoesNotContain("DayTime", Screen());
 
 		Press("F6");
-		game.Command("call ShaderFeatures SetHeight false");
+		game.Command("set ShaderFeatures Height false");
 		HashSet<string> keywords = (HashSet<string>)typeof(Shader).GetField("globalKeywords", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 		Assert.DoesNotContain("PIP_HEIGHTMAP", keywords);
-		game.Command("call ShaderFeatures SetHeight true");
+		game.Command("set ShaderFeatures Height true");
 		Assert.Contains("PIP_HEIGHTMAP", keywords);
 		Press("F6");
 		Assert.DoesNotContain("ShaderFeatures", Host.Command("list").Split('\n').Where(l => !l.Contains("(inactive)")));
