@@ -202,31 +202,17 @@ namespace Steamworks
 	{
 		public static bool SendP2PPacket(CSteamID steamIDRemote, byte[] pubData, uint cubData, EP2PSend eP2PSendType, int nChannel = 0)
 		{
-			P2PEndpoint endpoint = SteamAPI.Endpoint;
-			return endpoint != null && endpoint.Send(steamIDRemote.m_SteamID, pubData, cubData, nChannel);
+			return P2PEndpoint.SendFrom(SteamAPI.Endpoint, steamIDRemote, pubData, cubData, nChannel);
 		}
 
 		public static bool IsP2PPacketAvailable(out uint pcubMsgSize, int nChannel = 0)
 		{
-			P2PEndpoint endpoint = SteamAPI.Endpoint;
-			if (endpoint == null)
-			{
-				pcubMsgSize = 0;
-				return false;
-			}
-			return endpoint.IsPacketAvailable(out pcubMsgSize, nChannel);
+			return P2PEndpoint.IsPacketAvailableAt(SteamAPI.Endpoint, out pcubMsgSize, nChannel);
 		}
 
 		public static bool ReadP2PPacket(byte[] pubDest, uint cubDest, out uint pcubMsgSize, out CSteamID psteamIDRemote, int nChannel = 0)
 		{
-			P2PEndpoint endpoint = SteamAPI.Endpoint;
-			if (endpoint == null)
-			{
-				pcubMsgSize = 0;
-				psteamIDRemote = default(CSteamID);
-				return false;
-			}
-			return endpoint.ReadPacket(pubDest, cubDest, out pcubMsgSize, out psteamIDRemote, nChannel);
+			return P2PEndpoint.ReadPacketAt(SteamAPI.Endpoint, pubDest, cubDest, out pcubMsgSize, out psteamIDRemote, nChannel);
 		}
 
 		/// <summary>
@@ -234,11 +220,7 @@ namespace Steamworks
 		/// </summary>
 		public static bool CloseP2PSessionWithUser(CSteamID steamIDRemote)
 		{
-			P2PEndpoint endpoint = SteamAPI.Endpoint;
-			if (endpoint == null)
-				return false;
-			endpoint.DropFrom(steamIDRemote.m_SteamID);
-			return true;
+			return P2PEndpoint.CloseSessionAt(SteamAPI.Endpoint, steamIDRemote);
 		}
 	}
 }

@@ -125,6 +125,40 @@ namespace Steamworks
 	/// </summary>
 	internal sealed class P2PEndpoint
 	{
+		internal static bool SendFrom(P2PEndpoint endpoint, CSteamID steamIDRemote, byte[] pubData, uint cubData, int nChannel)
+		{
+			return endpoint != null && endpoint.Send(steamIDRemote.m_SteamID, pubData, cubData, nChannel);
+		}
+
+		internal static bool IsPacketAvailableAt(P2PEndpoint endpoint, out uint pcubMsgSize, int nChannel)
+		{
+			if (endpoint == null)
+			{
+				pcubMsgSize = 0;
+				return false;
+			}
+			return endpoint.IsPacketAvailable(out pcubMsgSize, nChannel);
+		}
+
+		internal static bool ReadPacketAt(P2PEndpoint endpoint, byte[] pubDest, uint cubDest, out uint pcubMsgSize, out CSteamID psteamIDRemote, int nChannel)
+		{
+			if (endpoint == null)
+			{
+				pcubMsgSize = 0;
+				psteamIDRemote = default(CSteamID);
+				return false;
+			}
+			return endpoint.ReadPacket(pubDest, cubDest, out pcubMsgSize, out psteamIDRemote, nChannel);
+		}
+
+		internal static bool CloseSessionAt(P2PEndpoint endpoint, CSteamID steamIDRemote)
+		{
+			if (endpoint == null)
+				return false;
+			endpoint.DropFrom(steamIDRemote.m_SteamID);
+			return true;
+		}
+
 		private const int HeaderLength = 32;
 		private const int FragmentPayload = 60000;
 
