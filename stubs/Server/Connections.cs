@@ -24,6 +24,15 @@ namespace ColonyServer
 		public string Id;
 		public string Name = "Player";
 		public bool InWorld;
+		/// <summary>
+		/// The chunk column and day or night that ReceiveBiomeData was last sent for.
+		/// </summary>
+		public string BiomeArea;
+
+		/// <summary>
+		/// How the other clients know this player (PlayerUpdate, SetNetworkedName).
+		/// </summary>
+		public abstract NetworkID NetworkID { get; }
 
 		public abstract void Send(byte[] data);
 
@@ -42,6 +51,11 @@ namespace ColonyServer
 			this.queue = queue;
 			Id = id;
 			new Thread(Receive) { IsBackground = true, Name = "Connection " + id }.Start();
+		}
+
+		public override NetworkID NetworkID
+		{
+			get { return NetworkID.LocalHost; }
 		}
 
 		/// <summary>
@@ -116,6 +130,11 @@ namespace ColonyServer
 		{
 			SteamID = steamID;
 			Id = steamID.m_SteamID.ToString();
+		}
+
+		public override NetworkID NetworkID
+		{
+			get { return new NetworkID(SteamID); }
 		}
 
 		/// <summary>

@@ -6,6 +6,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.InteropServices;
 using System.Threading;
 using Welremex;
 
@@ -116,13 +117,39 @@ namespace ColonyServer
 				steam = SteamHost.Start((ushort)queryPort, name, maxPlayers);
 			}
 
+			// Ended on its console (Ctrl+C, the terminal closing) or by a signal, the server tells its
+			// clients before it stops.
+			bool stopping = false;
+			List<PosixSignalRegistration> signals = new List<PosixSignalRegistration>();
+			foreach (PosixSignal signal in new[] { PosixSignal.SIGINT, PosixSignal.SIGTERM, PosixSignal.SIGHUP, PosixSignal.SIGQUIT })
+			{
+				signals.Add(PosixSignalRegistration.Create(signal, context =>
+				{
+					context.Cancel = true;
+					stopping = true;
+				}));
+			}
+
 			Stopwatch sinceTime = Stopwatch.StartNew();
+			Stopwatch sinceColonists = Stopwatch.StartNew();
 			Stopwatch sinceSave = Stopwatch.StartNew();
 			int localClients = 0;
+			Stopwatch leaving = null;
 			while (!singleplayer || server.PlayerCount > 0)
 			{
 				lock (stateLock)
 				{
+					// Told to leave, the clients close their connections; the server waits a few
+					// seconds for them.
+					if (stopping && leaving == null)
+					{
+						leaving = Stopwatch.StartNew();
+						server.Disconnect();
+					}
+					if (leaving != null && (server.PlayerCount == 0 || leaving.Elapsed.TotalSeconds >= 3))
+					{
+						break;
+					}
 					if (listener != null && listener.Pending())
 					{
 						localClients++;
@@ -137,10 +164,16 @@ namespace ColonyServer
 					{
 						steam.Poll(server);
 					}
-					if (sinceTime.Elapsed.TotalSeconds >= 1)
+					if (sinceColonists.Elapsed.TotalSeconds >= 0.2)
 					{
-						sinceTime.Restart();
-						server.SendTime();
+						sinceColonists.Restart();
+						bool second = sinceTime.Elapsed.TotalSeconds >= 1;
+						server.SendColonists(second);
+						if (second)
+						{
+							sinceTime.Restart();
+							server.SendTime();
+						}
 					}
 					if (server.Changed && (sinceSave.Elapsed.TotalSeconds >= 30 || server.PlayerCount == 0))
 					{
@@ -155,7 +188,8 @@ namespace ColonyServer
 			{
 				world.Save();
 			}
-			Log.Write("Singleplayer client left; server stopped");
+			GC.KeepAlive(signals);
+			Log.Write(stopping ? "Stopped by a signal; server stopped" : "Singleplayer client left; server stopped");
 			return 0;
 		}
 	}

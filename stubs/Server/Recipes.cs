@@ -68,7 +68,10 @@ namespace ColonyServer
 			return recipes;
 		}
 
-		static bool Parse(string side, List<InventoryItem> items)
+		/// <summary>
+		/// Reads "name amount" pairs into items; false when a name is missing from the type table.
+		/// </summary>
+		public static bool Parse(string side, List<InventoryItem> items)
 		{
 			foreach (string pair in side.Split(','))
 			{

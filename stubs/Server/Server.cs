@@ -14,11 +14,21 @@ namespace ColonyServer
 		readonly WorldState world;
 		readonly List<Connection> connections = new List<Connection>();
 		readonly ushort[] chunkBlocks = new ushort[4096];
+		/// <summary>
+		/// The NPC id of each colonist the world counts; they stand around the banner.
+		/// </summary>
+		readonly List<int> colonists = new List<int>();
+		int lastNpcID;
+		int lastProjectileID;
 		public bool Changed;
 
 		public Server(WorldState world)
 		{
 			this.world = world;
+			for (int i = 0; i < world.Colonists; i++)
+			{
+				colonists.Add(++lastNpcID);
+			}
 		}
 
 		public int PlayerCount
@@ -71,14 +81,73 @@ namespace ColonyServer
 
 		void SendAll(ByteBuilder b)
 		{
+			SendOthers(null, b);
+		}
+
+		void SendOthers(Connection except, ByteBuilder b)
+		{
 			byte[] data = b.ToArray();
 			foreach (Connection connection in connections.ToArray())
 			{
-				if (connection.InWorld)
+				if (connection.InWorld && connection != except)
 				{
 					connection.Send(data);
 				}
 			}
+		}
+
+		/// <summary>
+		/// Sends OnDisconnect to every client: the server is stopping, and they leave.
+		/// </summary>
+		public void Disconnect()
+		{
+			foreach (Connection connection in connections.ToArray())
+			{
+				using (ByteBuilder b = Begin(ClientMessageType.OnDisconnect))
+				{
+					Send(connection, b);
+				}
+			}
+		}
+
+		/// <summary>
+		/// The colonists' positions (and their idle indicator with the time) go out several times a
+		/// second, since the client drops an NPC that has not moved for a while.
+		/// </summary>
+		public void SendColonists(bool withIndicator)
+		{
+			for (int i = 0; i < colonists.Count; i++)
+			{
+				using (ByteBuilder b = Begin(ClientMessageType.NPCPosition))
+				{
+					b.Write((ushort)NPC.NPCType.Laborer);
+					b.Write(colonists[i]);
+					b.Write(ColonistPosition(i));
+					b.Write(Vector3.forward);
+					SendAll(b);
+				}
+				if (withIndicator)
+				{
+					using (ByteBuilder b = Begin(ClientMessageType.NPCIndicator))
+					{
+						b.Write((byte)NPCIndicatorType.SuccessIdle);
+						b.Write(colonists[i]);
+						b.Write(2f);
+						SendAll(b);
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// Colonists stand in rings of six around the banner (or the spawn without one), on its floor.
+		/// </summary>
+		Vector3 ColonistPosition(int index)
+		{
+			Vector3 center = world.Banner.IsValid ? world.Banner.Vector : new Vector3(0f, world.Layers.Length, 0f);
+			float angle = index * MathF.PI / 3f;
+			float radius = 2f + index / 6;
+			return center + new Vector3(MathF.Cos(angle) * radius, -0.5f, MathF.Sin(angle) * radius);
 		}
 
 		public void Handle(Connection from, byte[] packet)
@@ -131,6 +200,7 @@ namespace ColonyServer
 						Send(from, b);
 					}
 					SendRecipes(from);
+					SendNames(from);
 					// Sent also when there is none (invalidPos): the client places a banner only then.
 					using (ByteBuilder b = Begin(ClientMessageType.ReceiveBannerPosition))
 					{
@@ -156,30 +226,50 @@ namespace ColonyServer
 					break;
 
 				case ServerMessageType.ChangeBlock:
-					ChangeBlock(r.ReadVector3Int(), r.ReadU16());
+					ChangeBlock(r.ReadVector3Int(), r.ReadU16(), from);
 					break;
 
 				case ServerMessageType.UpdatePlayerPosition:
 					player.Position = r.ReadVector3Single();
+					using (ByteBuilder b = Begin(ClientMessageType.PlayerUpdate))
+					{
+						b.Write(player.Position);
+						b.Write(r.ReadF32());
+						from.NetworkID.GetBytes(b);
+						SendOthers(from, b);
+					}
+					SendBiome(from, player);
+					break;
+
+				case ServerMessageType.NewProjectile:
+					Shoot(from, r.ReadVector3Single(), r.ReadVector3Single());
 					break;
 
 				case ServerMessageType.AddLaborer:
 					world.Colonists++;
+					colonists.Add(++lastNpcID);
 					Changed = true;
 					SendColonyCounts();
 					break;
 
 				case ServerMessageType.ResetColony:
+					foreach (int id in colonists)
+					{
+						using (ByteBuilder b = Begin(ClientMessageType.NPCRemoval))
+						{
+							b.Write(id);
+							SendAll(b);
+						}
+					}
+					colonists.Clear();
 					world.Colonists = 0;
 					world.Areas.Clear();
-					world.Banner = Vector3Int.invalidPos;
+					if (world.Banner.IsValid)
+					{
+						ChangeBlock(world.Banner, 0, null);
+					}
 					Changed = true;
 					SendColonyCounts();
-					using (ByteBuilder b = Begin(ClientMessageType.ReceiveBannerPosition))
-					{
-						b.Write(world.Banner);
-						SendAll(b);
-					}
 					break;
 
 				case ServerMessageType.RequestStockpile:
@@ -241,16 +331,35 @@ namespace ColonyServer
 					break;
 
 				case ServerMessageType.Chat:
-					using (ByteBuilder b = Begin(ClientMessageType.Chat))
 					{
-						b.Write((byte)0);
-						b.Write(from.Name + ": " + r.ReadString());
-						SendAll(b);
+						string line = r.ReadString();
+						bool flight;
+						if (line.StartsWith("/setflight ") && bool.TryParse(line.Substring("/setflight ".Length).Trim(), out flight))
+						{
+							using (ByteBuilder b = Begin(ClientMessageType.SetFlight))
+							{
+								b.Write(flight);
+								Send(from, b);
+							}
+							break;
+						}
+						using (ByteBuilder b = Begin(ClientMessageType.Chat))
+						{
+							b.Write((byte)0);
+							b.Write(from.Name + ": " + line);
+							SendAll(b);
+						}
 					}
 					break;
 
 				case ServerMessageType.SetName:
 					from.Name = r.ReadString();
+					using (ByteBuilder b = Begin(ClientMessageType.SetNetworkedName))
+					{
+						from.NetworkID.GetBytes(b);
+						b.Write(from.Name);
+						SendOthers(from, b);
+					}
 					break;
 
 				case ServerMessageType.RequestBedCount:
@@ -318,7 +427,6 @@ namespace ColonyServer
 				case ServerMessageType.OnPlayerDeath:
 				case ServerMessageType.BufferFlush:
 				case ServerMessageType.HitNPC:
-				case ServerMessageType.NewProjectile:
 					break;
 
 				default:
@@ -356,12 +464,17 @@ namespace ColonyServer
 			}
 		}
 
-		void ChangeBlock(Vector3Int position, ushort type)
+		/// <summary>
+		/// Changes a block for every client; the others hear the placing or removing that the
+		/// changing client plays itself. The banner position follows the banner block.
+		/// </summary>
+		void ChangeBlock(Vector3Int position, ushort type, Connection from)
 		{
 			if (position.y < 0)
 			{
 				return;
 			}
+			ushort old = world.GetBlock(position);
 			world.SetBlock(position, type);
 			Changed = true;
 			using (ByteBuilder b = Begin(ClientMessageType.BlockChange))
@@ -370,12 +483,18 @@ namespace ColonyServer
 				b.Write(type);
 				SendAll(b);
 			}
-			if (type == BlockTypes.Builtin.BuiltinBlocks.Banner)
+			string sound = type != 0 ? ItemTypes.OnAudioPlace(type) : ItemTypes.OnAudioRemove(old);
+			if (from != null && sound != null)
 			{
-				world.Banner = position;
+				PlayAudio(from, position.Vector, sound);
+			}
+			bool banner = type == BlockTypes.Builtin.BuiltinBlocks.Banner;
+			if (banner || position == world.Banner)
+			{
+				world.Banner = banner ? position : Vector3Int.invalidPos;
 				using (ByteBuilder b = Begin(ClientMessageType.ReceiveBannerPosition))
 				{
-					b.Write(position);
+					b.Write(world.Banner);
 					SendAll(b);
 				}
 			}
@@ -383,6 +502,132 @@ namespace ColonyServer
 			{
 				b.Write(world.BedCount);
 				SendAll(b);
+			}
+		}
+
+		void PlayAudio(Connection except, Vector3 position, string sound)
+		{
+			using (ByteBuilder b = Begin(ClientMessageType.PlayAudio))
+			{
+				b.Write(position);
+				b.Write(sound);
+				SendOthers(except, b);
+			}
+		}
+
+		/// <summary>
+		/// The other clients see the arrow and hear the shot. It flies straight: the first colonist
+		/// whose middle is within a block of its line, before any solid block and 50 blocks, is hit
+		/// and dies.
+		/// </summary>
+		void Shoot(Connection from, Vector3 position, Vector3 direction)
+		{
+			int id = ++lastProjectileID;
+			using (ByteBuilder b = Begin(ClientMessageType.ProjectileUpdate))
+			{
+				b.Write((byte)WeaponType.Arrow);
+				b.Write((byte)WeaponUpdateType.Position);
+				b.Write(id);
+				b.Write(position);
+				b.Write(direction);
+				SendOthers(from, b);
+			}
+			PlayAudio(from, position, "bowShoot");
+
+			direction.Normalize();
+			float range = 50f;
+			for (float t = 0f; t < range; t += 0.25f)
+			{
+				if (ItemTypes.Solids[world.GetBlock(new Vector3Int(position + direction * t))])
+				{
+					range = t;
+				}
+			}
+			int hit = -1;
+			for (int i = 0; i < colonists.Count; i++)
+			{
+				Vector3 body = ColonistPosition(i) + Vector3.up;
+				float along = Vector3.Dot(body - position, direction);
+				if (along > 0f && along < range && (body - position - direction * along).magnitude < 1f)
+				{
+					range = along;
+					hit = i;
+				}
+			}
+			if (hit >= 0)
+			{
+				HitNPC(from, id, hit, position + direction * range);
+			}
+		}
+
+		void HitNPC(Connection from, int projectile, int index, Vector3 point)
+		{
+			int npc = colonists[index];
+			using (ByteBuilder b = Begin(ClientMessageType.ProjectileUpdate))
+			{
+				b.Write((byte)WeaponType.Arrow);
+				b.Write((byte)WeaponUpdateType.Hit);
+				b.Write(projectile);
+				b.Write(npc);
+				b.Write(point - ColonistPosition(index));
+				SendOthers(from, b);
+			}
+			using (ByteBuilder b = Begin(ClientMessageType.NPCRagdoll))
+			{
+				b.Write(npc);
+				SendAll(b);
+			}
+			colonists.RemoveAt(index);
+			world.Colonists--;
+			Changed = true;
+			SendColonyCounts();
+		}
+
+		/// <summary>
+		/// The ambience of the flat world's biome, sent when the player enters another chunk column
+		/// or day turns to night.
+		/// </summary>
+		void SendBiome(Connection to, PlayerState player)
+		{
+			Vector3Int chunk = new Vector3Int(player.Position).ToChunk();
+			string area = chunk.x + " " + chunk.z + " " + world.IsDay;
+			if (area == to.BiomeArea)
+			{
+				return;
+			}
+			to.BiomeArea = area;
+			using (ByteBuilder b = Begin(ClientMessageType.ReceiveBiomeData))
+			{
+				b.Write(world.IsDay);
+				b.Write((byte)1);
+				b.Write(world.Biome);
+				b.Write(1f);
+				Send(to, b);
+			}
+		}
+
+		/// <summary>
+		/// Every player's name to a client entering, and its name to the others.
+		/// </summary>
+		void SendNames(Connection to)
+		{
+			using (ByteBuilder b = Begin(ClientMessageType.SetNetworkedName))
+			{
+				foreach (Connection connection in connections)
+				{
+					if (connection != to)
+					{
+						connection.NetworkID.GetBytes(b);
+						b.Write(connection.Name);
+					}
+				}
+				Send(to, b);
+			}
+			using (ByteBuilder b = Begin(ClientMessageType.SetNetworkedName))
+			{
+				to.NetworkID.GetBytes(b);
+				b.Write(to.Name);
+				SendOthers(to, b);
 			}
 		}
 

@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using ColonySurvival.Client.Scenes;
 using ColonySurvival.Client.Scenes.MainMenu.Base;
 using ColonySurvival.Client.UI.Ingame;
@@ -23,8 +24,9 @@ public sealed class InGameFixture : IDisposable
 	public bool InWorld => SceneManagerWrapper.GetStateGeneral() == SceneManagerWrapper.SceneStateGeneral.Ingame && ClientWrapper.IsAlive
 		&& PlayerBody.IsLoaded && InGameMenu.Instance != null;
 
-	// Enters a new world unless one is entered, and leaves it in plain first person (no popup).
-	public void Enter()
+	// Enters a new world (or the one named) unless one is entered, and leaves it in plain first
+	// person (no popup).
+	public void Enter(string world = null)
 	{
 		if (!InWorld)
 		{
@@ -39,7 +41,7 @@ public sealed class InGameFixture : IDisposable
 			}
 			Command("call MainMenu.Base.ManagementObject LoadMenuSub " + (int)SceneStateMainMenu.Singleplayer);
 			Frames(2);
-			Command("call SingleplayerMenu SetColonyName World" + Guid.NewGuid().ToString("N").Substring(0, 8));
+			Command("call SingleplayerMenu SetColonyName " + (world ?? "World" + Guid.NewGuid().ToString("N").Substring(0, 8)));
 			Command("call SingleplayerMenu MakeWorld");
 			Assert.True(WaitUntil(() => InWorld, 60), "the world was not entered");
 			Frames(2);
@@ -137,6 +139,18 @@ public sealed class InGameFixture : IDisposable
 		string output = Host.Command(line);
 		Assert.False(output.StartsWith("Error"), line + " -> " + output);
 		return output;
+	}
+
+	// Leaves the world and loads it again, as the load list does (the same call with its name),
+	// once its server has saved and stopped.
+	public void Reload()
+	{
+		string world = WorldGenerationSettings.GetWorldName();
+		Func<int> stops = () => Regex.Matches(File.ReadAllText("gamedata/savegames/" + world + "/server.log"), "server stopped").Count;
+		int stopped = stops();
+		Dispose();
+		Assert.True(WaitUntil(() => stops() > stopped, 10));
+		Enter(world);
 	}
 
 	public bool WaitUntil(Func<bool> condition, double seconds)

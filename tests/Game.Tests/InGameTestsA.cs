@@ -1,4 +1,7 @@
+using System.Collections;
 using System.Globalization;
+using System.Reflection;
+using NPC;
 using ColonySurvival.Client.UI.Ingame;
 using General.Networking;
 using UnityEngine;
@@ -466,6 +469,88 @@ public class InGameTestsA : IClassFixture<InGameFixture>
 		Press("Mouse1");
 		game.Command("call PopupBanner ResetColony");
 		Assert.True(game.WaitUntil(() => game.Command("text").Contains("colonistCountDynamic: 0") && Banner.Location == Welremex.Vector3Int.invalidPos, 5));
+		game.Command("call PopupBanner ClosePopup");
+	}
+
+	// Issue 14: a new colony (the client's initialSettings "normal") starts with a stockpile
+	// holding what the recipes and tools use; a player takes the torches into the bar.
+	[Fact]
+	public void ANewColonyStartsWithAStockpileToTakeItemsFrom()
+	{
+		Stand(140, 0);
+		GiveInventory();
+		Press("I");
+		List<InventoryItem> stored = Enumerable.Range(0, Stockpile.Count).Select(Stockpile.GetAt).ToList();
+		foreach (string name in new[] { "log", "flax", "workbench", "furnace", "constructiontool", "savetool", "bow", "arrow" })
+			Assert.Contains(stored, item => item.Type == Type(name));
+		int torches = stored.FindIndex(item => item.Type == Type("torch"));
+		game.Command("click " + Slot(StockpileItem.StockPileItemType.Stockpile, torches));
+		Assert.True(game.WaitUntil(() => Stockpile.DraggedItems.Type == Type("torch"), 5));
+		game.Command("click " + Slot(StockpileItem.StockPileItemType.Inventory, 0));
+		Assert.Equal(new InventoryItem(Type("torch"), 10), Inventory.GetAt(0));
+		Press("I");
+	}
+
+	// Issue 14: the server's banner follows the banner block: a reset takes the block away, and a
+	// removed banner is gone when the world is loaded again.
+	[Fact]
+	public void TheBannerGoesWithItsBlockOnResetAndAfterLoadingTheWorldAgain()
+	{
+		int g = Ground;
+		Press("Alpha2");
+		Aim(-100, 10);
+		Press("Mouse1");
+		Assert.True(game.WaitUntil(() => Banner.Location == new Vector3Int(-100, g, 11), 5));
+		Press("Mouse1");
+		game.Command("call PopupBanner ResetColony");
+		Assert.True(game.WaitUntil(() => At(-100, g, 11) == 0 && Banner.Location == Vector3Int.invalidPos, 5));
+		game.Command("call PopupBanner ClosePopup");
+
+		Press("Mouse1");
+		Assert.True(game.WaitUntil(() => At(-100, g, 11) == BlockTypes.Builtin.BuiltinBlocks.Banner, 5));
+		Pitch(-60);
+		Press("Mouse0");
+		game.Command("call PopupBannerRemoval DoRemove");
+		game.Frames(30);
+		game.Reload();
+		Assert.Equal(Vector3Int.invalidPos, Banner.Location);
+		Assert.Equal(0, At(-100, g, 11));
+	}
+
+	// Issue 15: recruited colonists stand around the banner with their idle indicator; an arrow
+	// kills one, and a reset takes the others away.
+	[Fact]
+	public void ColonistsAppearAtTheBannerAnArrowKillsOneAndAResetRemovesThem()
+	{
+		IDictionary npcs = (IDictionary)typeof(NPCManager).Assembly.GetType("NPC.NPCManagerInternal").GetField("collection", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+		game.Command("call InGameMenu ActivatePopup Banner");
+		game.Command("call PopupBanner ResetColony");
+		Assert.True(game.WaitUntil(() => npcs.Count == 0 && Banner.Location == Vector3Int.invalidPos, 5));
+		game.Command("call PopupBanner ClosePopup");
+		int g = Ground;
+		Press("Alpha2");
+		Aim(-120, 10);
+		Press("Mouse1");
+		Press("Mouse1");
+		game.Command("call PopupBanner RecruitColonist");
+		game.Command("call PopupBanner RecruitColonist");
+		game.Command("call PopupBanner ClosePopup");
+		Func<List<Transform>> bodies = () => npcs.Keys.Cast<NPCIdentifier>().Select(npc => npc.TryGetTransform(out Transform body) ? body : null).ToList();
+		Assert.True(game.WaitUntil(() => npcs.Count == 2 && bodies().All(body => body.GetComponentInChildren<NPCIndicator>() != null), 5));
+		foreach (Transform body in bodies())
+			Assert.InRange(Vector3.Distance(FloatingOrigin.FakeToReal(body.position).ToVector3, new Vector3(-120, g, 11)), 1f, 3f);
+
+		// The first colonist stands two blocks along x from the banner; shot at from five blocks.
+		GiveInventory(("bow", 1), ("arrow", 5));
+		Press("Alpha3");
+		Stand(-118, 6);
+		Pitch(0);
+		Press("Mouse0");
+		Assert.True(game.WaitUntil(() => npcs.Count == 1 && game.Command("text").Contains("colonistCountDynamic: 1"), 5));
+
+		game.Command("call InGameMenu ActivatePopup Banner");
+		game.Command("call PopupBanner ResetColony");
+		Assert.True(game.WaitUntil(() => npcs.Count == 0, 5));
 		game.Command("call PopupBanner ClosePopup");
 	}
 }

@@ -245,4 +245,16 @@ public class InGameTestsB : IClassFixture<InGameFixture>
 		Press("F10");
 		Assert.NotEmpty(Directory.GetFiles("gamedata/heapdump", "dump_*.txt"));
 	}
+
+	// Issue 14: "/setflight true" in the chat is the server's command that allows flying; false
+	// takes it away again.
+	[Fact]
+	public void SetflightInTheChatAllowsFlying()
+	{
+		Say("/setflight true");
+		Assert.True(game.WaitUntil(() => PlayerController.AllowsFlight, 5));
+		Say("/setflight false");
+		Assert.True(game.WaitUntil(() => !PlayerController.AllowsFlight, 5));
+		Assert.DoesNotContain(": /setflight", Screen());
+	}
 }

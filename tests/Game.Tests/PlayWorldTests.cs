@@ -1,8 +1,11 @@
 using System.Diagnostics;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using ColonySurvival.Client.Scenes;
 using ColonySurvival.Client.Scenes.MainMenu.Base;
+using General.Networking;
 using Player;
+using Welremex;
 using UnityEngine;
 using Xunit;
 
@@ -218,6 +221,74 @@ public class PlayWorldTests
 		finally
 		{
 			ToMainMenu(world);
+		}
+	}
+
+	// Issue 15: two players on a host started as the README says: the Player, joined as a local
+	// host client, and another client on the host's port speaking the client's packets. Each sees
+	// the other move and its name, the other's arrow and the sounds of its shot and block; the
+	// host's biome ambience plays; a host ended by a signal sends OnDisconnect.
+	[Fact]
+	public void PlayersOnAHostSeeAndHearEachOtherUntilTheHostIsStopped()
+	{
+		if (Directory.Exists("gamedata/savegames/Shared"))
+			Directory.Delete("gamedata/savegames/Shared", true);
+		Process host = Process.Start("dotnet", new[] { ServerTests.ServerDll(), "-name=Shared", "-seed=5" });
+		Welremex.Networking.TcpClient other = null;
+		try
+		{
+			Frames(() => File.Exists("gamedata/savegames/Shared/server.log") && Log("Shared").Contains("has id"));
+			OpenSub(SceneStateMainMenu.Multiplayer);
+			Run("call ServerMenuJoinInternet ConnectLocalServer");
+			Frames(InWorld, 30);
+			other = new Welremex.Networking.TcpClient(System.Net.IPAddress.Loopback, 42060, null);
+			List<byte[]> received = new List<byte[]>();
+			Func<ClientMessageType, bool> got = type =>
+			{
+				while (other.PacketWaiting && other.TryReadPacket(out byte[] packet))
+					received.Add(packet);
+				return received.Any(p => BitConverter.ToUInt16(p, 0) == (ushort)type);
+			};
+			void Send(ServerMessageType type, Action<ByteBuilder> write)
+			{
+				using (ByteBuilder b = ByteBuilder.Get())
+				{
+					b.Write((ushort)type);
+					write(b);
+					other.TrySendPacket(b.ToArray());
+				}
+			}
+			Send(ServerMessageType.SetName, b => b.Write("Visitor"));
+			Send(ServerMessageType.RequestWorld, b => { });
+
+			Vector3 near = PlayerBody.PositionReal.ToVector3 + new Vector3(3, -1, 0);
+			Frames(() =>
+			{
+				Send(ServerMessageType.UpdatePlayerPosition, b => { b.Write(near); b.Write(90f); });
+				return Host.Command("text").Contains("NetworkBodyName(Clone)/Name: Visitor") && got(ClientMessageType.PlayerUpdate);
+			}, 10);
+
+			Send(ServerMessageType.NewProjectile, b => { b.Write(near); b.Write(Vector3.forward); });
+			Vector3Int block = new Vector3Int(near) + new Vector3Int(0, 0, 2);
+			Send(ServerMessageType.ChangeBlock, b => { b.Write(block); b.Write(ItemTypes.IndexLookup.GetIndex("log")); });
+			Transform pool = (Transform)typeof(AudioManager).GetField("pooledParent", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			Func<Vector3, bool> heard = at => pool.GetComponentsInChildren<AudioSource>(true).Any(s => s.transform.position == FloatingOrigin.RealToFake(new Vector3Double(at)));
+			Frames(() => EngineHost.LiveBehaviours().OfType<Projectile>().Any() && heard(near) && heard(block.Vector), 5);
+
+			Data.World.TryGetTypeAt(new Vector3Int(near) + new Vector3Int(0, -1, 0), out ushort ground);
+			AudioSource ambient = GameObject.Find("Ambient" + ItemTypes.IndexLookup.GetName(ground).Substring("grass".Length) + "3").GetComponent<AudioSource>();
+			Frames(() => ambient.isPlaying && ambient.volume > 0f, 5);
+
+			Process.Start("kill", "-TERM " + host.Id).WaitForExit();
+			Frames(() => got(ClientMessageType.OnDisconnect) && ManagementObject.GetState() == SceneStateMainMenu.Base, 10);
+		}
+		finally
+		{
+			other?.Dispose();
+			if (!host.HasExited)
+				host.Kill();
+			host.WaitForExit();
+			ToMainMenu();
 		}
 	}
 }
