@@ -9,7 +9,7 @@ namespace Player
 	/// <summary>
 	/// The player loop, callable in-process. The game reads its command-line arguments through
 	/// Environment.GetCommandLineArgs(), so they are the arguments of the process that runs the
-	/// Player; Start keeps the ones it is given for whoever asks.
+	/// Player.
 	/// </summary>
 	public static class Host
 	{
@@ -17,8 +17,6 @@ namespace Player
 
 		static bool started;
 		static bool quitCalled;
-
-		public static string[] Args { get; private set; } = new string[0];
 
 		public static bool Started
 		{
@@ -34,14 +32,13 @@ namespace Player
 		/// Hooks the scene table into the engine and loads the first scene; its scripts start on
 		/// the first Frame. A second call does nothing.
 		/// </summary>
-		public static void Start(string[] args)
+		public static void Start()
 		{
 			if (started)
 			{
 				return;
 			}
 			started = true;
-			Args = args ?? new string[0];
 			EngineHost.SceneLoader = SceneTable.Load;
 			EngineHost.ResourceLoader = SceneTable.LoadResource;
 			SceneManager.LoadScene(FirstScene);

@@ -15,7 +15,7 @@ namespace Player
 
 		public static int Main(string[] args)
 		{
-			Host.Start(args);
+			Host.Start();
 			Thread reader = new Thread(ReadInput);
 			reader.IsBackground = true;
 			reader.Name = "Player input";

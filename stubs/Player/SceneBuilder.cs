@@ -373,7 +373,7 @@ namespace Player
 			return space == "UnityEngine" || space == "UnityEngine.UI" || space == "UnityEngine.EventSystems";
 		}
 
-		static bool IsScript(Type type)
+		internal static bool IsScript(Type type)
 		{
 			return typeof(MonoBehaviour).IsAssignableFrom(type) && !IsWidgetOrCore(type);
 		}
@@ -505,60 +505,92 @@ namespace Player
 		}
 
 		/// <summary>
-		/// Connects the widget's value event to the named method of the nearest script that has it,
-		/// as the scene's event entries do.
+		/// Gives the widget its event entry, as the scene's event entries do.
 		/// </summary>
-		void Wire(Built item)
+		static void Wire(Built item)
 		{
-			string methodName = item.Node.WireMethod;
-			if (methodName == null)
+			if (item.Node.WireMethod != null)
+			{
+				EventEntry.Add(item.GameObject, item.Node.WireMethod);
+			}
+		}
+	}
+
+	/// <summary>
+	/// A widget's event entry as a scene stores it: the method that its value event calls on the
+	/// nearest script at or above it. It is part of the widget's object, so a copy of that object
+	/// (Instantiate) calls the method on the copy's own scripts.
+	/// </summary>
+	public sealed class EventEntry : MonoBehaviour
+	{
+		[SerializeField]
+		string method;
+
+		bool hooked;
+
+		internal static void Add(GameObject go, string method)
+		{
+			EventEntry entry = go.AddComponent<EventEntry>();
+			entry.method = method;
+			entry.Hook();
+		}
+
+		// A copy's entry, whose events start empty, hooks its own widget.
+		void Awake()
+		{
+			Hook();
+		}
+
+		void Hook()
+		{
+			if (hooked || method == null)
 			{
 				return;
 			}
-			GameObject go = item.GameObject;
-			Slider slider = go.GetComponent<Slider>();
-			Toggle toggle = go.GetComponent<Toggle>();
-			Dropdown dropdown = go.GetComponent<Dropdown>();
-			InputField input = go.GetComponent<InputField>();
+			hooked = true;
+			Slider slider = GetComponent<Slider>();
+			Toggle toggle = GetComponent<Toggle>();
+			Dropdown dropdown = GetComponent<Dropdown>();
+			InputField input = GetComponent<InputField>();
 			Type argType = (object)slider != null ? typeof(float) : (object)toggle != null ? typeof(bool) : (object)dropdown != null ? typeof(int) : typeof(string);
 			object target = null;
-			MethodInfo method = null;
-			for (Built owner = item; owner != null && method == null; owner = owner.Parent)
+			MethodInfo found = null;
+			for (Transform owner = transform; (object)owner != null && found == null; owner = owner.parent)
 			{
-				foreach (Component component in ComponentsOf(owner.GameObject))
+				foreach (Component component in SceneBuilder.ComponentsOf(owner.gameObject))
 				{
-					if (!IsScript(component.GetType()))
+					if (!SceneBuilder.IsScript(component.GetType()))
 					{
 						continue;
 					}
-					method = component.GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new Type[] { argType }, null);
-					if (method != null)
+					found = component.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new Type[] { argType }, null);
+					if (found != null)
 					{
 						target = component;
 						break;
 					}
 				}
 			}
-			if (method == null)
+			if (found == null)
 			{
-				Debug.LogError("Scene table: no method " + methodName + "(" + argType.Name + ") for " + item.Node.Name);
+				Debug.LogError("Scene table: no method " + method + "(" + argType.Name + ") for " + name);
 				return;
 			}
 			if ((object)slider != null)
 			{
-				slider.onValueChanged.AddListener(delegate(float value) { Invoke(method, target, value); });
+				slider.onValueChanged.AddListener(delegate(float value) { Invoke(found, target, value); });
 			}
 			else if ((object)toggle != null)
 			{
-				toggle.onValueChanged.AddListener(delegate(bool value) { Invoke(method, target, value); });
+				toggle.onValueChanged.AddListener(delegate(bool value) { Invoke(found, target, value); });
 			}
 			else if ((object)dropdown != null)
 			{
-				dropdown.onValueChanged.AddListener(delegate(int value) { Invoke(method, target, value); });
+				dropdown.onValueChanged.AddListener(delegate(int value) { Invoke(found, target, value); });
 			}
 			else if ((object)input != null)
 			{
-				input.onEndEdit.AddListener(delegate(string value) { Invoke(method, target, value); });
+				input.onEndEdit.AddListener(delegate(string value) { Invoke(found, target, value); });
 			}
 		}
 

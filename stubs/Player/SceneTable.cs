@@ -239,7 +239,7 @@ namespace Player
 				N("Page1").As("pages"),
 				N("Page2").Off().As("pages"),
 				N("Page3").Off().As("pages"),
-				N("Page4").Off().As("pages", "lastPage").With(N("DoNotShowAgain", typeof(Toggle))),
+				N("Page4").Off().As("pages", "lastPage").With(N("DoNotShowAgain", typeof(Toggle)).Wire("DoNotShow")),
 				N("Previous", typeof(Button)).As("previousButton"),
 				N("Next", typeof(Button)).As("nextButton"),
 				N("MainMenuItems").As("mainMenuItems"));
@@ -281,7 +281,12 @@ namespace Player
 			return new Node[]
 			{
 				N("EscapeMenu", typeof(Canvas), typeof(EscapeMenuObject)).With(
-					N("Buttons").As("buttonsParent")),
+					N("Buttons").As("buttonsParent").With(
+						N("ReturnToGame", typeof(Button)).With(N("Label", typeof(Text)).Set("text", "Return to game")),
+						N("Settings", typeof(Button)).With(Label("Label", "mainmenu.settings")),
+						N("Info", typeof(Button)).With(Label("Label", "mainmenu.info")),
+						N("ReturnToMainMenu", typeof(Button)).With(N("Label", typeof(Text)).Set("text", "Return to main menu")),
+						N("QuitToDesktop", typeof(Button)).With(Label("Label", "mainmenu.quit")))),
 			};
 		}
 
@@ -332,7 +337,11 @@ namespace Player
 					N("BannerRemoval", typeof(PopupBannerRemoval)).Off(),
 					N("CraftingLimits", typeof(PopupCraftingLimit)).Off().With(
 						N("Header", typeof(Text), typeof(LocalizedText)).As("HeaderText"),
-						N("ItemPrototype", typeof(PopupCraftingLimitItem)).Off().As("ItemPrototype")),
+						// The slider works in the row's SliderRange, 0 to 50.
+						N("ItemPrototype", typeof(PopupCraftingLimitItem)).Off().As("ItemPrototype").With(
+							N("UsedImage", typeof(RawImage)).As("UsedImage"),
+							N("UsedSlider", typeof(Slider)).Set("maxValue", 50f).As("UsedSlider").Wire("SetLimit"),
+							N("UsedInput", typeof(InputField)).As("UsedInput").Wire("SetLimit"))),
 					N("Death", typeof(PopupDeath)).Off(),
 					N("ToolConstruction", typeof(PopupToolConstruction)).Off(),
 					N("ToolJob", typeof(PopupToolJob)).Off(),

@@ -257,7 +257,7 @@ public class InGameTestsA : IClassFixture<InGameFixture>
 	static string Slot(StockpileItem.StockPileItemType type, int index)
 	{
 		const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
-		List<StockpileItem> slots = EngineHost.LiveBehaviours().OfType<StockpileItem>().Where(EngineHost.IsRunning).ToList();
+		List<StockpileItem> slots = Player.Commands.LiveInLayoutOrder().OfType<StockpileItem>().Where(EngineHost.IsRunning).ToList();
 		int n = slots.FindIndex(item => (StockpileItem.StockPileItemType)typeof(StockpileItem).GetField("Type", flags).GetValue(item) == type
 			&& (int)typeof(StockpileItem).GetField("Index", flags).GetValue(item) == index);
 		Assert.True(n >= 0, "no slot " + type + " " + index);

@@ -135,7 +135,7 @@ public class PlayWorldTests
 			Run("call LoadingMenu SortDate");
 			Assert.Equal(Rows(1).OrderBy(d => d, StringComparer.CurrentCulture), Rows(1));
 
-			Run("click LoadingMenuItem#" + (Live().FindIndex(r => Cell(r, 0) == "Saved B") + 1));
+			Run("click LoadingMenuItem#" + (Array.IndexOf(Rows(0), "Saved B") + 1));
 			Run("call LoadingMenu LoadWorld");
 			Frames(InWorld, 30);
 			Assert.Contains("Starting server for world [Saved B] with [-batchmode -nographics -world=Saved B ", Log("Saved B"));

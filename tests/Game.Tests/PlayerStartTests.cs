@@ -42,7 +42,7 @@ public class PlayerStartTests
 		Console.SetOut(TextWriter.Synchronized(log));
 		try
 		{
-			Host.Start(new string[0]);
+			Host.Start();
 			for (int i = 0; i < 3000 && ManagementObject.GetState() == SceneStateMainMenu.Unloaded; i++)
 			{
 				Host.Frame();
