@@ -323,10 +323,9 @@ namespace Player
 						N("Selection", typeof(RawImage)).As("SelectionSpot")),
 					N("Inventory", typeof(InventoryMenu)).Off().With(
 						N("Stockpile", typeof(InventoryStockpileMenu)).With(
-							Slot("Prototype", "prototype").Set("Type", StockpileItem.StockPileItemType.Stockpile).Off())),
-					// Beside the inventory, not under it: the inventory fills it before it shows itself.
-					N("Crafting", typeof(InventoryCraftingMenu)).With(
-						N("Prototype", typeof(RawImage), typeof(Button), typeof(OnHoverExtension)).Off().As("prototype").With(N("Amount", typeof(Text)))),
+							Slot("Prototype", "prototype").Set("Type", StockpileItem.StockPileItemType.Stockpile).Off()),
+						N("Crafting", typeof(InventoryCraftingMenu)).With(
+							N("Prototype", typeof(RawImage), typeof(Button), typeof(OnHoverExtension)).Off().As("prototype").With(N("Amount", typeof(Text))))),
 					N("ChatBox", typeof(ChatBox)).Off().With(
 						N("Lines", typeof(VerticalLayoutGroup)).As("layoutGroup", "textParent"),
 						N("TextPrototype", typeof(Text)).Off().As("textPrototype"),

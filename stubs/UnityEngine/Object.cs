@@ -630,25 +630,26 @@ namespace UnityEngine
 			return found.ToArray();
 		}
 
+		/// <summary>
+		/// As the engine documents it: the object searched from is always searched, and below it
+		/// only the children that are active themselves, unless inactive ones are included.
+		/// </summary>
 		bool CollectInChildren<T>(List<T> found, bool includeInactive, bool firstOnly)
 		{
-			if (includeInactive || activeInHierarchy)
+			foreach (Component component in m_Components)
 			{
-				foreach (Component component in m_Components)
+				if (component is T)
 				{
-					if (component is T)
+					found.Add((T)(object)component);
+					if (firstOnly)
 					{
-						found.Add((T)(object)component);
-						if (firstOnly)
-						{
-							return true;
-						}
+						return true;
 					}
 				}
 			}
 			foreach (Transform child in m_Transform.m_Children)
 			{
-				if (child.m_GameObject.CollectInChildren(found, includeInactive, firstOnly))
+				if ((includeInactive || child.m_GameObject.activeSelf) && child.m_GameObject.CollectInChildren(found, includeInactive, firstOnly))
 				{
 					return true;
 				}

@@ -45,6 +45,16 @@ public class PlayerWiringTests : IClassFixture<InGameFixture>
 	}
 
 	[Fact]
+	public void TheRecipesShowWithTheInventoryMenuOnly()
+	{
+		Assert.DoesNotContain("Crafting/", game.Command("text"));
+		Press("I");
+		Assert.Matches("InGameMenu/Inventory/Crafting/.*Prototype\\(Clone\\)/Amount: 2", game.Command("text"));
+		Press("I");
+		Assert.DoesNotContain("Crafting/", game.Command("text"));
+	}
+
+	[Fact]
 	public void TheEscapeMenuShowsItsButtonsAndHidesThemUnderASubmenu()
 	{
 		Press("Escape");
