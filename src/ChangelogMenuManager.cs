@@ -8,7 +8,7 @@ public class ChangelogMenuManager : MonoBehaviour {
 	[SerializeField]
 	private Text changelogText;
 
-	int index;
+	int index = -1;
 	JSONNode versionIndex;
 
 	void OnEnable() {
@@ -25,8 +25,6 @@ public class ChangelogMenuManager : MonoBehaviour {
 		// Clamping makes stepping past either end a no-op; with an empty index the range collapses
 		// to 0 to -1.
 		i = Mathf.Clamp(i, 0, versionIndex.ChildCount - 1);
-		// index starts at 0, so a request for entry 0 before any load is skipped and shows no
-		// text.
 		if (i != index) {
 			index = i;
 			string indexName = versionIndex[i].GetAs<string>();

@@ -61,7 +61,9 @@ public enum SelectionType : ushort
     FlaxFarmer = 7,
     FlaxFarmerDeletion = 8,
     BerryFarmer = 9,
-    BerryFarmerDeletion = 10
+    BerryFarmerDeletion = 10,
+    BuildArea = 11,
+    DestroyArea = 12
 }
 
 /// <summary>

@@ -43,8 +43,20 @@ public static class MaterialCache
                 // unchecked lets the multiply-add wrap instead of throwing, so any value is a
                 // valid hash.
                 hash = hash * 31 + unchecked(307 * ByteSize.GetHashCode());
-                hash = hash * 101 + unchecked(67 * SubPath.GetHashCode());
-                hash = hash * 173 + unchecked(281 * LastChange.GetHashCode());
+                hash = hash * 101 + unchecked(67 * StableHash(SubPath));
+                hash = hash * 173 + unchecked(281 * StableHash(LastChange));
+                return hash;
+            }
+
+            /// <summary>
+            /// string.GetHashCode is seeded anew at every start; this one stays the same from start
+            /// to start, and so does the cache file name made from it.
+            /// </summary>
+            static int StableHash(string text)
+            {
+                int hash = 17;
+                foreach (char c in text)
+                    hash = unchecked(hash * 31 + c);
                 return hash;
             }
         }

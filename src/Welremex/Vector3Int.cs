@@ -4,7 +4,8 @@ namespace Welremex
 {
 	/// <summary>
 	/// Integer block or chunk position. Blocks are centred on their integer position, so a world
-	/// position belongs to the block whose centre is nearest.
+	/// position belongs to the block whose centre is nearest; a position on a border goes to the
+	/// even one, as Mathf.RoundToInt rounds (VoxelPhysics.tMaxHelper relies on it).
 	/// </summary>
 	public struct Vector3Int : IEquatable<Vector3Int>
 	{
@@ -33,16 +34,16 @@ namespace Welremex
 
 		public Vector3Int(UnityEngine.Vector3 v)
 		{
-			this.x = (int)System.Math.Floor(v.x + 0.5);
-			this.y = (int)System.Math.Floor(v.y + 0.5);
-			this.z = (int)System.Math.Floor(v.z + 0.5);
+			this.x = (int)System.Math.Round(v.x);
+			this.y = (int)System.Math.Round(v.y);
+			this.z = (int)System.Math.Round(v.z);
 		}
 
 		public Vector3Int(Vector3Double v)
 		{
-			this.x = (int)System.Math.Floor(v.x + 0.5);
-			this.y = (int)System.Math.Floor(v.y + 0.5);
-			this.z = (int)System.Math.Floor(v.z + 0.5);
+			this.x = (int)System.Math.Round(v.x);
+			this.y = (int)System.Math.Round(v.y);
+			this.z = (int)System.Math.Round(v.z);
 		}
 
 		public bool IsValid

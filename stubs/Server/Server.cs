@@ -396,6 +396,8 @@ namespace ColonyServer
 				case SelectionType.Miner: type = AreaType.Mine; break;
 				case SelectionType.FlaxFarmer: type = AreaType.FlaxFarm; break;
 				case SelectionType.BerryFarmer: type = AreaType.BerryFarm; break;
+				case SelectionType.BuildArea: type = AreaType.BuildArea; break;
+				case SelectionType.DestroyArea: type = AreaType.DestroyArea; break;
 				default:
 					Vector3Int key = r.ReadVector3Int();
 					world.Areas.RemoveAll(area => new Vector3Int(area.Bounds.min) == key);

@@ -202,7 +202,7 @@ namespace Welremex.Tools
                         } 
                         else if (isValid)
                         {
-                            Log.Write("Made build area");
+                            MakeArea(SelectionType.BuildArea);
 
                             ClearSelection();
                         }
@@ -220,7 +220,7 @@ namespace Welremex.Tools
                         }
                         else if (isValid)
                         {
-                            Log.Write("Made destroy area");
+                            MakeArea(SelectionType.DestroyArea);
 
                             ClearSelection();
                         }
@@ -228,6 +228,25 @@ namespace Welremex.Tools
                     break;
 			} 
 		}
+
+        /// <summary>
+        /// Sends the confirmed box as ToolJobs sends a job area, and keeps it so that later
+        /// selections see it.
+        /// </summary>
+        private static void MakeArea(SelectionType area)
+        {
+            Bounds bounds = new Bounds();
+            bounds.SetMinMax(Vector3Int.Min(selectionMinimum, selectionMaximum).Vector, Vector3Int.Max(selectionMinimum, selectionMaximum).Vector);
+            using (ByteBuilder bb = ByteBuilder.Get())
+            {
+                bb.Write((ushort)General.Networking.ServerMessageType.SelectionMade);
+                bb.Write((ushort)area);
+                bb.Write(bounds.center);
+                bb.Write(bounds.size);
+                ClientWrapper.Send(bb.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
+            }
+            AreaTracker.Add(currentAreaType, new Area(currentAreaType, bounds));
+        }
 
         public static void SetAreaType(AreaType type)
         {

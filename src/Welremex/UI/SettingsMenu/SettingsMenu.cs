@@ -15,13 +15,14 @@ namespace Welremex.UI.SettingsMenu
         SettingsLanguage languageMenu;
 
         /// <summary>
-        /// Exactly one page is active; any other index hides all four.
+        /// Exactly one page is active; any other index hides all four. The gameplay page goes
+        /// first: hiding it saves the key bindings, which the other pages' Reload reads back.
         /// </summary>
         public void SetSubMenuIndex(int index)
         {
+            gameplayMenu.SetActive(index == 2);
             videoMenu.SetActive(index == 0);
             audioMenu.SetActive(index == 1);
-            gameplayMenu.SetActive(index == 2);
             languageMenu.SetActive(index == 3);
         }
     }

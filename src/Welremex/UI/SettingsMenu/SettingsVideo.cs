@@ -78,18 +78,19 @@ namespace Welremex.UI.SettingsMenu
         }
 
         /// <summary>
-        /// Hiding the page discards unapplied edits by reloading the saved values, so controls snap
-        /// back on the next show.
+        /// Hiding the page or leaving the menu discards unapplied edits by reloading the saved
+        /// values, so controls show them on the next show and the game never reads unapplied ones.
         /// </summary>
+        void OnDisable()
+        {
+            Reload();
+        }
+
         public void SetActive(bool state)
         {
             if (gameObject.activeSelf != state)
             {
                 gameObject.SetActive(state);
-            }
-            if (!state)
-            {
-                Reload();
             }
         }
 
