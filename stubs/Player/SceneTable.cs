@@ -325,7 +325,8 @@ namespace Player
 						N("Stockpile", typeof(InventoryStockpileMenu)).With(
 							Slot("Prototype", "prototype").Set("Type", StockpileItem.StockPileItemType.Stockpile).Off()),
 						N("Crafting", typeof(InventoryCraftingMenu)).With(
-							N("Prototype", typeof(RawImage), typeof(Button), typeof(OnHoverExtension)).Off().As("prototype").With(N("Amount", typeof(Text))))),
+							N("Prototype", typeof(RawImage), typeof(Button), typeof(OnHoverExtension)).Off().As("prototype").With(N("Amount", typeof(Text)))),
+						N("Dragging", typeof(RawImage)).Off().As("draggingTransform", "draggingImage").With(N("Amount", typeof(Text)).As("draggingText"))),
 					N("ChatBox", typeof(ChatBox)).Off().With(
 						N("Lines", typeof(VerticalLayoutGroup)).As("layoutGroup", "textParent"),
 						N("TextPrototype", typeof(Text)).Off().As("textPrototype"),

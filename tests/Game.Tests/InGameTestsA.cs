@@ -296,8 +296,10 @@ public class InGameTestsA : IClassFixture<InGameFixture>
 		game.Command("click " + Slot(StockpileItem.StockPileItemType.Inventory, 0));
 		Assert.Equal(new InventoryItem(Type("dirt"), 5), Stockpile.DraggedItems);
 		Assert.Equal(0, Inventory.GetAt(0).Amount);
+		Assert.Contains("Inventory/Dragging/Amount: 5", game.Command("text"));
 		game.Command("click " + Slot(StockpileItem.StockPileItemType.Stockpile, stored));
 		Assert.True(game.WaitUntil(() => Stockpile.Count == stored + 1 && !Stockpile.IsDraggingQueued, 5));
+		Assert.DoesNotContain("Dragging", game.Command("text"));
 		Assert.Equal(new InventoryItem(Type("dirt"), 5), Stockpile.GetAt(stored));
 		Assert.Equal(0, Stockpile.DraggedItems.Amount);
 		game.Command("click " + Slot(StockpileItem.StockPileItemType.Stockpile, stored));
@@ -488,6 +490,25 @@ public class InGameTestsA : IClassFixture<InGameFixture>
 		Assert.True(game.WaitUntil(() => Stockpile.DraggedItems.Type == Type("torch"), 5));
 		game.Command("click " + Slot(StockpileItem.StockPileItemType.Inventory, 0));
 		Assert.Equal(new InventoryItem(Type("torch"), 10), Inventory.GetAt(0));
+		Press("I");
+	}
+
+	// Issue 20: pointing at a stockpile row shows its item in the tooltip; moving on to another
+	// row changes it, and to an empty bar slot hides it.
+	[Fact]
+	public void PointingAtAStockpileRowShowsItsItemUntilThePointerMovesOn()
+	{
+		GiveInventory();
+		Press("I");
+		List<ushort> stored = Enumerable.Range(0, Stockpile.Count).Select(i => Stockpile.GetAt(i).Type).ToList();
+		game.Command("hover " + Slot(StockpileItem.StockPileItemType.Stockpile, stored.IndexOf(Type("log"))));
+		Assert.Contains("InventoryHover/resultsText: Log", game.Command("text"));
+		game.Command("hover " + Slot(StockpileItem.StockPileItemType.Stockpile, stored.IndexOf(Type("flax"))));
+		string text = game.Command("text");
+		Assert.Contains("InventoryHover/resultsText: Flax", text);
+		Assert.DoesNotContain("Log", text);
+		game.Command("hover " + Slot(StockpileItem.StockPileItemType.Inventory, 0));
+		Assert.DoesNotContain("InventoryHover", game.Command("text"));
 		Press("I");
 	}
 
