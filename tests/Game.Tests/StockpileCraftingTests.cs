@@ -18,6 +18,15 @@ public class StockpileCraftingTests : IDisposable
 	}
 
 	readonly CaptureNetwork net = new();
+	// The objects a test makes, destroyed after it so that later tests don't find them.
+	readonly List<GameObject> made = new();
+
+	GameObject Made(string name)
+	{
+		GameObject obj = new GameObject(name);
+		made.Add(obj);
+		return obj;
+	}
 
 	public StockpileCraftingTests()
 	{
@@ -36,6 +45,7 @@ public class StockpileCraftingTests : IDisposable
 		Receive(ClientMessageType.SetGrabbingItems, bb => InventoryItem.Empty.ToBytes(bb));
 		SetField(typeof(InventoryStockpileMenu), null, "instance", null);
 		SetField(typeof(InventoryMenu), null, "instance", null);
+		made.ForEach(UnityEngine.Object.DestroyImmediate);
 		ClientWrapper.Release();
 	}
 
@@ -67,9 +77,9 @@ public class StockpileCraftingTests : IDisposable
 	[Fact]
 	public void StockpileIsReceivedShownAndGrabbed()
 	{
-		GameObject root = new GameObject("stockpile");
+		GameObject root = Made("stockpile");
 		InventoryStockpileMenu menu = root.AddComponent<InventoryStockpileMenu>();
-		GameObject prototype = new GameObject("slot");
+		GameObject prototype = Made("slot");
 		prototype.AddComponent<StockpileItem>();
 		prototype.AddComponent<RawImage>();
 		Component<Text>(prototype, "amount");
@@ -99,7 +109,7 @@ public class StockpileCraftingTests : IDisposable
 	[Fact]
 	public void RecipesCraftFromTheInventoryWhenItHoldsTheRequirements()
 	{
-		GameObject root = new GameObject("inventory");
+		GameObject root = Made("inventory");
 		InventoryMenu inventoryMenu = root.AddComponent<InventoryMenu>();
 		SetField(typeof(InventoryMenu), inventoryMenu, "draggingTransform", Component<RectTransform>(root, "dragging"));
 		SetField(typeof(InventoryMenu), inventoryMenu, "draggingImage", Component<RawImage>(root, "icon"));
