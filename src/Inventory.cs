@@ -109,6 +109,7 @@ public static class Inventory
         // The stack limit is the inverse of the item weight, rounded. For example, a weight of 0.3
         // gives 1/0.3 = 3.33, which rounds to 3.
         int storageMax = UnityEngine.Mathf.RoundToInt(1f / ItemTypes.GetWeight(item.Type)); // floor? seems to behave like round
+        int prevAmount = item.Amount;
 
         for (int i = 0; i < SIZE; i++)
         {
@@ -133,8 +134,8 @@ public static class Inventory
             }
         }
 
-        // Remaining items fill empty slots. A partial fill that runs out of slots returns false
-        // without sending an update.
+        // Remaining items fill empty slots. A partial fill that runs out of slots still sends the
+        // change before returning false.
         for (int i = 0; i < SIZE; i++)
             if (storage[i].Type == 0)
             {
@@ -149,6 +150,11 @@ public static class Inventory
                 }
             }
 
+        if (prevAmount != item.Amount)
+        {
+            interfaceSynced = false;
+            SendUpdate();
+        }
         return false;
     }
 

@@ -120,9 +120,8 @@ public struct InventoryItem
     /// <inheritdoc />
     public override int GetHashCode()
     {
-        // Negative amounts hash like 0. For example, amount 0 and amount -3 of one type hash
-        // alike.
-        return 805306457 * (this.Amount < 0 ? 0 : this.Amount) ^ 201326611 * this.Type;
+        // Follows == below: type 0 at any amount and any type at 0 or below all hash alike.
+        return this.Type == 0 || this.Amount <= 0 ? 0 : 805306457 * this.Amount ^ 201326611 * this.Type;
     }
 
     /// <inheritdoc />

@@ -89,9 +89,9 @@ public struct InventoryItemString
     /// <inheritdoc />
     public override int GetHashCode()
     {
-        // Negative amounts hash like 0. Type must be non-null here, and
-        // default(InventoryItemString) has a null Type.
-        return 805306457 * (this.Amount < 0 ? 0 : this.Amount) ^ 201326611 * this.Type.GetHashCode();
+        // Follows == below: "air" at any amount and any name at 0 or below all hash alike, the
+        // null Type of default(InventoryItemString) among them.
+        return this.Type == "air" || this.Amount <= 0 ? 0 : 805306457 * this.Amount ^ 201326611 * this.Type.GetHashCode();
     }
 
     /// <inheritdoc />

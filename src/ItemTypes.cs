@@ -677,8 +677,9 @@ public static class ItemTypes
 
 		/// <summary>
 		/// The index comes from, in order: an existing entry, the "number" field of the name's
-		/// types.json entry, then the lowest free index at or above FirstUnusedIndex. Example: with
-		/// 0, 1 and 3 loaded from a save, new names get 2 and then 4.
+		/// types.json entry unless another name holds that index, then the lowest free index at or
+		/// above FirstUnusedIndex. Example: with 0, 1 and 3 loaded from a save, new names get 2 and
+		/// then 4.
 		/// </summary>
 		public static ushort GetOrGenerate(string name)
 		{
@@ -686,7 +687,7 @@ public static class ItemTypes
 			if (!ItemTypes.IndexLookup.StringLookupTable.TryGetValue(name, out num))
 			{
 				JSONNode jsonnode;
-				if (ItemTypes.RootTypesNode != null && ItemTypes.RootTypesNode.GetChild(name, out jsonnode) && jsonnode != null && jsonnode.GetChild("number", out jsonnode))
+				if (ItemTypes.RootTypesNode != null && ItemTypes.RootTypesNode.GetChild(name, out jsonnode) && jsonnode != null && jsonnode.GetChild("number", out jsonnode) && !ItemTypes.IndexLookup.IndexLookupTable.ContainsKey(jsonnode.GetAs<ushort>()))
 				{
 					num = jsonnode.GetAs<ushort>();
 				}

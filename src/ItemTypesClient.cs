@@ -131,7 +131,8 @@ public static class ItemTypesClient
                 // The 1x1 size is a placeholder; LoadImage resizes the texture to the decoded
                 // image.
                 Texture2D tex = new Texture2D(1, 1, TextureFormat.RGB24, false, false);
-                tex.LoadImage(File.ReadAllBytes(iconFile));
+                if (!tex.LoadImage(File.ReadAllBytes(iconFile)))
+                    throw new InvalidDataException("not a readable image");
                 tex.name = iconName;
                 tex.wrapMode = TextureWrapMode.Clamp;
                 // The icon named "error" is kept apart as the fallback and is not put in the

@@ -33,7 +33,7 @@ public static class VersionTracker
             root.SetChild("version", currentVersion.ToJSON());
             Welremex.JSON.JSON.Serialize(file, root);
         }
-        versionUpdaters = null;
+        versionUpdaters.Clear();
     }
 
     private static bool RunUpdater(JSONNode logFile, Version previous, Version currentVersion)

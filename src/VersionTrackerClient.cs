@@ -15,7 +15,8 @@ public static class VersionTrackerClient
         // skips the chain below and starts clean.
         VersionTracker.RegisterUpdater(new VersionTracker.Version(0, 0, 0), CurrentVersion, delegate(JSONNode node)
         {
-            Directory.Delete("gamedata/cache", true);
+            if (Directory.Exists("gamedata/cache"))
+                Directory.Delete("gamedata/cache", true);
             File.Delete("gamedata/savegames/client.json");
             File.Delete("gamedata/savegames/donotshowquickstart");
             node.Add(new JSONNode(NodeType.Object).SetAs<string>("Deleted gamedata/cache"));

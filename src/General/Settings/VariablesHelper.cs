@@ -92,7 +92,7 @@ namespace General.Settings
         public bool TryGetAs<T>(string name, out T result)
         {
             JSONNode node;
-            if(activeNode.GetChild(name, out node))
+            if(activeNode != null && activeNode.GetChild(name, out node))
             {
                 result = node.GetAs<T>();
                 return true;
@@ -104,7 +104,7 @@ namespace General.Settings
         public T GetAsOrDefault<T>(string name, T def)
         {
             JSONNode node;
-            if(activeNode.GetChild(name, out node))
+            if(activeNode != null && activeNode.GetChild(name, out node))
             {
                 return node.GetAs<T>();
             }
@@ -134,7 +134,14 @@ namespace General.Settings
         #region settingsFileReload
         public virtual void AutoSerialize()
         {
-            JSON.Serialize(this.file, ToJSON());
+            // The fields go into this helper's own node, so the rest of the file is kept.
+            if(rootSettingsNode == null)
+                rootSettingsNode = new JSONNode(NodeType.Object);
+            if(subfile != null && subNode == null)
+                rootSettingsNode.SetChild(subfile, subNode = new JSONNode(NodeType.Object));
+            foreach(KeyValuePair<string, JSONNode> pair in ToJSON().LoopObject())
+                activeNode.SetChild(pair.Key, pair.Value);
+            JSON.Serialize(this.file, rootSettingsNode);
         }
 
         public JSONNode ToJSON()
