@@ -252,8 +252,7 @@ public class AudioManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Throws on an empty collection, because Random.Range(0, 0) returns 0 and index 0 does not
-    /// exist.
+    /// An empty collection gives no clip, which is logged and skipped like a null clip.
     /// </summary>
     private static void Play(Welremex.Vector3Double pos, AudioCollection collection)
     {
@@ -432,6 +431,10 @@ public class AudioManager : MonoBehaviour
 
         public ClipWrapper GetRandomClip()
         {
+            // A collection whose clips have not loaded, or all failed, gives a wrapper without a
+            // clip.
+            if (Some.Count == 0)
+                return default(ClipWrapper);
             // Random.Range with ints excludes the upper bound, so every index from 0 to Count - 1
             // can be picked.
             return Some[UnityEngine.Random.Range(0, Some.Count)];

@@ -198,7 +198,7 @@ public class Chunk : IEquatable<Chunk>
 			// A first run of 4096 covers the whole section, so the single-type form is enough. In
 			// any other case the data is decoded into the compressed form, and the caller must
 			// keep the returned object in place of this one.
-			if ((num2 == 4096 && type == -1) || type == num)
+			if (num2 == 4096 && (type == -1 || type == num))
 			{
 				type = num;
 				return this;

@@ -28,6 +28,9 @@ public class CustomLightRenderer : MonoBehaviour
                 t.Key.RemoveCommandBuffer(CameraEvent.AfterGBuffer, t.Value);
             }
         }
+        // The detached buffers are forgotten, so LateUpdate makes and attaches new ones after
+        // OnEnable.
+        buffers.Clear();
         DestroyImmediate(lightMaterial);
     }
     public void OnEnable()

@@ -209,9 +209,10 @@ public class GameManager : MonoBehaviour {
 
 					image.ReadPixels(new Rect(0, 0, resX, resY), 0, 0);
 
-					// The camera is pointed back at the screen before the temporary texture is
-					// released.
+					// The camera and the active target are pointed back at the screen before the
+					// temporary texture is released.
 					Camera.main.targetTexture = null;
+					RenderTexture.active = null;
 					RenderTexture.ReleaseTemporary(tempRenderTexture);
 
 					byte[] bytes = null;

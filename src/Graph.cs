@@ -46,6 +46,9 @@ public class Graph : MonoBehaviour {
     void Resize() {
         this.sizeX = Mathf.FloorToInt(this.rectTransform.rect.width);
         this.sizeY = Mathf.FloorToInt(this.rectTransform.rect.height);
+        if (this.usedTexture != null) {
+            Destroy(this.usedTexture);
+        }
         this.usedTexture = new Texture2D(this.sizeX, this.sizeY, TextureFormat.RGB24, false, linear: false);
         this.usedTexture.name = "Graph texture";
         this.usedTexture.filterMode = FilterMode.Point;
@@ -58,7 +61,8 @@ public class Graph : MonoBehaviour {
         if (this.sizeX != Mathf.FloorToInt(this.rectTransform.rect.width) || this.sizeY != Mathf.FloorToInt(this.rectTransform.rect.height)) {
             this.Resize();
         }
-        if (this.changed) {
+        // Until the first Resize there is no texture to load into.
+        if (this.changed && this.usedTexture != null) {
             this.usedTexture.LoadRawTextureData(this.usedPixels);
             this.usedTexture.Apply(false, false);
             changed = false;

@@ -177,6 +177,8 @@ public static class MaterialCache
     public static void Initialize()
     {
         VerifyCacheFolder();
+        CachedValues = new List<CacheValue>();
+        CachedTextures = new Dictionary<Key, Texture2D>();
         // Every cache file found at start is recorded as unused. Clear deletes the ones that are
         // not read or added during the session.
         string[] filenames = System.IO.Directory.GetFiles("gamedata/cache/", "*.cache", System.IO.SearchOption.TopDirectoryOnly);
@@ -252,18 +254,19 @@ public static class MaterialCache
         int st = 0;
         while (true)
         {
+            // DXT1 stores whole 4x4 blocks, so each side counts at least 4 pixels.
             if (DXT1)
-                st += Mathf.Max(16, width * height);
+                st += Mathf.Max(4, width) * Mathf.Max(4, height);
             else
                 st += width * height;
 
-            // The chain stops once either side reaches 1. For 256x64 it goes down to 4x1, which is
-            // 7 levels.
-            if (width == 1 || height == 1)
+            // The chain stops once both sides reach 1; a side that reaches 1 first stays 1. For
+            // 256x64 it goes down to 1x1, which is 9 levels.
+            if (width == 1 && height == 1)
                 break;
 
-            width /= 2;
-            height /= 2;
+            width = Mathf.Max(1, width / 2);
+            height = Mathf.Max(1, height / 2);
         }
         return st;
     }

@@ -180,18 +180,19 @@ public static class Materials
         }
 
         /// <summary>
-        /// Estimates the array size for a full mip chain. The loop stops on width alone and starts
-        /// at 1 for the last level. For example, 4x4 gives 1 + 16 + 4 = 21.
+        /// Estimates the array size for a full mip chain. The loop runs until both sides are 1 (a
+        /// side at 1 stays 1) and starts at 1 for the last level. For example, 4x4 gives
+        /// 1 + 16 + 4 = 21 and 2x4 gives 1 + 8 + 2 = 11.
         /// </summary>
         static int MipPixelCount(int width, int height)
         {
             int count = 1;
 
-            while (width > 1)
+            while (width > 1 || height > 1)
             {
                 count += width * height;
-                width /= 2;
-                height /= 2;
+                width = Mathf.Max(1, width / 2);
+                height = Mathf.Max(1, height / 2);
             }
 
             return count;

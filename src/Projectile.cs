@@ -115,7 +115,7 @@ public class Projectile : MonoBehaviour
             {
                 Destroy(projectile.gameObject);
                 ProjectileCollection.RemoveAt(i);
-                return;
+                continue;
             }
         }
     }

@@ -70,7 +70,7 @@ public static class TerrainMaterial
 
 		/// <summary>
 		/// Each name is loaded once per folder. A missing or unreadable file is logged and skipped,
-		/// which makes the later GetIndex lookup throw.
+		/// and the later GetIndex lookup gives it -1.
 		/// </summary>
 		public void LoadTexture(string name)
 		{
@@ -137,7 +137,9 @@ public static class TerrainMaterial
 
 		public int GetIndex(string name)
 		{
-			return textureIndices[name];
+			// A texture that failed to load has no slot and gets the Invalid index -1.
+			int index;
+			return textureIndices.TryGetValue(name, out index) ? index : -1;
 		}
 
 		public void SetToMaterial(Material mat, string name)
@@ -205,9 +207,8 @@ public static class TerrainMaterial
 			return Lookup[type];
 		}
 		Log.WriteError("Tried to get non-existent material: {0}", type);
-		// An unknown name returns the default struct with zero indices, which is not the Invalid
-		// value.
-		return new TextureArrayUVs();
+		// An unknown name returns the Invalid value, not a real array slot.
+		return TextureArrayUVs.Invalid;
 	}
 
 	public static Material Get()

@@ -363,6 +363,11 @@ namespace UnityEngine
 
 		public void LoadRawTextureData(byte[] data)
 		{
+			// As the engine does: less data than the texture's size and mip chain hold is refused.
+			if (data.Length < this.data.Length)
+			{
+				throw new InvalidOperationException("LoadRawTextureData: not enough data provided (will result in overread).");
+			}
 			Array.Copy(data, this.data, Math.Min(data.Length, this.data.Length));
 		}
 
