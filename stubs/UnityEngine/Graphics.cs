@@ -11,12 +11,21 @@ namespace UnityEngine
 		{
 		}
 
+		// As the engine, a mesh drawn without a material is refused with an exception.
 		public static void DrawMesh(Mesh mesh, Vector3 position, Quaternion rotation, Material material, int layer)
 		{
+			if (material == null)
+			{
+				throw new ArgumentNullException("material");
+			}
 		}
 
 		public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer)
 		{
+			if (material == null)
+			{
+				throw new ArgumentNullException("material");
+			}
 		}
 
 		public static void DrawMeshInstanced(Mesh mesh, int submeshIndex, Material material, List<Matrix4x4> matrices, MaterialPropertyBlock properties, ShadowCastingMode castShadows, bool receiveShadows, int layer)

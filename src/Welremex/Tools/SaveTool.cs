@@ -76,6 +76,7 @@ namespace Welremex.Tools
                 {
                     GameObject go = GameObject.CreatePrimitive(PrimitiveType.Cube);
                     mesh = go.GetComponent<MeshFilter>().mesh;
+                    material = GameManager.Instance.VoxelSelectionMaterial;
                     UnityEngine.Object.Destroy(go);
                 }
 
@@ -96,7 +97,7 @@ namespace Welremex.Tools
 							{
 								// Scaled to 1.1 so the cube encloses the block.
 								Matrix4x4 m = Matrix4x4.TRS(FloatingOrigin.RealToFake(new Vector3Int(x,y,z)).Vector, Quaternion.identity, Vector3.one * 1.1f);
-								Graphics.DrawMesh(mesh, m, null, 0);
+								Graphics.DrawMesh(mesh, m, material, 0);
 							}
                         }
                     }

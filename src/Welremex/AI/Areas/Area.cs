@@ -62,7 +62,10 @@ namespace Welremex.AI.Areas
 
         public void OnDestroy()
         {
-            selection.OnDestroy();
+            if (selection != null)
+            {
+                selection.OnDestroy();
+            }
         }
 
         public void SetActive(bool state)
@@ -83,7 +86,7 @@ namespace Welremex.AI.Areas
 
         void Initialize(AreaType type)
         {
-            // None areas get no selection, so SetActive and SetColor do nothing for them.
+            // None areas get no selection, so SetActive, SetColor and OnDestroy do nothing for them.
             if (type == AreaType.None)
                 return;
             areaType = type;

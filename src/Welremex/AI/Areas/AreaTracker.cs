@@ -99,8 +99,10 @@ namespace Welremex.AI.Areas
         /// </summary>
         public static void ProcessUpdate(ByteReader data)
         {
-            // Every earlier area is dropped before reading. Records repeat as a u8 type, then an
-            // s32 count, then that many bounds, until the data ends.
+            // Every earlier area is dropped, its highlight destroyed, before reading. Records repeat
+            // as a u8 type, then an s32 count, then that many bounds, until the data ends.
+            foreach (var pair in collection)
+                pair.Value.ForEach(area => area.OnDestroy());
             collection.Clear();
             while (!data.AtEnd)
             {
@@ -222,7 +224,7 @@ namespace Welremex.AI.Areas
                     if (areaList[i].Contains(location))
                     {
                         Area area = areaList[i];
-                        areaList.RemoveAt(i);
+                        areaList.RemoveAt(i--);
 
                         SelectionType sType;
                         var refType = area.GetAreaType;
