@@ -204,9 +204,8 @@ namespace Welremex.Tools
                         return;
                     }
 
-                    // As grouped, a z below 3 rejects every type, while an x below 3 rejects only
-                    // forestry.
-                    if ((currentAreaType == AreaType.Forestry && (x < 3)) || (z < 3))
+                    // Only forestry is rejected as too narrow, when x or z is below 3.
+                    if (currentAreaType == AreaType.Forestry && ((x < 3) || (z < 3)))
                     {
                         SetSelection(Color.red, x, z, Locale.GetTranslation("popup.tooljob.toonarrow"));
                         return;

@@ -52,7 +52,7 @@ namespace Welremex.UI.Localization
 			// Reversing the order would overwrite translations with English.
 			Locale.SentenceTranslations = new Dictionary<string, string>();
 			JSONNode jsonnode;
-			if (global::Welremex.JSON.JSON.Deserialize(Locale.GetLocaleFolder("localization.json", null), out jsonnode, true))
+			if (global::Welremex.JSON.JSON.Deserialize(Locale.GetLocaleFolder("localization.json", locale), out jsonnode, true))
 			{
 				Locale.LoadLocalizationJSON(jsonnode, false);
 			}
@@ -60,7 +60,7 @@ namespace Welremex.UI.Localization
 			{
 				Locale.LoadLocalizationJSON(jsonnode, true);
 			}
-			if (global::Welremex.JSON.JSON.Deserialize(Locale.GetLocaleFolder("types.json", null), out jsonnode, true))
+			if (global::Welremex.JSON.JSON.Deserialize(Locale.GetLocaleFolder("types.json", locale), out jsonnode, true))
 			{
 				// TypesTranslations is replaced only if types.json parses; otherwise the previous
 				// table is kept.
@@ -72,6 +72,10 @@ namespace Welremex.UI.Localization
 			}
 			if (locale != "en-US" && global::Welremex.JSON.JSON.Deserialize(Locale.GetLocaleFolder("types.json", "en-US"), out jsonnode, true))
 			{
+				if (Locale.TypesTranslations == null)
+				{
+					Locale.TypesTranslations = new Dictionary<string, string>();
+				}
 				foreach (KeyValuePair<string, JSONNode> keyValuePair2 in jsonnode.LoopObject())
 				{
 					if (!Locale.TypesTranslations.ContainsKey(keyValuePair2.Key))
@@ -81,7 +85,7 @@ namespace Welremex.UI.Localization
 					}
 				}
 			}
-			if (global::Welremex.JSON.JSON.Deserialize(Locale.GetLocaleFolder("typeuses.json", null), out jsonnode, true))
+			if (global::Welremex.JSON.JSON.Deserialize(Locale.GetLocaleFolder("typeuses.json", locale), out jsonnode, true))
 			{
 				Locale.TypeUsesTranslations = new Dictionary<string, string>(jsonnode.ChildCount);
 				foreach (KeyValuePair<string, JSONNode> keyValuePair3 in jsonnode.LoopObject())
@@ -91,6 +95,10 @@ namespace Welremex.UI.Localization
 			}
 			if (locale != "en-US" && global::Welremex.JSON.JSON.Deserialize(Locale.GetLocaleFolder("typeuses.json", "en-US"), out jsonnode, true))
 			{
+				if (Locale.TypeUsesTranslations == null)
+				{
+					Locale.TypeUsesTranslations = new Dictionary<string, string>();
+				}
 				foreach (KeyValuePair<string, JSONNode> keyValuePair4 in jsonnode.LoopObject())
 				{
 					if (!Locale.TypeUsesTranslations.ContainsKey(keyValuePair4.Key))

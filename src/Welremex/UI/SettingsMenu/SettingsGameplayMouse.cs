@@ -114,6 +114,7 @@ namespace Welremex.UI.SettingsMenu
             // Y smoothing can be edited only when smoothing is on and the axes are not locked
             // together.
             this.uiMouseSmoothingY.interactable = this.MouseSmoothingEnabled && !this.MouseSmoothingLockAxes;
+            this.uiMouseSmoothingLockAxes.interactable = this.MouseSmoothingEnabled;
         }
 
         public void SetMouseSmoothingLockAxes(bool val)

@@ -65,6 +65,11 @@ namespace Welremex.UI.SettingsMenu
         /// </summary>
         private static ClientAdvancedVariables variablesClient = new ClientAdvancedVariables();
 
+        /// <summary>
+        /// The profile copy the last Apply made, destroyed once the next Apply replaces it.
+        /// </summary>
+        private static PostProcessingProfile appliedProfile;
+
         [AutoVariable()]
         public class ClientAdvancedVariables : VariablesHelper
         {
@@ -199,7 +204,7 @@ namespace Welremex.UI.SettingsMenu
             if (postBehaviour != null) 
             {
                 // Edits a copy of the profile, so the shared profile asset is not modified; each
-                // Apply creates a new copy.
+                // Apply creates a new copy and destroys the one it replaces, if an Apply made it.
                 PostProcessingProfile postProfile = Instantiate(postBehaviour.profile);
 
                 postProfile.ambientOcclusion.enabled = AmbientOcclusion;
@@ -254,7 +259,12 @@ namespace Welremex.UI.SettingsMenu
                     }
                     postProfile.antialiasing.settings = antialiasingSettings;
                 }
+                if (postBehaviour.profile == appliedProfile)
+                {
+                    Destroy(appliedProfile);
+                }
                 postBehaviour.profile = postProfile;
+                appliedProfile = postProfile;
             }
 
             TOD_Sky sky = TOD_Sky.Instance;
