@@ -69,8 +69,6 @@ namespace Welremex.Collections
 
 		public CacheLastUsed(int capacity)
 		{
-			// Adding a key already present takes a new slot and leaves the old slot linked, so
-			// later eviction of that slot removes the current entry.
 			this.cachedItems = new Dictionary<TKey, CacheLastUsed<TKey, TValue>.CacheResults>(capacity * 2);
 			this.cacheKeys = new CacheLastUsed<TKey, TValue>.CacheKey[capacity];
 			this.LastAccessedKey = -1;
@@ -84,6 +82,15 @@ namespace Welremex.Collections
 			this.cacheLock.Enter();
 			try
 			{
+				CacheLastUsed<TKey, TValue>.CacheResults existing;
+				// A key already present keeps its slot, moved to the newest end, with the new value.
+				if (this.cachedItems.TryGetValue(key, out existing))
+				{
+					this.UpdateKey(existing.CacheIndex);
+					existing.Value = val;
+					this.cachedItems[key] = existing;
+					return;
+				}
 				int num;
 				// Unused slots are filled in order before any eviction.
 				if (this.ActiveKeys < this.cacheKeys.Length)
@@ -148,9 +155,16 @@ namespace Welremex.Collections
 			CacheLastUsed<TKey, TValue>.CacheKey cacheKey = this.cacheKeys[this.LeastAccessedKey];
 			this.cachedItems.Remove(cacheKey.Key);
 			int leastAccessedKey = this.LeastAccessedKey;
-			this.LeastAccessedKey = cacheKey.NextKey;
-			// Capacity 1 leaves NextKey -1 here, so this index fails.
-			this.cacheKeys[this.LeastAccessedKey].PreviousKey = -1;
+			if (cacheKey.NextKey != -1)
+			{
+				this.LeastAccessedKey = cacheKey.NextKey;
+				this.cacheKeys[this.LeastAccessedKey].PreviousKey = -1;
+			}
+			else
+			{
+				// Capacity 1: the only slot is freed, so the list is empty until Add links it again.
+				this.LastAccessedKey = -1;
+			}
 			return leastAccessedKey;
 		}
 

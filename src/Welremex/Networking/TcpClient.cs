@@ -109,6 +109,11 @@ namespace Welremex.Networking
                 client.Close();
                 client = null;
             }
+            else if(client != null)
+            {
+                // Never connected, or dropped by the peer: closed too; IsClosedCleanly stays false.
+                client.Close();
+            }
         }
 
         public bool TrySendPacket(byte[] data)
@@ -148,7 +153,8 @@ namespace Welremex.Networking
                     int remaining = length;
                     while(remaining > 0)
                     {
-                        while(client.Available <= 0)
+                        // Poll reads true once the peer has closed, so Read below ends the stream.
+                        while(client.Available <= 0 && !client.Client.Poll(0, SelectMode.SelectRead))
                         {
                             ThreadManager.Sleep(0);
                         }

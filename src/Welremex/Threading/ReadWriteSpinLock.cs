@@ -119,6 +119,8 @@ namespace Welremex.Threading
 
                 if (spinCount > SpinsMaximum)
                 {
+                    // Gives the writer bit back, so readers and writers can take the lock again.
+                    Interlocked.Add(ref state, -WriterCountMask);
                     Thread.EndCriticalRegion();
                     throw new TimeoutException("Waiting for readers took too long; probably deadlocking!");
                 }

@@ -69,17 +69,21 @@ namespace Welremex.Threading
 				{
 					Action task;
 					// Drains all queued tasks before sleeping 1 ms; an empty queue costs one sleep
-					// per thread per loop.
+					// per thread per loop. A task that throws is logged and the worker goes on.
 					while (poolTasks.TryDequeue (out task)) {
-						task.Invoke();
+						try {
+							task.Invoke();
+						} catch(Exception exception) when (exception.GetType() != typeof(ThreadAbortException)) {
+							Log.WriteException("Exception in threadpool:", exception);
+						}
 					}
 					Thread.Sleep(1);
 				}
 			}
 			catch(Exception exception)
 			{
-                // Abort from OnDestroy arrives as ThreadAbortException and is not logged; any
-                // other exception ends this worker thread for good.
+                // Abort from OnDestroy arrives as ThreadAbortException and is not logged; it
+                // ends this worker thread for good.
                 if (exception.GetType() != typeof(ThreadAbortException))
                 {
                     Log.WriteException("Exception in threadpool:", exception);

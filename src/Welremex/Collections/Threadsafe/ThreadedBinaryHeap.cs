@@ -10,6 +10,12 @@ namespace Welremex.Collections.Threadsafe
 	{
 		private SpinLock spinLock;
 
+		/// <summary>
+		/// Held while one heap recalculates into another, so no two threads each hold one heap's
+		/// lock while waiting for the other's.
+		/// </summary>
+		private static readonly object recalculateLock = new object();
+
 		private readonly BinaryHeap<TKey, TVal> InternalHeap;
 
 		public ThreadedBinaryHeap(int capacity, Func<TKey, TKey, bool> comparer)
@@ -99,19 +105,22 @@ namespace Welremex.Collections.Threadsafe
 		}
 
 		/// <summary>
-		/// Takes otherHeap's lock first, then this heap's; two heaps moving into each other at once
-		/// can deadlock.
+		/// Takes otherHeap's lock first, then this heap's, under recalculateLock; two heaps moving
+		/// into each other at once take turns.
 		/// </summary>
 		public void RecalculateTo(ThreadedBinaryHeap<TKey, TVal> otherHeap, Func<TVal, TKey> newKeyFunc)
 		{
-			otherHeap.spinLock.Enter();
-			try
+			lock (recalculateLock)
 			{
-				this.RecalculateTo(otherHeap.InternalHeap, newKeyFunc);
-			}
-			finally
-			{
-				otherHeap.spinLock.Exit();
+				otherHeap.spinLock.Enter();
+				try
+				{
+					this.RecalculateTo(otherHeap.InternalHeap, newKeyFunc);
+				}
+				finally
+				{
+					otherHeap.spinLock.Exit();
+				}
 			}
 		}
 
