@@ -73,8 +73,8 @@ namespace Welremex
             VerifyLocal();
 
             // The high part is below 2^31, so the sign bit is never set; the low 32 bits come from
-            // a second Next, whose top bit is always zero.
-            return ((long)localRandom.Next() << 32) | (uint)localRandom.Next();
+            // two 16-bit draws, since Next alone never sets bit 31.
+            return ((long)localRandom.Next() << 32) | ((long)localRandom.Next(0x10000) << 16) | (long)localRandom.Next(0x10000);
         }
 
 		/// <summary>

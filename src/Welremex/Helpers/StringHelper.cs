@@ -5,7 +5,7 @@ namespace Welremex.Helpers
     /// </summary>
     public static class StringHelper
     {
-        private static readonly string[] ByteSuffixes = new string[]{"B", "KiB", "MiB", "GiB", "TiB", "EiB", "ZiB", "YiB"};
+        private static readonly string[] ByteSuffixes = new string[]{"B", "KiB", "MiB", "GiB", "TiB", "PiB", "EiB", "ZiB", "YiB"};
 
         /// <summary>
         /// Converts bytes to a human readable string

@@ -123,6 +123,11 @@ namespace Welremex.Threading
                 }
                 catch (Exception ex)
                 {
+                    // An item that threw skipped its StopGraph above.
+                    if (this.shouldGraph)
+                    {
+                        DebugStats.StopGraph (this.graphActivity);
+                    }
                     Log.WriteException("Error in thread {0}: ", ex, this.name);
                 }
             }
