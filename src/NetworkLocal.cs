@@ -66,6 +66,8 @@ public class NetworkLocal : NetworkAbstracter
 	{
 		if (IsConnected)
 		{
+			// Cleared first, so a send that fails while closing is not taken for a lost connection.
+			keepAlive = false;
 			using (ByteBuilder byteBuilder = ByteBuilder.Get())
 			{
 				byteBuilder.Write((UInt16)ServerMessageType.QuitServer);

@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// One row in the server list; sorting compares the displayed texts, not the numbers behind them.
+/// One row in the server list; sorting compares the displayed texts, players and ping as numbers.
 /// </summary>
 public class ServerMenuItem : MonoBehaviour
 {
@@ -32,11 +32,11 @@ public class ServerMenuItem : MonoBehaviour
     }
 
     /// <summary>
-    /// Ordinal-by-culture string compare: "10/16" sorts before "2/16", and ping "100" before "20".
+    /// Compares the player counts before the slash as numbers: "2/16" sorts before "10/16".
     /// </summary>
     public static int CompareByPlayersDescending(ServerMenuItem a, ServerMenuItem b)
     {
-        return string.Compare(a.serverPlayers.text, b.serverPlayers.text);
+        return int.Parse(a.serverPlayers.text.Split('/')[0]).CompareTo(int.Parse(b.serverPlayers.text.Split('/')[0]));
     }
 
     public static int CompareByPlayersAscending(ServerMenuItem a, ServerMenuItem b)
@@ -57,7 +57,7 @@ public class ServerMenuItem : MonoBehaviour
 
     public static int CompareByPingDescending(ServerMenuItem a, ServerMenuItem b)
     {
-        return string.Compare(a.serverPing.text, b.serverPing.text);
+        return int.Parse(a.serverPing.text).CompareTo(int.Parse(b.serverPing.text));
     }
 
     public static int CompareByPingAscending(ServerMenuItem a, ServerMenuItem b)
