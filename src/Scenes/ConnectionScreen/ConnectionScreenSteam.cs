@@ -24,7 +24,7 @@ namespace Scenes.ConnectionScreen
 			if (!showedTimeout)
 			{
 				// The stopwatch starts when the component is created, so the timeout covers the
-				// whole connect attempt, including waiting for authorization.
+				// whole connect attempt up to authorization, including waiting for it.
 				double totalSeconds = startTimeout.Elapsed.TotalSeconds;
 				if (totalSeconds > variables.SteamConnectingTimeoutSeconds)
 				{
@@ -65,7 +65,11 @@ namespace Scenes.ConnectionScreen
 		public static void OnAuthorized()
 		{
 			if (Instance != null)
+			{
+				// Authorized: the timeout no longer runs while the world data arrives.
+				Instance.startTimeout.Stop();
 				Instance.SetProgress("Connection authorized by server, requesting world data...");
+			}
 			ConnectionScreenStatic.OnConnectionComplete();
 		}
 

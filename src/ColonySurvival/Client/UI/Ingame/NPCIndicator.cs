@@ -82,7 +82,8 @@ namespace ColonySurvival.Client.UI.Ingame
 
         void Set(NPCIdentifier npc, NPCIndicatorType indicatorType, ushort type, float newCooldown)
         {
-            Set(npc, newCooldown);
+            if (!Set(npc, newCooldown))
+                return;
 
             this.SetIcon(ItemTypes.IndexLookup.GetName(type));
 
@@ -115,7 +116,8 @@ namespace ColonySurvival.Client.UI.Ingame
 
         void Set(NPCIdentifier npc, NPCIndicatorType type, float newCooldown)
         {
-            Set(npc, newCooldown);
+            if (!Set(npc, newCooldown))
+                return;
 
             // These status types never show the red band; only MissingItem turns it on.
             this.redBand.enabled = false;
@@ -155,7 +157,7 @@ namespace ColonySurvival.Client.UI.Ingame
             Update();
         }
 
-        void Set(NPCIdentifier npc, float cooldown)
+        bool Set(NPCIdentifier npc, float cooldown)
         {
             // Reparenting happens only when the NPC changes; a repeat signal for the same NPC just
             // restarts the timer.
@@ -163,11 +165,11 @@ namespace ColonySurvival.Client.UI.Ingame
             {
                 Transform npcTransform;
                 // If the NPC has no transform the marker goes straight back to the pool and the
-                // timer fields are left untouched.
+                // timer fields are left untouched; false tells the caller to stop there.
                 if (!npc.TryGetTransform(out npcTransform))
                 {
                     this.ResetToPool();
-                    return;
+                    return false;
                 }
 
                 this.transform.SetParent(npcTransform);
@@ -179,6 +181,7 @@ namespace ColonySurvival.Client.UI.Ingame
 
             timeStart = Welremex.Time.SecondsSinceStartDouble;
             timeToDiscard = timeStart + cooldown;
+            return true;
         }
 
         void SetIcon(string name)

@@ -168,7 +168,9 @@ namespace ColonySurvival.Client.Scenes.MainMenu.Base
             // Relies on every sub-menu value ordering above Base and Unloaded.
             if (currentState > SceneStateMainMenu.Base)
             {
-                ClearMainMenuSub();
+                // The Info menu may consume the escape and stay open; it goes with the base here.
+                if (!ClearMainMenuSub())
+                    SceneManager.UnloadSceneAsync("Scenes/MainMenu/Info");
             }
             SceneManager.UnloadSceneAsync("Scenes/MainMenu/Base");
             currentState = SceneStateMainMenu.Unloaded;
