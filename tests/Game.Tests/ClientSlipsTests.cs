@@ -119,10 +119,7 @@ public class ClientSlipsInGameTests : IClassFixture<InGameFixture>
 	// Stands on (x, z) of the flat world's top, looking down as far as the view goes (88 degrees).
 	int StandLookingDown(double x, double z)
 	{
-		Assert.True(game.WaitUntil(() => Data.World.TryGetTypeAt(new Vector3Int(20, 0, 20), out ushort _), 20), "no ground");
-		int g = 0;
-		while (Data.World.TryGetTypeAt(new Vector3Int(20, g, 20), out ushort type) && type != 0)
-			g++;
+		int g = game.Ground();
 		game.Receive(ClientMessageType.ReceivePosition, b => b.Write(new Vector3Double(x, g, z)));
 		Assert.True(game.WaitUntil(() => System.Math.Abs(PlayerBody.PositionReal.y - g - 1.008) < 0.02, 5));
 		for (int i = 0; i < 30; i++)

@@ -165,6 +165,16 @@ public sealed class InGameFixture : IDisposable
 		return true;
 	}
 
+	// The first air layer of the flat world at (20, 20), once its chunk has arrived.
+	public int Ground()
+	{
+		Assert.True(WaitUntil(() => Data.World.TryGetTypeAt(new Vector3Int(20, 0, 20), out ushort _), 20), "no ground");
+		int g = 0;
+		while (Data.World.TryGetTypeAt(new Vector3Int(20, g, 20), out ushort type) && type != 0)
+			g++;
+		return g;
+	}
+
 	public void Dispose()
 	{
 		if (SceneManagerWrapper.GetStateGeneral() == SceneManagerWrapper.SceneStateGeneral.Ingame)

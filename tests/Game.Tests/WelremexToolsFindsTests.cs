@@ -19,15 +19,6 @@ public class WelremexToolsFindsTests : IClassFixture<InGameFixture>
 		game.Enter();
 	}
 
-	int Ground()
-	{
-		Assert.True(game.WaitUntil(() => Data.World.TryGetTypeAt(new Vector3Int(20, 0, 20), out ushort _), 20), "no ground");
-		int g = 0;
-		while (Data.World.TryGetTypeAt(new Vector3Int(20, g, 20), out ushort type) && type != 0)
-			g++;
-		return g;
-	}
-
 	// The server's area data, as it arrives: one flat 5 x 5 area of the type from (x, y, z).
 	void ReceiveArea(AreaType type, int x, int y, int z)
 	{
@@ -46,7 +37,7 @@ public class WelremexToolsFindsTests : IClassFixture<InGameFixture>
 	[Fact]
 	public void AnAreaUpdateTakesAwayTheHighlightsOfTheAreasItReplaces()
 	{
-		int g = Ground();
+		int g = game.Ground();
 		ReceiveArea(AreaType.WheatFarm, -60, g, 60);
 		int shown = Highlights();
 		ReceiveArea(AreaType.WheatFarm, -60, g, 60);
@@ -56,7 +47,7 @@ public class WelremexToolsFindsTests : IClassFixture<InGameFixture>
 	[Fact]
 	public void AnAreaOfTypeNoneIsRemoved()
 	{
-		int g = Ground();
+		int g = game.Ground();
 		ReceiveArea(AreaType.None, -70, g, 70);
 		Assert.True(AreaTracker.IsArea(new Vector3Int(-69, g, 71)));
 		AreaTracker.RemoveArea(new Vector3Int(-69, g, 71));
@@ -66,7 +57,7 @@ public class WelremexToolsFindsTests : IClassFixture<InGameFixture>
 	[Fact]
 	public void TheSaveToolsPreviewDrawsTheBlocksBetweenItsCorners()
 	{
-		int g = Ground();
+		int g = game.Ground();
 		try
 		{
 			SaveTool.SetPosition(new Vector3Int(18, g - 4, 18));
