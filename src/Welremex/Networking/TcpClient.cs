@@ -30,7 +30,7 @@ namespace Welremex.Networking
             }
             catch(SocketException se)
             {
-                if(se.ErrorCode != 10061)
+                if(se.ErrorCode != (int)SocketError.ConnectionRefused)
                 {
                     Log.WriteException<int>("Failed creating TCPClient: {0}", se, se.ErrorCode);
                 }
@@ -48,7 +48,7 @@ namespace Welremex.Networking
             }
             catch(SocketException se)
             {
-                if(se.ErrorCode != 10061)
+                if(se.ErrorCode != (int)SocketError.ConnectionRefused)
                 {
                     Log.WriteException<int>("Failed creating TCPClient: {0}", se, se.ErrorCode);
                 }
@@ -122,7 +122,7 @@ namespace Welremex.Networking
             {
                 try
                 {
-                    clientWriter.Write((int)data.Length);
+                    clientWriter.Write(data.Length);
                     clientStream.Write(data, 0, data.Length);
 
                     return true;
