@@ -33,8 +33,8 @@ namespace Welremex.Noise
 		{
 			// Start value above any possible result: the nearest point in a 3x3 block is within a
 			// squared distance of 8.
-			const double targettDist2 = 10;
-			double dist2 = targettDist2;			
+			const double startDist2 = 10;
+			double dist2 = startDist2;			
 
 			int ix = Math.FloorToInt(x);
 			int iy = Math.FloorToInt(y);
