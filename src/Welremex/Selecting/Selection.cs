@@ -73,11 +73,11 @@ namespace Welremex.Selecting
         /// Returns true only when the bounds actually changed; equal bounds skip the mesh rebuild.
         /// For ThreeD only the stored bounds change, and Update reads them every frame.
         /// </summary>
-        public bool SetBounds(Bounds boundsTest)
+        public bool SetBounds(Bounds newBounds)
         {
-            if (bounds != boundsTest)
+            if (bounds != newBounds)
             {
-                this.bounds = boundsTest;
+                this.bounds = newBounds;
                 if (selectionType == SelectionType.TwoD)
                 {
                     // The frame mesh is built relative to the chunk position of bounds.min, and
@@ -119,8 +119,8 @@ namespace Welremex.Selecting
                             // The break ends the z loop, and hasData ends the x and y loops.
                             if (Data.World.TryGetTypeAt(p, out type))
                             {
-                                // Type 0 blocks get no marker.
-                                if (type != 0)
+                                // Air blocks get no marker.
+                                if (type != BlockTypes.Builtin.BuiltinBlocks.Air)
                                 {
                                     this.instances.Add(Matrix4x4.Translate(FloatingOrigin.RealToFake(p).Vector));
                                     // Flush at 1023 matrices, the most Graphics.DrawMeshInstanced
