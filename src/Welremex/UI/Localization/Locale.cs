@@ -38,10 +38,10 @@ namespace Welremex.UI.Localization
 		/// </summary>
 		public static string GetLocaleFolder(string file, string locale = null)
 		{
-			string text = string.Format("gamedata/localization/{0}/{1}", (locale != null) ? locale : Locale.Instance.locale, file);
-			if (File.Exists(text))
+			string path = string.Format("gamedata/localization/{0}/{1}", (locale != null) ? locale : Locale.Instance.locale, file);
+			if (File.Exists(path))
 			{
-				return text;
+				return path;
 			}
 			return string.Format("gamedata/localization/en-US/{0}", file);
 		}
@@ -76,21 +76,21 @@ namespace Welremex.UI.Localization
 				{
 					Locale.TypesTranslations = new Dictionary<string, string>();
 				}
-				foreach (KeyValuePair<string, JSONNode> keyValuePair2 in jsonnode.LoopObject())
+				foreach (KeyValuePair<string, JSONNode> keyValuePair in jsonnode.LoopObject())
 				{
-					if (!Locale.TypesTranslations.ContainsKey(keyValuePair2.Key))
+					if (!Locale.TypesTranslations.ContainsKey(keyValuePair.Key))
 					{
-						Log.WriteWarning("[Localization] Selected locale missed type {0}", keyValuePair2.Key);
-						Locale.TypesTranslations[keyValuePair2.Key] = keyValuePair2.Value.GetAs<string>();
+						Log.WriteWarning("[Localization] Selected locale missed type {0}", keyValuePair.Key);
+						Locale.TypesTranslations[keyValuePair.Key] = keyValuePair.Value.GetAs<string>();
 					}
 				}
 			}
 			if (global::Welremex.JSON.JSON.Deserialize(Locale.GetLocaleFolder("typeuses.json", locale), out jsonnode, true))
 			{
 				Locale.TypeUsesTranslations = new Dictionary<string, string>(jsonnode.ChildCount);
-				foreach (KeyValuePair<string, JSONNode> keyValuePair3 in jsonnode.LoopObject())
+				foreach (KeyValuePair<string, JSONNode> keyValuePair in jsonnode.LoopObject())
 				{
-					Locale.TypeUsesTranslations[keyValuePair3.Key] = keyValuePair3.Value.GetAs<string>();
+					Locale.TypeUsesTranslations[keyValuePair.Key] = keyValuePair.Value.GetAs<string>();
 				}
 			}
 			if (locale != "en-US" && global::Welremex.JSON.JSON.Deserialize(Locale.GetLocaleFolder("typeuses.json", "en-US"), out jsonnode, true))
@@ -99,12 +99,12 @@ namespace Welremex.UI.Localization
 				{
 					Locale.TypeUsesTranslations = new Dictionary<string, string>();
 				}
-				foreach (KeyValuePair<string, JSONNode> keyValuePair4 in jsonnode.LoopObject())
+				foreach (KeyValuePair<string, JSONNode> keyValuePair in jsonnode.LoopObject())
 				{
-					if (!Locale.TypeUsesTranslations.ContainsKey(keyValuePair4.Key))
+					if (!Locale.TypeUsesTranslations.ContainsKey(keyValuePair.Key))
 					{
-						Log.WriteWarning("[Localization] Selected locale missed type use {0}", keyValuePair4.Key);
-						Locale.TypeUsesTranslations[keyValuePair4.Key] = keyValuePair4.Value.GetAs<string>();
+						Log.WriteWarning("[Localization] Selected locale missed type use {0}", keyValuePair.Key);
+						Locale.TypeUsesTranslations[keyValuePair.Key] = keyValuePair.Value.GetAs<string>();
 					}
 				}
 			}
@@ -173,13 +173,7 @@ namespace Welremex.UI.Localization
 							string key4 = keyValuePair4.Key;
 							if (keyValuePair4.Value.NodeType == NodeType.Value)
 							{
-								text = string.Format("{0}.{1}.{2}.{3}", new object[]
-								{
-									key,
-									key2,
-									key3,
-									key4
-								});
+								text = string.Format("{0}.{1}.{2}.{3}", key, key2, key3, key4);
 								if (isDefault)
 								{
 									if (Locale.SentenceTranslations.ContainsKey(text))
