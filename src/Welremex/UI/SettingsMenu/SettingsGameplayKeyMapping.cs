@@ -53,9 +53,9 @@ namespace Welremex.UI.SettingsMenu
         {
             if (MadeKeys != null)
             {
-                foreach (SettingsGameplayKey obj in MadeKeys)
+                foreach (SettingsGameplayKey row in MadeKeys)
                 {
-                    Destroy(obj.gameObject);
+                    Destroy(row.gameObject);
                 }
 
                 MadeKeys.Clear();
@@ -76,10 +76,10 @@ namespace Welremex.UI.SettingsMenu
             uiPrototypeKey.gameObject.SetActive (true);                        
             foreach (var pair in SavedVariables.Get.KeyBindings)
             {
-                var obj = Instantiate (uiPrototypeKey.gameObject, uiListParent).GetComponent<SettingsGameplayKey>();
-                obj.SetKey (pair.Key);
+                var row = Instantiate (uiPrototypeKey.gameObject, uiListParent).GetComponent<SettingsGameplayKey>();
+                row.SetKey (pair.Key);
 
-                MadeKeys.Add (obj);
+                MadeKeys.Add (row);
             }
             uiPrototypeKey.gameObject.SetActive (false);            
         }
