@@ -210,9 +210,9 @@ namespace Welremex.UI.SettingsMenu
                 postProfile.ambientOcclusion.enabled = AmbientOcclusion;
                 // Settings are structs: each must be read, changed and written back, or the change
                 // is lost.
-                var aOsettings = postProfile.ambientOcclusion.settings;
-                aOsettings.intensity = variablesClient.AmbientOcclusionIntensity;
-                postProfile.ambientOcclusion.settings = aOsettings;
+                var aoSettings = postProfile.ambientOcclusion.settings;
+                aoSettings.intensity = variablesClient.AmbientOcclusionIntensity;
+                postProfile.ambientOcclusion.settings = aoSettings;
 
                 postProfile.eyeAdaptation.enabled = EyeAdaptation;
 
@@ -444,7 +444,7 @@ namespace Welremex.UI.SettingsMenu
                 case 3:
                     {
                         SetBias(0.1f);
-                        SetCascades(0.380000f);
+                        SetCascades(0.38f);
                         TimeCycle.SetShadowResolution(UnityEngine.Rendering.LightShadowResolution.Medium);
                         TimeCycle.SetShadows(UnityEngine.LightShadows.Hard);
                         return;
@@ -452,7 +452,7 @@ namespace Welremex.UI.SettingsMenu
                 case 4:
                     {
                         SetBias(0.1f);
-                        SetCascades(0.380000f);
+                        SetCascades(0.38f);
                         TimeCycle.SetShadowResolution(UnityEngine.Rendering.LightShadowResolution.Low);
                         TimeCycle.SetShadows(UnityEngine.LightShadows.Hard);
                         return;
@@ -490,20 +490,20 @@ namespace Welremex.UI.SettingsMenu
             QualitySettings.shadowCascades = 0;
         }
 
-        private static void SetCascades(float a)
+        private static void SetCascades(float split)
         {
             QualitySettings.shadowCascades = 2;
-            QualitySettings.shadowCascade2Split = a;
+            QualitySettings.shadowCascade2Split = split;
         }
 
         /// <summary>
         /// Splits are fractions of the shadow distance. For example, at 220 the cascades end near
         /// 12.3, 32.1 and 83.6.
         /// </summary>
-        private static void SetCascades(float a, float b, float c)
+        private static void SetCascades(float split1, float split2, float split3)
         {
             QualitySettings.shadowCascades = 4;
-            QualitySettings.shadowCascade4Split = new Vector3(a, b, c);
+            QualitySettings.shadowCascade4Split = new Vector3(split1, split2, split3);
         }
     }
 }
