@@ -28,7 +28,7 @@ namespace Scenes.ConnectionScreen
 			{
 				// The message id is the only payload; each request is sent reliably in this fixed
 				// order.
-				bb.Write((ushort) 2);
+				bb.Write((ushort) General.Networking.ServerMessageType.RequestWorld);
 				ClientWrapper.Send(bb.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
 			}
 			Stockpile.RequestServer();
@@ -37,17 +37,17 @@ namespace Scenes.ConnectionScreen
 
 			using (var bb = ByteBuilder.Get())
 			{
-				bb.Write((ushort) 16);
+				bb.Write((ushort) General.Networking.ServerMessageType.RequestBedCount);
 				ClientWrapper.Send(bb.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
 				// The builder is reset between sends so each message carries only its own id.
 				bb.Reset();
-				bb.Write((ushort) 17);
+				bb.Write((ushort) General.Networking.ServerMessageType.RequestColonistCount);
 				ClientWrapper.Send(bb.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
 				bb.Reset();
-				bb.Write((ushort) 18);
+				bb.Write((ushort) General.Networking.ServerMessageType.RequestLaborerCount);
 				ClientWrapper.Send(bb.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
 				bb.Reset();
-				bb.Write((ushort) 19);
+				bb.Write((ushort) General.Networking.ServerMessageType.RequestFoodUsage);
 				ClientWrapper.Send(bb.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
 			}
 

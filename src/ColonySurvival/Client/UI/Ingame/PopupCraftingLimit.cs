@@ -41,7 +41,7 @@ namespace ColonySurvival.Client.UI.Ingame
 							this.HeaderText.SetPhrase("popup.limits.crafting");
 							using (ByteBuilder byteBuilder = ByteBuilder.Get())
 							{
-								byteBuilder.Write((ushort)22);
+								byteBuilder.Write((ushort)General.Networking.ServerMessageType.RequestCraftingLimits);
 								ClientWrapper.Send(byteBuilder.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
 							}
 							break;
@@ -49,7 +49,7 @@ namespace ColonySurvival.Client.UI.Ingame
 							this.HeaderText.SetPhrase("popup.limits.baking");
 							using (ByteBuilder byteBuilder2 = ByteBuilder.Get())
 							{
-								byteBuilder2.Write((ushort)24);
+								byteBuilder2.Write((ushort)General.Networking.ServerMessageType.RequestBakingLimits);
 								ClientWrapper.Send(byteBuilder2.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
 							}
 							break;
@@ -57,7 +57,7 @@ namespace ColonySurvival.Client.UI.Ingame
 							this.HeaderText.SetPhrase("popup.limits.smelting");
 							using (ByteBuilder byteBuilder3 = ByteBuilder.Get())
 							{
-								byteBuilder3.Write((ushort)23);
+								byteBuilder3.Write((ushort)General.Networking.ServerMessageType.RequestSmeltingLimits);
 								ClientWrapper.Send(byteBuilder3.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
 							}
 							break;
@@ -65,7 +65,7 @@ namespace ColonySurvival.Client.UI.Ingame
 							this.HeaderText.SetPhrase("popup.limits.minting");
 							using (ByteBuilder byteBuilder5 = ByteBuilder.Get())
 							{
-								byteBuilder5.Write((ushort)33);
+								byteBuilder5.Write((ushort)General.Networking.ServerMessageType.RequestMintingLimits);
 								ClientWrapper.Send(byteBuilder5.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
 							}
 							break;
@@ -73,7 +73,7 @@ namespace ColonySurvival.Client.UI.Ingame
 							this.HeaderText.SetPhrase("popup.limits.shopping");
 							using (ByteBuilder byteBuilder6 = ByteBuilder.Get())
 							{
-								byteBuilder6.Write((ushort)34);
+								byteBuilder6.Write((ushort)General.Networking.ServerMessageType.RequestShoppingLimits);
 								ClientWrapper.Send(byteBuilder6.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
 							}
 							break;
@@ -81,7 +81,7 @@ namespace ColonySurvival.Client.UI.Ingame
 							this.HeaderText.SetPhrase("popup.limits.grinding");
 							using (ByteBuilder byteBuilder7 = ByteBuilder.Get())
 							{
-								byteBuilder7.Write((ushort)25);
+								byteBuilder7.Write((ushort)General.Networking.ServerMessageType.RequestGrindingLimits);
 								ClientWrapper.Send(byteBuilder7.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
 							}
 							break;

@@ -76,7 +76,7 @@ namespace ColonySurvival.Client.UI.Ingame
 		{
 			using (ByteBuilder byteBuilder = ByteBuilder.Get())
 			{
-				byteBuilder.Write((ushort)35);
+				byteBuilder.Write((ushort)General.Networking.ServerMessageType.SetCraftingLimit);
 				byteBuilder.Write(this.limit.Results[0].Type);
 				byteBuilder.Write(this.limit.limit);
 				ClientWrapper.Send(byteBuilder.ToArray(), NetworkMessageReliability.ReliableWithBuffering);

@@ -37,7 +37,7 @@ namespace ColonySurvival.Client.UI.Ingame
 		{
 			using (ByteBuilder byteBuilder = ByteBuilder.Get())
 			{
-				byteBuilder.Write((ushort)30);
+				byteBuilder.Write((ushort)General.Networking.ServerMessageType.OnPlayerDeathReset);
 				ClientWrapper.Send(byteBuilder.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
 			}
 			base.gameObject.SetActive(false);
