@@ -47,42 +47,42 @@ namespace ColonySurvival.Client.UI.Ingame
 							break;
 						case PopupCraftingLimit.EDesiredType.Baking:
 							this.HeaderText.SetPhrase("popup.limits.baking");
-							using (ByteBuilder byteBuilder2 = ByteBuilder.Get())
+							using (ByteBuilder byteBuilder = ByteBuilder.Get())
 							{
-								byteBuilder2.Write((ushort)General.Networking.ServerMessageType.RequestBakingLimits);
-								ClientWrapper.Send(byteBuilder2.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
+								byteBuilder.Write((ushort)General.Networking.ServerMessageType.RequestBakingLimits);
+								ClientWrapper.Send(byteBuilder.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
 							}
 							break;
 						case PopupCraftingLimit.EDesiredType.Smelting:
 							this.HeaderText.SetPhrase("popup.limits.smelting");
-							using (ByteBuilder byteBuilder3 = ByteBuilder.Get())
+							using (ByteBuilder byteBuilder = ByteBuilder.Get())
 							{
-								byteBuilder3.Write((ushort)General.Networking.ServerMessageType.RequestSmeltingLimits);
-								ClientWrapper.Send(byteBuilder3.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
+								byteBuilder.Write((ushort)General.Networking.ServerMessageType.RequestSmeltingLimits);
+								ClientWrapper.Send(byteBuilder.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
 							}
 							break;
 						case PopupCraftingLimit.EDesiredType.Minting:
 							this.HeaderText.SetPhrase("popup.limits.minting");
-							using (ByteBuilder byteBuilder5 = ByteBuilder.Get())
+							using (ByteBuilder byteBuilder = ByteBuilder.Get())
 							{
-								byteBuilder5.Write((ushort)General.Networking.ServerMessageType.RequestMintingLimits);
-								ClientWrapper.Send(byteBuilder5.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
+								byteBuilder.Write((ushort)General.Networking.ServerMessageType.RequestMintingLimits);
+								ClientWrapper.Send(byteBuilder.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
 							}
 							break;
 						case PopupCraftingLimit.EDesiredType.Shopping:
 							this.HeaderText.SetPhrase("popup.limits.shopping");
-							using (ByteBuilder byteBuilder6 = ByteBuilder.Get())
+							using (ByteBuilder byteBuilder = ByteBuilder.Get())
 							{
-								byteBuilder6.Write((ushort)General.Networking.ServerMessageType.RequestShoppingLimits);
-								ClientWrapper.Send(byteBuilder6.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
+								byteBuilder.Write((ushort)General.Networking.ServerMessageType.RequestShoppingLimits);
+								ClientWrapper.Send(byteBuilder.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
 							}
 							break;
 						case PopupCraftingLimit.EDesiredType.Grinding:
 							this.HeaderText.SetPhrase("popup.limits.grinding");
-							using (ByteBuilder byteBuilder7 = ByteBuilder.Get())
+							using (ByteBuilder byteBuilder = ByteBuilder.Get())
 							{
-								byteBuilder7.Write((ushort)General.Networking.ServerMessageType.RequestGrindingLimits);
-								ClientWrapper.Send(byteBuilder7.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
+								byteBuilder.Write((ushort)General.Networking.ServerMessageType.RequestGrindingLimits);
+								ClientWrapper.Send(byteBuilder.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
 							}
 							break;
 						// An unknown type shows the popup without a request, so the state stays
@@ -186,19 +186,19 @@ namespace ColonySurvival.Client.UI.Ingame
 			if (PopupCraftingLimit.State == PopupCraftingLimit.EState.WaitingForServer)
 			{
 				PopupCraftingLimit.ReceivedLimits.Clear();
-				int num = data.ReadS32();
-				for (int i = 0; i < num; i++)
+				int count = data.ReadS32();
+				for (int i = 0; i < count; i++)
 				{
 					PopupCraftingLimit.Limit item = default(PopupCraftingLimit.Limit);
-					int num2 = data.ReadS32();
+					int requirementCount = data.ReadS32();
 					item.Requirements = new List<InventoryItem>();
-					for (int j = 0; j < num2; j++)
+					for (int j = 0; j < requirementCount; j++)
 					{
 						item.Requirements.Add(new InventoryItem(data));
 					}
-					int num3 = data.ReadS32();
+					int resultCount = data.ReadS32();
 					item.Results = new List<InventoryItem>();
-					for (int k = 0; k < num3; k++)
+					for (int k = 0; k < resultCount; k++)
 					{
 						item.Results.Add(new InventoryItem(data));
 					}
