@@ -44,16 +44,16 @@ namespace ColonySurvival.Client.UI.Ingame
 		/// </summary>
 		public void SetLimit(string amount)
 		{
-			int num;
-			if (int.TryParse(amount, out num))
+			int value;
+			if (int.TryParse(amount, out value))
 			{
-				if (num < 0)
+				if (value < 0)
 				{
-					num = 0;
+					value = 0;
 				}
-				this.SetSlider(num);
-				this.SetText(num);
-				this.limit.limit = num;
+				this.SetSlider(value);
+				this.SetText(value);
+				this.limit.limit = value;
 				this.ApplyLimit();
 				return;
 			}
@@ -111,7 +111,7 @@ namespace ColonySurvival.Client.UI.Ingame
 			{
 				return 0;
 			}
-			if (v + 0.01f > 50f)
+			if (v + 0.01f > SliderRange)
 			{
 				return 2000000000;
 			}
@@ -130,14 +130,14 @@ namespace ColonySurvival.Client.UI.Ingame
 			}
 			if (v == 2000000000)
 			{
-				return 50f;
+				return SliderRange;
 			}
-			int num = 0;
-			while (PopupCraftingLimitItem.SliderToValue((float)num) < v)
+			int step = 0;
+			while (PopupCraftingLimitItem.SliderToValue(step) < v)
 			{
-				num++;
+				step++;
 			}
-			return (float)num;
+			return step;
 		}
 
 		public void OnPointerEnter(PointerEventData eventData)
