@@ -33,7 +33,7 @@ namespace ColonySurvival.Client.UI.Ingame
 			if(!Inventory.IsInterfaceSynchronized)
 			{
 				// Loop
-				for(int i = 0; i < 8; i++)
+				for(int i = 0; i < Inventory.SIZE; i++)
 				{
 					// Grab data
 					ushort type = Inventory.GetTypeAt(i);
