@@ -21,7 +21,7 @@ namespace ColonySurvival.Client.UI.Ingame
 
 		public void SetAreaType(int index)
 		{
-			ToolConstruction.SetAreaType((AreaType)((byte)index));
+			ToolConstruction.SetAreaType((AreaType)index);
 			this.ClosePopup();
 		}
 	}

@@ -22,7 +22,7 @@ namespace ColonySurvival.Client.UI.Ingame
 
 		public void SetAreaType(int index)
 		{
-			ToolJobs.SetAreaType((AreaType)((byte)index));
+			ToolJobs.SetAreaType((AreaType)index);
 			this.ClosePopup();
 		}
 	}
