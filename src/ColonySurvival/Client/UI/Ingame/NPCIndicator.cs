@@ -27,11 +27,11 @@ namespace ColonySurvival.Client.UI.Ingame
         [SerializeField]
         Image redBand;
 
-        static Color HappyColorA = new Color(50.0f / 255.0f, 223.0f / 255.0f, 58.0f / 255.0f);
-        static Color HappyColorB = new Color(37.0f / 255.0f, 124.0f / 255.0f, 37.0f / 255.0f);
+        static Color HappyColorFilled = new Color(50.0f / 255.0f, 223.0f / 255.0f, 58.0f / 255.0f);
+        static Color HappyColorEmptied = new Color(37.0f / 255.0f, 124.0f / 255.0f, 37.0f / 255.0f);
 
-        static Color SadColorA = new Color(225.0f / 255.0f, 30.0f / 255.0f, 30.0f / 255.0f);
-        static Color SadColorB = new Color(88.0f / 255.0f, 25.0f / 255.0f, 25.0f / 255.0f);
+        static Color SadColorFilled = new Color(225.0f / 255.0f, 30.0f / 255.0f, 30.0f / 255.0f);
+        static Color SadColorEmptied = new Color(88.0f / 255.0f, 25.0f / 255.0f, 25.0f / 255.0f);
 
         double timeStart;
         double timeToDiscard;
@@ -92,16 +92,16 @@ namespace ColonySurvival.Client.UI.Ingame
             switch (indicatorType)
             {
                 case NPCIndicatorType.MissingItem:
-                    colorFilled = SadColorA;
-                    colorEmptied = SadColorB;
+                    colorFilled = SadColorFilled;
+                    colorEmptied = SadColorEmptied;
                     this.redBand.enabled = true;
                     break;
                 // Any unlisted indicator type falls through to the happy colours without a red
                 // band.
                 default:
                 case NPCIndicatorType.Crafted:
-                    colorFilled = HappyColorA;
-                    colorEmptied = HappyColorB;
+                    colorFilled = HappyColorFilled;
+                    colorEmptied = HappyColorEmptied;
                     this.redBand.enabled = false;
                     break;
             }
@@ -145,13 +145,13 @@ namespace ColonySurvival.Client.UI.Ingame
 
             if (healthy)
             {
-                sliderFull.color = HappyColorA;
-                sliderEmpty.color = HappyColorB;
+                sliderFull.color = HappyColorFilled;
+                sliderEmpty.color = HappyColorEmptied;
             }
             else
             {
-                sliderFull.color = SadColorA;
-                sliderEmpty.color = SadColorB;
+                sliderFull.color = SadColorFilled;
+                sliderEmpty.color = SadColorEmptied;
             }
 
             Update();
@@ -188,7 +188,7 @@ namespace ColonySurvival.Client.UI.Ingame
         {
             Texture2D tex = null;
             // When the name has no icon, tex stays null and the icon shows empty.
-            bool found = ItemTypesClient.IconData.TryGetValue(name, out tex);
+            ItemTypesClient.IconData.TryGetValue(name, out tex);
             this.icon.texture = tex;        
         }
 
