@@ -92,11 +92,11 @@ namespace ColonySurvival.Client.UI.Ingame {
 			Popups.Add(name, popup);
 		}
 		
-		public void ActivatePopup(string popupNameA) {
+		public void ActivatePopup(string popupName) {
 			// The result is ignored, so the requested popup opens even if an earlier one refused
 			// to close.
 			TryDeactivateAll();
-			Popups[popupNameA].TrySetPopupState(true);
+			Popups[popupName].TrySetPopupState(true);
 			state = State.Popup;
 			GameManager.SetCursorLock(false);
 		}
