@@ -171,9 +171,9 @@ namespace ColonySurvival.Client.UI.Ingame
 			else
 			{
 				// Test max stacks
-				int retValue = Welremex.Math.RoundToInt(1.0f / ItemTypes.GetWeight(results.Type));				
+				int maxStack = Welremex.Math.RoundToInt(1.0f / ItemTypes.GetWeight(results.Type));				
 				// Refuses to craft if the result would go past the stack limit.
-				if(results.Amount + dragging.Amount > retValue)
+				if(results.Amount + dragging.Amount > maxStack)
 					return;
 				
 				// Try to take from inventory
@@ -201,8 +201,8 @@ namespace ColonySurvival.Client.UI.Ingame
 				if(item.Amount > 0)
 				{
 					// How much to take
-					int retValue = Welremex.Math.Max(1, item.Amount/2);
-					if(retValue >= item.Amount || input == PointerEventData.InputButton.Left) // Take all
+					int halfAmount = Welremex.Math.Max(1, item.Amount/2);
+					if(halfAmount >= item.Amount || input == PointerEventData.InputButton.Left) // Take all
 					{
 						// Clear
 						Inventory.SetAt(index, InventoryItem.Empty);
@@ -213,10 +213,10 @@ namespace ColonySurvival.Client.UI.Ingame
 					else if(input == PointerEventData.InputButton.Right) // Take half
 					{
 						// Subtract
-						Inventory.SetAt(index, item - retValue);
+						Inventory.SetAt(index, item - halfAmount);
 						
 						// Set
-						instance.InstanceSetDragging(new InventoryItem(item.Type, retValue));
+						instance.InstanceSetDragging(new InventoryItem(item.Type, halfAmount));
 					}
 				}
 			}
@@ -249,23 +249,23 @@ namespace ColonySurvival.Client.UI.Ingame
 				if(item.Type == dragging.Type)
 				{
 					// Check for floored stack
-					int retValue = Welremex.Math.RoundToInt(1.0f / ItemTypes.GetWeight(item.Type));
+					int maxStack = Welremex.Math.RoundToInt(1.0f / ItemTypes.GetWeight(item.Type));
 					
 					// No dice
-					if(retValue <= item.Amount)
+					if(maxStack <= item.Amount)
 						return;
 					
 					// How much we want to drop
 					int amount = (input == PointerEventData.InputButton.Left) ? dragging.Amount : 1;
 					
 					// Check for overflow
-					if(item.Amount + amount > retValue)
+					if(item.Amount + amount > maxStack)
 					{
 						// Clamp to max
-						Inventory.SetAt(index, dragging.Type, retValue);
+						Inventory.SetAt(index, dragging.Type, maxStack);
 						
 						// Set dragging as non-empty
-						instance.InstanceSetDragging(item + (amount - retValue));
+						instance.InstanceSetDragging(item + (amount - maxStack));
 					}
 					else // Default case, add
 					{
@@ -319,18 +319,18 @@ namespace ColonySurvival.Client.UI.Ingame
 				InventoryItem item = Stockpile.GetAt(index);
 				
 				// Check for floored stack
-				int retValue = Welremex.Math.RoundToInt(1.0f / ItemTypes.GetWeight(item.Type));
+				int grabAmount = Welremex.Math.RoundToInt(1.0f / ItemTypes.GetWeight(item.Type));
 				// Takes at most one stack limit and never more than is stored.
-				retValue = Welremex.Math.Min(retValue, item.Amount);
+				grabAmount = Welremex.Math.Min(grabAmount, item.Amount);
 				
 				// Half it
 				if(input == PointerEventData.InputButton.Right)
-					retValue /= 2;
+					grabAmount /= 2;
 				// Halving 1 gives 0, so at least one item is always requested.
-				retValue = Welremex.Math.Max(1, retValue);
+				grabAmount = Welremex.Math.Max(1, grabAmount);
 				
 				// Try to grab
-				Stockpile.SendGrabDragging(index, retValue);
+				Stockpile.SendGrabDragging(index, grabAmount);
 			}
 		}
 
