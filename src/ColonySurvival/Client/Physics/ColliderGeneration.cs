@@ -17,9 +17,9 @@ namespace ColonySurvival.Client.Physics {
             public Vector3Int lastVoxel;
 
 
-            public ColliderSource(Transform transf, int r) {
-                this.transform = transf;
-                this.range = r;
+            public ColliderSource(Transform transform, int range) {
+                this.transform = transform;
+                this.range = range;
                 this.lastVoxel = Vector3Int.invalidPos;
             }
         }
