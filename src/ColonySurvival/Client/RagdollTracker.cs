@@ -51,9 +51,9 @@ namespace ColonySurvival.Client {
         public static bool StartTracking(Transform transform) {
             // The sorter reads this static field, so it is refreshed before any comparison.
             playerLocation = PlayerBody.PositionReal.ToVector3Int;
-            var transf = new RagdollItem(transform, Time.SecondsSinceStartDouble);
+            var newItem = new RagdollItem(transform, Time.SecondsSinceStartDouble);
             if (trackedTransforms.Count < maxRagdolls) {
-                trackedTransforms.Add(transf);
+                trackedTransforms.Add(newItem);
                 return true;
             } else {
                 // After an ascending sort the last entry is the farthest. A ragdoll is removed by
@@ -62,16 +62,16 @@ namespace ColonySurvival.Client {
                 var remove = trackedTransforms[trackedTransforms.Count - 1];
                 // The new ragdoll replaces the farthest one only if it is strictly closer.
                 // Otherwise the new ragdoll is destroyed and false is returned.
-                if (ragdollSorter.Compare(remove, transf) > 0) {
+                if (ragdollSorter.Compare(remove, newItem) > 0) {
                     // put closer in
                     UnityEngine.Object.Destroy(remove.transform.parent.gameObject);
 
-                    trackedTransforms[trackedTransforms.Count - 1] = transf;
+                    trackedTransforms[trackedTransforms.Count - 1] = newItem;
 
                     return true;
                 } else {
                     // would be outside, so not needed
-                    UnityEngine.Object.Destroy(transf.transform.parent.gameObject);
+                    UnityEngine.Object.Destroy(newItem.transform.parent.gameObject);
                     return false;
                 }
             }
