@@ -35,7 +35,7 @@ namespace Scenes.ConnectionScreen
 			// OnConnectionComplete callback.
 			if (didStartingServer)
 				return;
-			GameManager.StartServer($"-{"batchmode"} -nographics -{"world"}={WorldGenerationSettings.GetWorldName()} -{"seed"}={WorldGenerationSettings.GetSeed()} -{"monsterson"}={WorldGenerationSettings.MonstersEnabled} -{"initialSettings"}={WorldGenerationSettings.InitialSettings} -{"monstersday"}={WorldGenerationSettings.MonstersDayTime} -{"monstersdouble"}={WorldGenerationSettings.MonstersDoubled}");
+			GameManager.StartServer($"-batchmode -nographics -world={WorldGenerationSettings.GetWorldName()} -seed={WorldGenerationSettings.GetSeed()} -monsterson={WorldGenerationSettings.MonstersEnabled} -initialSettings={WorldGenerationSettings.InitialSettings} -monstersday={WorldGenerationSettings.MonstersDayTime} -monstersdouble={WorldGenerationSettings.MonstersDoubled}");
 			didStartingServer = true;
 		}
 
