@@ -34,7 +34,7 @@ namespace Scenes.ConnectionScreen
 					ConnectionScreenStatic.SteamServerID = null;
 					GameManager.QueuedServerID        = 0ul;
 					SetProgress(string.Format("Connecting timed out after {0} seconds.\n The server may be full. Returning to main menu in 5 seconds.", variables.SteamConnectingTimeoutSeconds));
-					ThreadManager.InvokeOnMainThread(new Action(GameManager.ReloadToMainMenu), 5d);
+					ThreadManager.InvokeOnMainThread(GameManager.ReloadToMainMenu, 5d);
 				}
 			}
 			// Once a timeout or refusal is shown, no further connection steps run.
@@ -104,7 +104,7 @@ namespace Scenes.ConnectionScreen
 						break;
 				}
 				// The reload is queued even for refusal reasons that have no message of their own.
-				ThreadManager.InvokeOnMainThread(new Action(GameManager.ReloadToMainMenu), 5d);
+				ThreadManager.InvokeOnMainThread(GameManager.ReloadToMainMenu, 5d);
 			}
 		}
 
