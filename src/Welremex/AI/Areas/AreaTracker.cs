@@ -42,7 +42,7 @@ namespace Welremex.AI.Areas
         {
             using (var builder = ByteBuilder.Get()) {
                 // The message is only this ushort, with no payload.
-                builder.Write((ushort)13);
+                builder.Write((ushort)General.Networking.ServerMessageType.RequestAreaData);
                 ClientWrapper.Send(builder.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
             }
         }
@@ -243,9 +243,9 @@ namespace Welremex.AI.Areas
 
                         using (var builder = ByteBuilder.Get())
                         {
-                            // Layout is ushort 10, then the ushort deletion type, then the area's
+                            // Layout is the ushort SelectionMade, then the ushort deletion type, then the area's
                             // minimum corner. The server must read it in this order.
-                            builder.Write((ushort)10);
+                            builder.Write((ushort)General.Networking.ServerMessageType.SelectionMade);
                             builder.Write((ushort)sType);
                             builder.Write(area.PositionKey);
                             ClientWrapper.Send(builder.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
