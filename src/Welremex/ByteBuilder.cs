@@ -16,7 +16,7 @@ namespace Welremex
 		/// Up to 10 idle builders are kept; each is emptied on return, and discarded ones dispose
 		/// their stream.
 		/// </summary>
-		private static ThreadedObjectPool<ByteBuilder> instancePool = new ThreadedObjectPool<ByteBuilder>(() => new ByteBuilder(), 10, delegate(ByteBuilder obj)
+		private static ThreadedObjectPool<ByteBuilder> instancePool = new ThreadedObjectPool<ByteBuilder>(() => new ByteBuilder(), MAX_POOL_SIZE, delegate(ByteBuilder obj)
 		{
 			obj.Reset();
 		}, delegate(ByteBuilder obj)

@@ -12,7 +12,7 @@ namespace Welremex
 	{
 		private const int MAX_POOL_SIZE = 10;
 
-		private static ThreadedObjectPool<ByteReader> instancePool = new ThreadedObjectPool<ByteReader>(() => new ByteReader(), 10, delegate(ByteReader obj)
+		private static ThreadedObjectPool<ByteReader> instancePool = new ThreadedObjectPool<ByteReader>(() => new ByteReader(), MAX_POOL_SIZE, delegate(ByteReader obj)
 		{
 			obj.Reset();
 		}, null);
