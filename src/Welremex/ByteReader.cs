@@ -140,9 +140,9 @@ namespace Welremex
 		public string ReadString()
 		{
 			// A 7-bit variable-length prefix: bytes 0x85 0x01 give 5 + (1 << 7) = 133 bytes.
-			int num = (int)this.ReadULEB128();
-			this.index += num;
-			return Encoding.UTF8.GetString(this.data, this.index - num, num);
+			int length = (int)this.ReadULEB128();
+			this.index += length;
+			return Encoding.UTF8.GetString(this.data, this.index - length, length);
 		}
 
 		public StreamReader ReadStringAsReader()
@@ -160,22 +160,20 @@ namespace Welremex
 
 		private uint ReadULEB128()
 		{
-			uint num = 0u;
-			int num2 = 0;
-			uint result;
+			uint value = 0u;
+			int shift = 0;
 			for (;;)
 			{
 				byte b = this.data[this.index++];
-				num |= (uint)((uint)(b & 127) << num2);
+				value |= (uint)(b & 127) << shift;
 				// A byte without the high bit set ends the number.
-				if ((int)b <= 127)
+				if (b <= 127)
 				{
 					break;
 				}
-				num2 += 7;
+				shift += 7;
 			}
-			result = num;
-			return result;
+			return value;
 		}
 
 		private ByteReader SetData(byte[] data, int index)
@@ -203,9 +201,9 @@ namespace Welremex
 			return ByteReader.instancePool.Get().SetData(data, index);
 		}
 
-		public static void Return(ByteReader builder)
+		public static void Return(ByteReader reader)
 		{
-			ByteReader.instancePool.Return(builder);
+			ByteReader.instancePool.Return(reader);
 		}
 	}
 }
