@@ -142,32 +142,32 @@ namespace Welremex.Collections
 				this.keys[1] = this.keys[this.indexNext];
 				this.vals[1] = this.vals[this.indexNext];
 				// Nodes below this bound have at least a left child.
-				int num = this.indexNext + 1 >> 1;
+				int parentEnd = this.indexNext + 1 >> 1;
 				int i = 1;
-				while (i < num)
+				while (i < parentEnd)
 				{
-					int num2 = i;
-					if (this.comparer(this.keys[i << 1], this.keys[num2]))
+					int best = i;
+					if (this.comparer(this.keys[i << 1], this.keys[best]))
 					{
-						num2 = i << 1;
+						best = i << 1;
 					}
 					// The right child may be the cleared slot just past the end; its default key
 					// is then compared.
-					if (this.comparer(this.keys[(i << 1) + 1], this.keys[num2]))
+					if (this.comparer(this.keys[(i << 1) + 1], this.keys[best]))
 					{
-						num2 = (i << 1) + 1;
+						best = (i << 1) + 1;
 					}
-					if (num2 == i)
+					if (best == i)
 					{
 						break;
 					}
-					TKey tKey = this.keys[num2];
-					this.keys[num2] = this.keys[i];
+					TKey tKey = this.keys[best];
+					this.keys[best] = this.keys[i];
 					this.keys[i] = tKey;
-					TVal tVal = this.vals[num2];
-					this.vals[num2] = this.vals[i];
+					TVal tVal = this.vals[best];
+					this.vals[best] = this.vals[i];
 					this.vals[i] = tVal;
-					i = num2;
+					i = best;
 				}
 			}
 			// Clears the freed slot so references are not held.
@@ -178,7 +178,7 @@ namespace Welremex.Collections
 		private void Grow()
 		{
 			// Example: capacity 10 grows to 16, then 25.
-			Array.Resize<TKey>(ref this.keys, this.capacity = (int)((float)this.capacity * 1.6f));
+			Array.Resize<TKey>(ref this.keys, this.capacity = (int)(this.capacity * 1.6f));
 			Array.Resize<TVal>(ref this.vals, this.capacity);
 		}
 
