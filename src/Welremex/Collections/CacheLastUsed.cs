@@ -35,10 +35,10 @@ namespace Welremex.Collections
 
 			public override bool Equals(object obj)
 			{
-				return obj is CacheLastUsed<TKey, TValue>.CacheResults && this.Equals((CacheLastUsed<TKey, TValue>.CacheResults)obj);
+				return obj is CacheResults && this.Equals((CacheResults)obj);
 			}
 
-			public bool Equals(CacheLastUsed<TKey, TValue>.CacheResults obj)
+			public bool Equals(CacheResults obj)
 			{
 				return obj.CacheIndex == this.CacheIndex;
 			}
@@ -49,9 +49,9 @@ namespace Welremex.Collections
 			}
 		}
 
-		private Dictionary<TKey, CacheLastUsed<TKey, TValue>.CacheResults> cachedItems;
+		private Dictionary<TKey, CacheResults> cachedItems;
 
-		private CacheLastUsed<TKey, TValue>.CacheKey[] cacheKeys;
+		private CacheKey[] cacheKeys;
 
 		/// <summary>
 		/// Slot index of the newest entry, or -1 while empty.
@@ -69,8 +69,8 @@ namespace Welremex.Collections
 
 		public CacheLastUsed(int capacity)
 		{
-			this.cachedItems = new Dictionary<TKey, CacheLastUsed<TKey, TValue>.CacheResults>(capacity * 2);
-			this.cacheKeys = new CacheLastUsed<TKey, TValue>.CacheKey[capacity];
+			this.cachedItems = new Dictionary<TKey, CacheResults>(capacity * 2);
+			this.cacheKeys = new CacheKey[capacity];
 			this.LastAccessedKey = -1;
 			this.LeastAccessedKey = 0;
 			this.ActiveKeys = 0;
@@ -78,11 +78,11 @@ namespace Welremex.Collections
 
 		public void Add(TKey key, TValue val)
 		{
-			CacheLastUsed<TKey, TValue>.CacheKey value = default(CacheLastUsed<TKey, TValue>.CacheKey);
+			CacheKey slotEntry = default(CacheKey);
 			this.cacheLock.Enter();
 			try
 			{
-				CacheLastUsed<TKey, TValue>.CacheResults existing;
+				CacheResults existing;
 				// A key already present keeps its slot, moved to the newest end, with the new value.
 				if (this.cachedItems.TryGetValue(key, out existing))
 				{
@@ -91,32 +91,32 @@ namespace Welremex.Collections
 					this.cachedItems[key] = existing;
 					return;
 				}
-				int num;
+				int slot;
 				// Unused slots are filled in order before any eviction.
 				if (this.ActiveKeys < this.cacheKeys.Length)
 				{
-					num = this.ActiveKeys++;
+					slot = this.ActiveKeys++;
 				}
 				else
 				{
 					// When full, the oldest slot is evicted and reused.
-					num = this.FreeLastKey();
+					slot = this.FreeLastKey();
 				}
 				if (this.LastAccessedKey != -1)
 				{
-					this.cacheKeys[this.LastAccessedKey].NextKey = num;
+					this.cacheKeys[this.LastAccessedKey].NextKey = slot;
 				}
-				value.PreviousKey = this.LastAccessedKey;
-				this.LastAccessedKey = num;
-				value.NextKey = -1;
-				value.Key = key;
-				this.cacheKeys[num] = value;
-				CacheLastUsed<TKey, TValue>.CacheResults value2 = new CacheLastUsed<TKey, TValue>.CacheResults
+				slotEntry.PreviousKey = this.LastAccessedKey;
+				this.LastAccessedKey = slot;
+				slotEntry.NextKey = -1;
+				slotEntry.Key = key;
+				this.cacheKeys[slot] = slotEntry;
+				CacheResults results = new CacheResults
 				{
-					CacheIndex = num,
+					CacheIndex = slot,
 					Value = val
 				};
-				this.cachedItems[key] = value2;
+				this.cachedItems[key] = results;
 			}
 			finally
 			{
@@ -130,7 +130,7 @@ namespace Welremex.Collections
 			bool result;
 			try
 			{
-				CacheLastUsed<TKey, TValue>.CacheResults cacheResults;
+				CacheResults cacheResults;
 				if (this.cachedItems.TryGetValue(key, out cacheResults))
 				{
 					this.UpdateKey(cacheResults.CacheIndex);
@@ -152,7 +152,7 @@ namespace Welremex.Collections
 
 		private int FreeLastKey()
 		{
-			CacheLastUsed<TKey, TValue>.CacheKey cacheKey = this.cacheKeys[this.LeastAccessedKey];
+			CacheKey cacheKey = this.cacheKeys[this.LeastAccessedKey];
 			this.cachedItems.Remove(cacheKey.Key);
 			int leastAccessedKey = this.LeastAccessedKey;
 			if (cacheKey.NextKey != -1)
@@ -175,7 +175,7 @@ namespace Welremex.Collections
 		{
 			if (index != this.LastAccessedKey)
 			{
-				CacheLastUsed<TKey, TValue>.CacheKey cacheKey = this.cacheKeys[index];
+				CacheKey cacheKey = this.cacheKeys[index];
 				if (cacheKey.PreviousKey != -1)
 				{
 					this.cacheKeys[cacheKey.PreviousKey].NextKey = cacheKey.NextKey;
