@@ -13,7 +13,7 @@ namespace Welremex
 			{
 				// Bit 1 means locked and bit 2 visible; any lock mode other than Locked reads as
 				// unlocked.
-				return (CursorState)(((Cursor.lockState == CursorLockMode.Locked) ? 1 : 0) | ((!Cursor.visible) ? 0 : 2));
+				return ((Cursor.lockState == CursorLockMode.Locked) ? CursorState.Locked : CursorState.None) | ((!Cursor.visible) ? CursorState.None : CursorState.Visible);
 			}
 		}
 
