@@ -44,17 +44,17 @@ namespace Welremex.Tools
                 {
                     SaveTool.SetHover(hit.voxelBuild);
                 }
-                Vector3Int vector = hit.voxelBuild;
-                bool flag;
-                // Checks the block below the build position; flag is true when that block is
+                Vector3Int buildPosition = hit.voxelBuild;
+                bool solidBelow;
+                // Checks the block below the build position; solidBelow is true when that block is
                 // solid. If the block is unloaded, an error is logged and no rotation preview is
                 // drawn.
-                if (Data.World.TryIsSolid(vector.Add(0, -1, 0), out flag))
+                if (Data.World.TryIsSolid(buildPosition.Add(0, -1, 0), out solidBelow))
                 {
-                    if (ItemTypesClient.Rotatable[(int)type])
+                    if (ItemTypesClient.Rotatable[type])
                     {
                         // Items that need a base get a preview only when the block below is solid.
-                        if (!ItemTypes.NeedsBase(type) || flag)
+                        if (!ItemTypes.NeedsBase(type) || solidBelow)
                         {
                             Rotating.OnHoverRotatable(type, hit);
                         }
@@ -62,7 +62,7 @@ namespace Welremex.Tools
                 }
                 else
                 {
-                    Log.WriteError("OnHover checking needsBase ran into unloaded block @ {0}", vector.Add(0, -1, 0));
+                    Log.WriteError("OnHover checking needsBase ran into unloaded block @ {0}", buildPosition.Add(0, -1, 0));
                 }
             }
         }
@@ -74,7 +74,7 @@ namespace Welremex.Tools
         {
             // Cycles XPositive, ZPositive, XNegative, ZNegative and back. The modulo relies on the
             // enum having exactly these four members in order.
-            rotationSide = (Rotating.RotationSide)(((int)rotationSide + 1) % 4);
+            rotationSide = (RotationSide)(((int)rotationSide + 1) % 4);
         }
 
         public static ushort GetRotatedType(ushort type)
