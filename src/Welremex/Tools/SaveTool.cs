@@ -93,7 +93,7 @@ namespace Welremex.Tools
                         for(int z = minimumVoxelPoint.z + 1; z < maximumVoxelPoint.z; z++)
                         {
                             ushort type;
-							if(Data.World.TryGetTypeAt(new Vector3Int(x, y, z), out type) && type != 0)
+							if(Data.World.TryGetTypeAt(new Vector3Int(x, y, z), out type) && type != BlockTypes.Builtin.BuiltinBlocks.Air)
 							{
 								// Scaled to 1.1 so the cube encloses the block.
 								Matrix4x4 m = Matrix4x4.TRS(FloatingOrigin.RealToFake(new Vector3Int(x,y,z)).Vector, Quaternion.identity, Vector3.one * 1.1f);
@@ -123,7 +123,7 @@ namespace Welremex.Tools
             // Anchor point: the middle of the corners on x and z, and the lowest saved layer on y.
             // The shift floors, so min (0,0,0) and max (4,3,6) give (2,1,3), and block (1,1,1) is
             // stored as (-1,0,-2).
-            Vector3Int c = new Vector3Int((minimumVoxelPoint.x + maximumVoxelPoint.x) >> 1, minimumVoxelPoint.y + 1, (minimumVoxelPoint.z + maximumVoxelPoint.z) >> 1);
+            Vector3Int anchor = new Vector3Int((minimumVoxelPoint.x + maximumVoxelPoint.x) >> 1, minimumVoxelPoint.y + 1, (minimumVoxelPoint.z + maximumVoxelPoint.z) >> 1);
 
             for(int x = minimumVoxelPoint.x + 1; x < maximumVoxelPoint.x; x++)
             {
@@ -133,9 +133,9 @@ namespace Welremex.Tools
                     {
 						Vector3Int position = new Vector3Int(x, y, z);
                         ushort type;
-                        if(Data.World.TryGetTypeAt(position, out type) && type != 0)
+                        if(Data.World.TryGetTypeAt(position, out type) && type != BlockTypes.Builtin.BuiltinBlocks.Air)
                         {
-                            storage.Add(GetNode(position - c, type));
+                            storage.Add(GetNode(position - anchor, type));
                         }
                     }
                 }
