@@ -86,18 +86,18 @@ namespace Welremex.Tools
 
 		private static void SetSelection(Color color, int x, int y, int z, string text)
 		{
-            string tempString;
+            string areaName;
             switch (currentAreaType)
             {
                 case AreaType.BuildArea:
-                    tempString = "Build Area";
+                    areaName = "Build Area";
                     break;
                 case AreaType.DestroyArea:
-                    tempString = "Destroy Area";
+                    areaName = "Destroy Area";
                     break;
                 case AreaType.None:
                 default:
-                    tempString = "None";
+                    areaName = "None";
                     break;
             }
 
@@ -109,11 +109,11 @@ namespace Welremex.Tools
             // example, "3 x 2 x 4 (24)".
             if (x * y * z == 0)
             {
-                ManagementObject.SetSelectionText(tempString);
+                ManagementObject.SetSelectionText(areaName);
             }
             else
             {
-                ManagementObject.SetSelectionText(String.Format("{0}\n{1} x {2} x {3} ({4})\n{5}", tempString, x, y, z, x*y*z, text));
+                ManagementObject.SetSelectionText(String.Format("{0}\n{1} x {2} x {3} ({4})\n{5}", areaName, x, y, z, x*y*z, text));
             }
 
             ManagementObject.ShowSelectionSize(true);
