@@ -16,8 +16,8 @@ public struct BodyInterpolator
 
     private float updateTime;
 
-    private double update1;
-    private double update2;
+    private double time1;
+    private double time2;
 
     public BodyInterpolator(float updateTime) : this()
     {
@@ -39,7 +39,7 @@ public struct BodyInterpolator
     {
         get
         {
-            return Welremex.Time.SecondsSinceStartDouble - update2;
+            return Welremex.Time.SecondsSinceStartDouble - time2;
         }
     }
 
@@ -53,8 +53,8 @@ public struct BodyInterpolator
         rotation1 = rotation2;
         rotation2 = rotation;
 
-        update1 = update2;
-        update2 = Welremex.Time.SecondsSinceStartDouble;
+        time1 = time2;
+        time2 = Welremex.Time.SecondsSinceStartDouble;
     }
 
     /// <summary>
@@ -69,16 +69,16 @@ public struct BodyInterpolator
         rotation0 = rotation1;
         rotation1 = rotation2;
 
-        update1 = update2;
-        update2 = Welremex.Time.SecondsSinceStartDouble;
+        time1 = time2;
+        time2 = Welremex.Time.SecondsSinceStartDouble;
     }
 
     public float ApplyInterpolation(double timeNow, Transform transform)
     {
         // Elapsed time in update intervals. With updateTime 0.16 and 0.08 s since the last sample,
         // offsetT1 is 0.5.
-        float offsetT1 = (float)(timeNow - update2) / updateTime;
-        float offsetT0 = (float)(timeNow - update1) / updateTime;
+        float offsetT1 = (float)(timeNow - time2) / updateTime;
+        float offsetT0 = (float)(timeNow - time1) / updateTime;
 
         Vector3Double offsetFrom21 = Math.Lerp(position1, position2, offsetT1);
         Vector3Double offsetFrom10 = Math.Lerp(position0, position1, offsetT0);
