@@ -1,4 +1,5 @@
 using System.Threading;
+using General.Networking;
 using Welremex;
 
 /// <summary>
@@ -18,9 +19,9 @@ public static class GameAction
 
         using (ByteBuilder block = ByteBuilder.Get())
         {
-            // Layout is ushort 3, the voxel, then the type. RemoveBlockSilent sends the same
+            // Layout is ChangeBlock, the voxel, then the type. RemoveBlockSilent sends the same
             // layout with type 0.
-            block.Write((ushort)3);
+            block.Write((ushort)ServerMessageType.ChangeBlock);
             block.Write(voxel);
             block.Write(type);
             ClientWrapper.Send(block.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
@@ -83,7 +84,7 @@ public static class GameAction
         {
             using (ByteBuilder block = ByteBuilder.Get())
             {
-                block.Write((ushort)3);
+                block.Write((ushort)ServerMessageType.ChangeBlock);
                 block.Write(position);
                 block.Write((ushort)0);
 
