@@ -34,11 +34,11 @@ public static class GameAction
         return true;
     }
 
-    private static void RefreshSingleChunkAsync(Chunk x)
+    private static void RefreshSingleChunkAsync(Chunk chunk)
     {
-        if (x != null)
+        if (chunk != null)
         {
-            x.RefreshMeshIfNeeded();
+            chunk.RefreshMeshIfNeeded();
         }
     }
     /// <summary>
@@ -75,12 +75,12 @@ public static class GameAction
         RemoveBlockSilent(position, true);
     }
 
-    public static void RemoveBlockSilent(Vector3Int position, bool SendToServer)
+    public static void RemoveBlockSilent(Vector3Int position, bool sendToServer)
     {
         // Type 0 is written locally and is also the value sent to the server for a removal.
         Data.World.SetTypeAt(position, 0);
         RefreshNearbyBlockSilent(position);
-        if (SendToServer)
+        if (sendToServer)
         {
             using (ByteBuilder block = ByteBuilder.Get())
             {
