@@ -27,9 +27,9 @@ namespace Chat
             // commands.
             if (chatItem == "/cheats on" && ClientWrapper.GetManager() is NetworkSinglePlayer)
                 SteamManager.StatsManager.SetStat("EnabledCheats", 1);
-            foreach (IChatCommand allCommand in registeredCommands)
+            foreach (IChatCommand command in registeredCommands)
             {
-                if (allCommand.TryIfCommand(chatItem))
+                if (command.TryIfCommand(chatItem))
                     return true;
             }
             return false;
