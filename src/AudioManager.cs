@@ -273,7 +273,7 @@ public class AudioManager : MonoBehaviour
         ThreadManager.InvokeOnMainThread(() =>
         {
             ReturnSource(source);
-        }, (double) (clip.Clip.length + 0.1f));
+        }, clip.Clip.length + 0.1f);
     }
 
     public static AudioSource Loop(string type, GameObject attachTo, float volume = 1f)
@@ -417,27 +417,27 @@ public class AudioManager : MonoBehaviour
 
     private class AudioCollection
     {
-        readonly List<ClipWrapper> Some;
+        readonly List<ClipWrapper> clips;
 
         public AudioCollection()
         {
-            Some = new List<ClipWrapper>(1);
+            clips = new List<ClipWrapper>(1);
         }
 
         public void AddClip(ClipWrapper c)
         {
-            Some.Add(c);
+            clips.Add(c);
         }
 
         public ClipWrapper GetRandomClip()
         {
             // A collection whose clips have not loaded, or all failed, gives a wrapper without a
             // clip.
-            if (Some.Count == 0)
+            if (clips.Count == 0)
                 return default(ClipWrapper);
             // Random.Range with ints excludes the upper bound, so every index from 0 to Count - 1
             // can be picked.
-            return Some[UnityEngine.Random.Range(0, Some.Count)];
+            return clips[UnityEngine.Random.Range(0, clips.Count)];
         }
 
         /// <summary>
