@@ -193,14 +193,14 @@ public class Chunk : IEquatable<Chunk>
 		{
 			// The first type and its run length are read straight from the buffer without moving
 			// the reader, so ChunkDataCompressed.Set can still read the same data from the start.
-			ushort num = BitConverter.ToUInt16(data.GetBuffer(), data.Index);
-			int num2 = BitConverter.ToUInt16(data.GetBuffer(), data.Index + 2);
+			ushort firstType = BitConverter.ToUInt16(data.GetBuffer(), data.Index);
+			int firstRunLength = BitConverter.ToUInt16(data.GetBuffer(), data.Index + 2);
 			// A first run of 4096 covers the whole section, so the single-type form is enough. In
 			// any other case the data is decoded into the compressed form, and the caller must
 			// keep the returned object in place of this one.
-			if (num2 == 4096 && (type == -1 || type == num))
+			if (firstRunLength == 4096 && (type == -1 || type == firstType))
 			{
-				type = num;
+				type = firstType;
 				return this;
 			}
 			ChunkDataCompressed chunkDataCompressed = new ChunkDataCompressed();
@@ -348,14 +348,14 @@ public class Chunk : IEquatable<Chunk>
 		private static ushort[] DecompressSlice(ushort[] compressed)
 		{
 			ushort[] array = arrBuffer256.Get();
-			int num = 0;
+			int index = 0;
 			for (int i = 0; i < compressed.Length; i += 2)
 			{
 				ushort value = compressed[i];
-				int num2 = (int)compressed[i + 1];
-				for (int j = 0; j < num2; j++)
+				int count = compressed[i + 1];
+				for (int j = 0; j < count; j++)
 				{
-					array[num++] = value;
+					array[index++] = value;
 				}
 			}
 			return array;
@@ -363,40 +363,40 @@ public class Chunk : IEquatable<Chunk>
 		private static ushort[] CompressSlice(ushort[] decompressed, int decompressedIndex)
 		{
 			ushort[] array = arrBuffer512.Get();
-			int num = 0;
+			int length = 0;
 			// Compresses exactly 256 cells starting at decompressedIndex.
-			int num2 = decompressedIndex + 256;
-			while (decompressedIndex < num2)
+			int end = decompressedIndex + 256;
+			while (decompressedIndex < end)
 			{
-				ushort num3 = decompressed[decompressedIndex];
-				ushort num4 = 0;
-				while (decompressedIndex < num2 && num3 == decompressed[decompressedIndex])
+				ushort type = decompressed[decompressedIndex];
+				ushort count = 0;
+				while (decompressedIndex < end && type == decompressed[decompressedIndex])
 				{
 					decompressedIndex++;
-					num4 += 1;
+					count += 1;
 				}
-				array[num++] = num3;
-				array[num++] = num4;
+				array[length++] = type;
+				array[length++] = count;
 			}
 			// The result is trimmed to its real length, because readers walk to the end of the
 			// array.
-			ushort[] array2 = new ushort[num];
-			Array.Copy(array, 0, array2, 0, num);
+			ushort[] result = new ushort[length];
+			Array.Copy(array, 0, result, 0, length);
 			arrBuffer512.Return(array);
-			return array2;
+			return result;
 		}
 		public ushort GetAt(Vector3Byte location)
 		{
-			ushort[] array = storage[(int)location.x];
+			ushort[] array = storage[location.x];
 			// Finds the run that holds the cell by adding up run counts until the total passes the
 			// cell's index. For example, with index 37 and runs [a,30, b,10,...], the total is 30,
 			// which does not pass 37, and then 40, which does, so b is returned.
-			int num = (int)(location.y * 16 + location.z);
-			int num2 = 0;
+			int cell = location.y * 16 + location.z;
+			int runEnd = 0;
 			for (int i = 0; i < array.Length; i += 2)
 			{
-				num2 += (int)array[i + 1];
-				if (num2 > num)
+				runEnd += array[i + 1];
+				if (runEnd > cell)
 				{
 					return array[i];
 				}
@@ -413,12 +413,12 @@ public class Chunk : IEquatable<Chunk>
 		public ushort GetAt(int x, int y, int z)
 		{
 			ushort[] array = storage[x];
-			int num = y * 16 + z;
-			int num2 = 0;
+			int cell = y * 16 + z;
+			int runEnd = 0;
 			for (int i = 0; i < array.Length; i += 2)
 			{
-				num2 += (int)array[i + 1];
-				if (num2 > num)
+				runEnd += array[i + 1];
+				if (runEnd > cell)
 				{
 					return array[i];
 				}
@@ -433,14 +433,14 @@ public class Chunk : IEquatable<Chunk>
 		public ushort GetAt(int index)
 		{
 			// A flat index is x*256 + y*16 + z, the same layout as the light and meshing buffers.
-			int num = index / 256;
-			ushort[] array = storage[num];
-			int num2 = index % 256;
-			int num3 = 0;
+			int x = index / 256;
+			ushort[] array = storage[x];
+			int cell = index % 256;
+			int runEnd = 0;
 			for (int i = 0; i < array.Length; i += 2)
 			{
-				num3 += (int)array[i + 1];
-				if (num3 > num2)
+				runEnd += array[i + 1];
+				if (runEnd > cell)
 				{
 					return array[i];
 				}
