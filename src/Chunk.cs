@@ -758,7 +758,7 @@ public class Chunk : IEquatable<Chunk>
 	/// chunk does not match any real position.
 	/// </summary>
 	public ChunkType chunkType;
-	public Vector3Int chunkPosition = new Vector3Int(2147483647, 2147483647, 2147483647);
+	public Vector3Int chunkPosition = new Vector3Int(int.MaxValue, int.MaxValue, int.MaxValue);
 	private IChunkData data;
 	private SpinLock chunkLock;
 	private ChunkMesh meshes;
