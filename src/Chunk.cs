@@ -882,7 +882,7 @@ public class Chunk : IEquatable<Chunk>
 		this.chunkLock.Enter();
 		// The position is captured while the lock is held and used after it is released to find
 		// the neighbours.
-		Vector3Int a = this.chunkPosition;
+		Vector3Int position = this.chunkPosition;
 
 		try
 		{
@@ -922,17 +922,17 @@ public class Chunk : IEquatable<Chunk>
 		}
 		// A neighbour may have been waiting on this chunk's data to build its own mesh, so each
 		// face neighbour is queued again. This is done outside the lock.
-		Chunk chunk = Data.World.GetChunk(a.Add(16, 0, 0));
+		Chunk chunk = Data.World.GetChunk(position.Add(16, 0, 0));
 		if (chunk != null && chunk.chunkType == ChunkType.Data && chunk.HasNeighbours())
 		{
 			ChunkManager.AddToMakingBuffered(chunk);
 		}
-		chunk = Data.World.GetChunk(a.Add(-16, 0, 0));
+		chunk = Data.World.GetChunk(position.Add(-16, 0, 0));
 		if (chunk != null && chunk.chunkType == ChunkType.Data && chunk.HasNeighbours())
 		{
 			ChunkManager.AddToMakingBuffered(chunk);
 		}
-		chunk = Data.World.GetChunk(a.Add(0, 16, 0));
+		chunk = Data.World.GetChunk(position.Add(0, 16, 0));
 		if (chunk != null && chunk.chunkType == ChunkType.Data && chunk.HasNeighbours())
 		{
 			ChunkManager.AddToMakingBuffered(chunk);
@@ -941,18 +941,18 @@ public class Chunk : IEquatable<Chunk>
 		// 15); HasNeighbours uses the same rule.
 		if (this.chunkPosition.y >= 16)
 		{
-			chunk = Data.World.GetChunk(a.Add(0, -16, 0));
+			chunk = Data.World.GetChunk(position.Add(0, -16, 0));
 			if (chunk != null && chunk.chunkType == ChunkType.Data && chunk.HasNeighbours())
 			{
 				ChunkManager.AddToMakingBuffered(chunk);
 			}
 		}
-		chunk = Data.World.GetChunk(a.Add(0, 0, 16));
+		chunk = Data.World.GetChunk(position.Add(0, 0, 16));
 		if (chunk != null && chunk.chunkType == ChunkType.Data && chunk.HasNeighbours())
 		{
 			ChunkManager.AddToMakingBuffered(chunk);
 		}
-		chunk = Data.World.GetChunk(a.Add(0, 0, -16));
+		chunk = Data.World.GetChunk(position.Add(0, 0, -16));
 		if (chunk != null && chunk.chunkType == ChunkType.Data && chunk.HasNeighbours())
 		{
 			ChunkManager.AddToMakingBuffered(chunk);
@@ -1084,11 +1084,11 @@ public class Chunk : IEquatable<Chunk>
 		{
 			// The old type is read before the write, so the light check can compare old against
 			// new.
-			ushort at = this.data.GetAt(localPosition);
+			ushort oldType = this.data.GetAt(localPosition);
 			this.data = this.data.SetAt(localPosition, type);
 
             bool updateMesh;
-			if (this.ShouldUpdateTorch(at, type, localPosition, out updateMesh))
+			if (this.ShouldUpdateTorch(oldType, type, localPosition, out updateMesh))
 			{
                 if (this.queuedTorchUpdates == null)
 				{
@@ -1136,9 +1136,9 @@ public class Chunk : IEquatable<Chunk>
 	{
 		if (localPosition.IsInBounds)
 		{
-			ushort at = this.data.GetAt(localPosition);
+			ushort oldType = this.data.GetAt(localPosition);
 			bool updateMesh;
-			if (this.ShouldUpdateTorch(at, type, localPosition, out updateMesh))
+			if (this.ShouldUpdateTorch(oldType, type, localPosition, out updateMesh))
 			{
 				if (this.queuedTorchUpdates == null)
 				{
