@@ -1,4 +1,5 @@
 using System.Threading;
+using General.Networking;
 using Welremex;
 
 /// <summary>
@@ -18,9 +19,9 @@ public static class GameAction
 
         using (ByteBuilder block = ByteBuilder.Get())
         {
-            // Layout is ushort 3, the voxel, then the type. RemoveBlockSilent sends the same
+            // Layout is ChangeBlock, the voxel, then the type. RemoveBlockSilent sends the same
             // layout with type 0.
-            block.Write((ushort)3);
+            block.Write((ushort)ServerMessageType.ChangeBlock);
             block.Write(voxel);
             block.Write(type);
             ClientWrapper.Send(block.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
@@ -33,11 +34,11 @@ public static class GameAction
         return true;
     }
 
-    private static void RefreshSingleChunkAsync(Chunk x)
+    private static void RefreshSingleChunkAsync(Chunk chunk)
     {
-        if (x != null)
+        if (chunk != null)
         {
-            x.RefreshMeshIfNeeded();
+            chunk.RefreshMeshIfNeeded();
         }
     }
     /// <summary>
@@ -74,16 +75,16 @@ public static class GameAction
         RemoveBlockSilent(position, true);
     }
 
-    public static void RemoveBlockSilent(Vector3Int position, bool SendToServer)
+    public static void RemoveBlockSilent(Vector3Int position, bool sendToServer)
     {
         // Type 0 is written locally and is also the value sent to the server for a removal.
         Data.World.SetTypeAt(position, 0);
         RefreshNearbyBlockSilent(position);
-        if (SendToServer)
+        if (sendToServer)
         {
             using (ByteBuilder block = ByteBuilder.Get())
             {
-                block.Write((ushort)3);
+                block.Write((ushort)ServerMessageType.ChangeBlock);
                 block.Write(position);
                 block.Write((ushort)0);
 
