@@ -156,68 +156,68 @@ public class DebugStats : MonoBehaviour {
         frameTimer.Start();
     }
 
-    public static void SetStat(GraphType t, double value) {
+    public static void SetStat(GraphType type, double value) {
         if (!IsRunning) {
             return;
         }
-        int ss = (int)t;
+        int index = (int)type;
         // An unchanged value leaves the flag clear, so that frame plots the stopwatch share
         // instead.
-        if (graphValue[ss] != value) {
-            graphUpdatable[ss] = true;
-            graphValue[ss] = value;
+        if (graphValue[index] != value) {
+            graphUpdatable[index] = true;
+            graphValue[index] = value;
         }
     }
 
-    public static void StartGraph(GraphType t) {
-        int s = (int)t;
+    public static void StartGraph(GraphType type) {
+        int index = (int)type;
         // All watches are created together on first use, which may come before Start.
-        if (graphWatches[s] == null) {
+        if (graphWatches[index] == null) {
             for (int a = 0; a < graphWatches.Length; a++) {
                 graphWatches[a] = new Stopwatch();
             }
         }
         if (IsInitialized) {
-            lock (graphWatches[s]) {
-                graphWatches[s].Start();
+            lock (graphWatches[index]) {
+                graphWatches[index].Start();
             }
         }
     }
 
-    public static void StopGraph(GraphType t) {
-        int s = (int)t;
-        if (graphWatches[s] == null) {
+    public static void StopGraph(GraphType type) {
+        int index = (int)type;
+        if (graphWatches[index] == null) {
             for (int a = 0; a < graphWatches.Length; a++) {
                 graphWatches[a] = new Stopwatch();
             }
         }
         if (IsInitialized) {
-            lock (graphWatches[s]) {
-                graphWatches[s].Stop();
+            lock (graphWatches[index]) {
+                graphWatches[index].Stop();
             }
         }
     }
 
-    public static void IncrementStat(NumberType t) {
+    public static void IncrementStat(NumberType type) {
         if (!IsRunning) {
             return;
         }
-        int ss = (int)t;
-        numberValue[ss]++;
-        numberValueChanged[ss] = true;
+        int index = (int)type;
+        numberValue[index]++;
+        numberValueChanged[index] = true;
     }
 
-    public static void SetStat(NumberType t, double value) {
+    public static void SetStat(NumberType type, double value) {
         if (!IsRunning) {
             return;
         }
-        int ss = (int)t;
+        int index = (int)type;
         // Rounded to two decimals before comparing, so smaller changes cause no redraw. For
         // example, 0.125 becomes 0.13.
         value = Math.Round(value, 2, MidpointRounding.AwayFromZero);
-        if (numberValue[ss] != value) {
-            numberValueChanged[ss] = true;
-            numberValue[ss] = value;
+        if (numberValue[index] != value) {
+            numberValueChanged[index] = true;
+            numberValue[index] = value;
         }
     }
 }
