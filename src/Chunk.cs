@@ -451,35 +451,35 @@ public class Chunk : IEquatable<Chunk>
 		{
 			for (int i = 0; i < 16; i++)
 			{
-				ushort[] array = storage[i];
+				ushort[] slice = storage[i];
 				int j = 0;
-				int num = 0;
+				int runIndex = 0;
 				while (j < 256)
 				{
-					ushort num2 = array[num];
-					if (ItemTypesClient.RequiresSpecialLoad(num2))
+					ushort type = slice[runIndex];
+					if (ItemTypesClient.RequiresSpecialLoad(type))
 					{
-						for (int k = 0; k < (int)array[num + 1]; k++)
+						for (int k = 0; k < slice[runIndex + 1]; k++)
 						{
 							// The position inside the slice, j+k, splits into y = (j+k)/16 and z =
 							// (j+k)%16.
-							Vector3Byte vector3Byte = new Vector3Byte(i, (j + k) / 16, (j + k) % 16);
+							Vector3Byte position = new Vector3Byte(i, (j + k) / 16, (j + k) % 16);
 							if (chunk.specialLocations == null)
 							{
 								chunk.specialLocations = new Stack<Vector3Byte>(3);
 							}
-							chunk.specialLocations.Push(vector3Byte);
-							Vector3Int worldPosition = vector3Byte.ToWorld(chunk.chunkPosition);
+							chunk.specialLocations.Push(position);
+							Vector3Int worldPosition = position.ToWorld(chunk.chunkPosition);
 							// Copied per iteration so each queued callback keeps its own type.
-							ushort typeCopy = num2;
+							ushort typeCopy = type;
 							ThreadManager.InvokeOnMainThread(delegate
 							{
 								ItemTypesClient.SpecialLoad(worldPosition, typeCopy);
 							});
 						}
 					}
-					j += (int)array[num + 1];
-					num += 2;
+					j += slice[runIndex + 1];
+					runIndex += 2;
 				}
 			}
 		}
@@ -488,28 +488,28 @@ public class Chunk : IEquatable<Chunk>
 			BitArray solids = ItemTypes.Solids;
 			for (int i = 0; i < 16; i++)
 			{
-				ushort[] array = storage[i];
+				ushort[] slice = storage[i];
 				int j = 0;
-				int num = 0;
-				int num2 = i * 256;
+				int runIndex = 0;
+				int sliceStart = i * 256;
 				while (j < 256)
 				{
-					ushort num3 = array[num];
-					int num4 = (int)array[num + 1];
+					ushort type = slice[runIndex];
+					int count = slice[runIndex + 1];
 					// Value 1 marks a solid or water cell; 0 marks any other cell. The buffer
 					// index is x*256 + y*16 + z.
-					byte b = solids[(int)num3] ? (byte)1 : (byte)0;
-					if (num3 == BuiltinBlocks.Water)
+					byte value = solids[type] ? (byte)1 : (byte)0;
+					if (type == BuiltinBlocks.Water)
 					{
-						b = 1;
+						value = 1;
 					}
-					int num5 = num2 + j;
-					for (int k = 0; k < num4; k++)
+					int index = sliceStart + j;
+					for (int k = 0; k < count; k++)
 					{
-						buffer[num5++] = b;
+						buffer[index++] = value;
 					}
-					j += num4;
-					num += 2;
+					j += count;
+					runIndex += 2;
 				}
 			}
 		}
@@ -538,52 +538,52 @@ public class Chunk : IEquatable<Chunk>
 			// y*16+z order.
 			case 0:
 			{
-				int num = 0;
-				ushort[] array = storage[num];
+				int faceX = 0;
+				ushort[] slice = storage[faceX];
 				int i = 0;
-				int num2 = 0;
+				int runIndex = 0;
 				while (i < 256)
 				{
-					ushort num3 = array[num2];
-					int num4 = (int)array[num2 + 1];
-					ChunkMesh.BufferData bufferData = GetBufferData(num3, solids);
-					for (int j = 0; j < num4; j++)
+					ushort type = slice[runIndex];
+					int count = slice[runIndex + 1];
+					ChunkMesh.BufferData bufferData = GetBufferData(type, solids);
+					for (int j = 0; j < count; j++)
 					{
 						buffer[i++] = bufferData;
 					}
-					num2 += 2;
+					runIndex += 2;
 				}
 				return;
 			}
 			case 2:
 			{
-				int num = 0;
+				int faceY = 0;
 				// A face at fixed y cuts across every slice. Runs can only be decoded in order, so
 				// each slice is walked in full and only the cells where y matches are kept.
-				for (int k = 0; k < 16; k++)
+				for (int x = 0; x < 16; x++)
 				{
-					ushort[] array = storage[k];
-					int i = 0;
-					ushort num3 = array[i];
-					int num4 = (int)array[i + 1];
-					ChunkMesh.BufferData bufferData = GetBufferData(num3, solids);
-					for (int l = 0; l < 16; l++)
+					ushort[] slice = storage[x];
+					int runIndex = 0;
+					ushort type = slice[runIndex];
+					int count = slice[runIndex + 1];
+					ChunkMesh.BufferData bufferData = GetBufferData(type, solids);
+					for (int y = 0; y < 16; y++)
 					{
-						for (int m = 0; m < 16; m++)
+						for (int z = 0; z < 16; z++)
 						{
 							// The current run is used up, so the walk moves to the next (type,
 							// count) pair.
-							if (num4 == 0)
+							if (count == 0)
 							{
-								i += 2;
-								num3 = array[i];
-								num4 = (int)array[i + 1];
-								bufferData = GetBufferData(num3, solids);
+								runIndex += 2;
+								type = slice[runIndex];
+								count = slice[runIndex + 1];
+								bufferData = GetBufferData(type, solids);
 							}
-							num4--;
-							if (l == num)
+							count--;
+							if (y == faceY)
 							{
-								buffer[k * 16 + m] = bufferData;
+								buffer[x * 16 + z] = bufferData;
 							}
 						}
 					}
@@ -592,29 +592,29 @@ public class Chunk : IEquatable<Chunk>
 			}
 			case 4:
 			{
-				int num = 0;
-				for (int n = 0; n < 16; n++)
+				int faceZ = 0;
+				for (int x = 0; x < 16; x++)
 				{
-					ushort[] array = storage[n];
-					int i = 0;
-					ushort num3 = array[i];
-					int num4 = (int)array[i + 1];
-					ChunkMesh.BufferData bufferData = GetBufferData(num3, solids);
-					for (int num5 = 0; num5 < 16; num5++)
+					ushort[] slice = storage[x];
+					int runIndex = 0;
+					ushort type = slice[runIndex];
+					int count = slice[runIndex + 1];
+					ChunkMesh.BufferData bufferData = GetBufferData(type, solids);
+					for (int y = 0; y < 16; y++)
 					{
-						for (int num6 = 0; num6 < 16; num6++)
+						for (int z = 0; z < 16; z++)
 						{
-							if (num4 == 0)
+							if (count == 0)
 							{
-								i += 2;
-								num3 = array[i];
-								num4 = (int)array[i + 1];
-								bufferData = GetBufferData(num3, solids);
+								runIndex += 2;
+								type = slice[runIndex];
+								count = slice[runIndex + 1];
+								bufferData = GetBufferData(type, solids);
 							}
-							num4--;
-							if (num6 == num)
+							count--;
+							if (z == faceZ)
 							{
-								buffer[n * 16 + num5] = bufferData;
+								buffer[x * 16 + y] = bufferData;
 							}
 						}
 					}
@@ -623,48 +623,48 @@ public class Chunk : IEquatable<Chunk>
 			}
 			case 1:
 			{
-				int num = 15;
-				ushort[] array = storage[num];
+				int faceX = 15;
+				ushort[] slice = storage[faceX];
 				int i = 0;
-				int num2 = 0;
+				int runIndex = 0;
 				while (i < 256)
 				{
-					ushort num3 = array[num2];
-					int num4 = (int)array[num2 + 1];
-					ChunkMesh.BufferData bufferData = GetBufferData(num3, solids);
-					for (int j = 0; j < num4; j++)
+					ushort type = slice[runIndex];
+					int count = slice[runIndex + 1];
+					ChunkMesh.BufferData bufferData = GetBufferData(type, solids);
+					for (int j = 0; j < count; j++)
 					{
 						buffer[i++] = bufferData;
 					}
-					num2 += 2;
+					runIndex += 2;
 				}
 				return;
 			}
 			case 3:
 			{
-				int num = 15;
-				for (int k = 0; k < 16; k++)
+				int faceY = 15;
+				for (int x = 0; x < 16; x++)
 				{
-					ushort[] array = storage[k];
-					int i = 0;
-					ushort num3 = array[i];
-					int num4 = (int)array[i + 1];
-					ChunkMesh.BufferData bufferData = GetBufferData(num3, solids);
-					for (int l = 0; l < 16; l++)
+					ushort[] slice = storage[x];
+					int runIndex = 0;
+					ushort type = slice[runIndex];
+					int count = slice[runIndex + 1];
+					ChunkMesh.BufferData bufferData = GetBufferData(type, solids);
+					for (int y = 0; y < 16; y++)
 					{
-						for (int m = 0; m < 16; m++)
+						for (int z = 0; z < 16; z++)
 						{
-							if (num4 == 0)
+							if (count == 0)
 							{
-								i += 2;
-								num3 = array[i];
-								num4 = (int)array[i + 1];
-								bufferData = GetBufferData(num3, solids);
+								runIndex += 2;
+								type = slice[runIndex];
+								count = slice[runIndex + 1];
+								bufferData = GetBufferData(type, solids);
 							}
-							num4--;
-							if (l == num)
+							count--;
+							if (y == faceY)
 							{
-								buffer[k * 16 + m] = bufferData;
+								buffer[x * 16 + z] = bufferData;
 							}
 						}
 					}
@@ -673,29 +673,29 @@ public class Chunk : IEquatable<Chunk>
 			}
 			case 5:
 			{
-				int num = 15;
-				for (int n = 0; n < 16; n++)
+				int faceZ = 15;
+				for (int x = 0; x < 16; x++)
 				{
-					ushort[] array = storage[n];
-					int i = 0;
-					ushort num3 = array[i];
-					int num4 = (int)array[i + 1];
-					ChunkMesh.BufferData bufferData = GetBufferData(num3, solids);
-					for (int num5 = 0; num5 < 16; num5++)
+					ushort[] slice = storage[x];
+					int runIndex = 0;
+					ushort type = slice[runIndex];
+					int count = slice[runIndex + 1];
+					ChunkMesh.BufferData bufferData = GetBufferData(type, solids);
+					for (int y = 0; y < 16; y++)
 					{
-						for (int num6 = 0; num6 < 16; num6++)
+						for (int z = 0; z < 16; z++)
 						{
-							if (num4 == 0)
+							if (count == 0)
 							{
-								i += 2;
-								num3 = array[i];
-								num4 = (int)array[i + 1];
-								bufferData = GetBufferData(num3, solids);
+								runIndex += 2;
+								type = slice[runIndex];
+								count = slice[runIndex + 1];
+								bufferData = GetBufferData(type, solids);
 							}
-							num4--;
-							if (num6 == num)
+							count--;
+							if (z == faceZ)
 							{
-								buffer[n * 16 + num5] = bufferData;
+								buffer[x * 16 + y] = bufferData;
 							}
 						}
 					}
@@ -709,33 +709,33 @@ public class Chunk : IEquatable<Chunk>
 			BitArray solids = ItemTypes.Solids;
 			for (int i = 0; i < 16; i++)
 			{
-				ushort[] array = storage[i];
+				ushort[] slice = storage[i];
 				int j = 0;
-				int num = 0;
+				int runIndex = 0;
 				while (j < 256)
 				{
-					ushort num2 = array[num];
-					int num3 = (int)array[num + 1];
+					ushort type = slice[runIndex];
+					int count = slice[runIndex + 1];
 					ChunkMesh.BufferData bufferData;
-					if (num2 == 0)
+					if (type == 0)
 					{
 						bufferData = ChunkMesh.BufferData.IsAir;
 					}
-					else if (num2 == BuiltinBlocks.Water)
+					else if (type == BuiltinBlocks.Water)
 					{
 						bufferData = ChunkMesh.BufferData.IsWater;
 					}
 					else
 					{
-						bufferData = (ItemTypes.Solids[(int)num2] ? ChunkMesh.BufferData.BlocksSight : default(ChunkMesh.BufferData));
+						bufferData = (ItemTypes.Solids[type] ? ChunkMesh.BufferData.BlocksSight : default(ChunkMesh.BufferData));
 					}
-					int num4 = i * 256 + j;
-					for (int k = 0; k < num3; k++)
+					int index = i * 256 + j;
+					for (int k = 0; k < count; k++)
 					{
-						buffer[num4++] = bufferData;
+						buffer[index++] = bufferData;
 					}
-					j += num3;
-					num += 2;
+					j += count;
+					runIndex += 2;
 				}
 			}
 		}
