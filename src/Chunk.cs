@@ -746,10 +746,10 @@ public class Chunk : IEquatable<Chunk>
 		public Vector3Byte position;
 		public ushort type;
 
-		public PendingUpdate(Vector3Byte p, ushort t)
+		public PendingUpdate(Vector3Byte position, ushort type)
 		{
-			this.position = p;
-			this.type = t;
+			this.position = position;
+			this.type = type;
 		}
 	}
 
@@ -1106,15 +1106,15 @@ public class Chunk : IEquatable<Chunk>
 		Data.World.SetTypeAt(localPosition.ToWorld(this.chunkPosition), type);
 	}
 
-	private bool ShouldUpdateTorch (ushort oldType, ushort newType, Vector3Byte position, out bool ShouldUpdateMesh)
+	private bool ShouldUpdateTorch (ushort oldType, ushort newType, Vector3Byte position, out bool updateMesh)
 	{
 
         if (!this.IsVisible(position)) {
-            ShouldUpdateMesh = false;
+            updateMesh = false;
             return false;
         }
 
-        ShouldUpdateMesh = true;
+        updateMesh = true;
 
 
 		// Light must be updated when a block changes between solid and not solid, or when water is
