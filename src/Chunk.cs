@@ -339,9 +339,9 @@ public class Chunk : IEquatable<Chunk>
 		{
 			// Only the one slice for this x is decoded, changed and compressed again; the other 15
 			// slices are left as they are.
-			ushort[] array = DecompressSlice(storage[(int)position.x]);
+			ushort[] array = DecompressSlice(storage[position.x]);
 			array[position.y * 16 + position.z] = type;
-			storage[(int)position.x] = CompressSlice(array, 0);
+			storage[position.x] = CompressSlice(array, 0);
 			arrBuffer256.Return(array);
 			return this;
 		}
@@ -523,7 +523,7 @@ public class Chunk : IEquatable<Chunk>
 			{
 				return ChunkMesh.BufferData.IsWater;
 			}
-			return solids[(int)type] ? ChunkMesh.BufferData.BlocksSight : default(ChunkMesh.BufferData);
+			return solids[type] ? ChunkMesh.BufferData.BlocksSight : default(ChunkMesh.BufferData);
 		}
 		/// <summary>
 		/// Fills one 16x16 face. Index 0 and 1 are the x=0 and x=15 slices. Index 2 and 3 are y=0
@@ -1051,7 +1051,7 @@ public class Chunk : IEquatable<Chunk>
 		ushort type;
 		if (this.TryGetTypeAt(localPosition, out type))
 		{
-			result = ItemTypes.Solids[(int)type];
+			result = ItemTypes.Solids[type];
 			return true;
 		}
 		return false;
@@ -1119,7 +1119,7 @@ public class Chunk : IEquatable<Chunk>
 
 		// Light must be updated when a block changes between solid and not solid, or when water is
 		// placed or removed.
-		if (ItemTypes.Solids [(int)oldType] == ItemTypes.Solids [(int)newType]) {
+		if (ItemTypes.Solids [oldType] == ItemTypes.Solids [newType]) {
 			if (oldType == BuiltinBlocks.Water || newType == BuiltinBlocks.Water) {
 				return true;
 			}
