@@ -174,9 +174,9 @@ public class Chunk : IEquatable<Chunk>
 					{
 						for (int z = 0; z < 16; z++)
 						{
-							Vector3Byte vector3Byte = new Vector3Byte(x, y, z);
-							chunk.specialLocations.Push(vector3Byte);
-							Vector3Int worldPosition = vector3Byte.ToWorld(chunk.chunkPosition);
+							Vector3Byte position = new Vector3Byte(x, y, z);
+							chunk.specialLocations.Push(position);
+							Vector3Int worldPosition = position.ToWorld(chunk.chunkPosition);
 							// SpecialLoad is posted to the main thread, because this method can
 							// run while the chunk lock is held off the main thread.
 							ThreadManager.InvokeOnMainThread(delegate
@@ -855,10 +855,10 @@ public class Chunk : IEquatable<Chunk>
 		{
 			while (this.specialLocations != null && this.specialLocations.Count > 0)
 			{
-				Vector3Byte vector3Byte = this.specialLocations.Pop();
+				Vector3Byte position = this.specialLocations.Pop();
 				// This must run before data is replaced below, because the removal needs the type
 				// that is still stored at each special position.
-				ItemTypesClient.SpecialRemove(vector3Byte.ToWorld(this.chunkPosition), this.data.GetAt(vector3Byte));
+				ItemTypesClient.SpecialRemove(position.ToWorld(this.chunkPosition), this.data.GetAt(position));
 			}
 			if (this.meshes != null)
 			{
