@@ -203,8 +203,7 @@ public class Chunk : IEquatable<Chunk>
 				type = firstType;
 				return this;
 			}
-			ChunkDataCompressed chunkDataCompressed = new ChunkDataCompressed();
-			return chunkDataCompressed.Set(data);
+			return new ChunkDataCompressed().Set(data);
 		}
 		public IChunkData SetAt(Vector3Byte position, ushort type)
 		{
@@ -219,8 +218,7 @@ public class Chunk : IEquatable<Chunk>
 			}
 			// The compressed copy starts with every slice set to this type; the caller must
 			// replace its reference with the returned object.
-			ChunkDataCompressed chunkDataCompressed = new ChunkDataCompressed(this);
-			return chunkDataCompressed.SetAt(position, type);
+			return new ChunkDataCompressed(this).SetAt(position, type);
 		}
 	}
 
