@@ -174,9 +174,9 @@ public class Chunk : IEquatable<Chunk>
 					{
 						for (int z = 0; z < 16; z++)
 						{
-							Vector3Byte vector3Byte = new Vector3Byte(x, y, z);
-							chunk.specialLocations.Push(vector3Byte);
-							Vector3Int worldPosition = vector3Byte.ToWorld(chunk.chunkPosition);
+							Vector3Byte position = new Vector3Byte(x, y, z);
+							chunk.specialLocations.Push(position);
+							Vector3Int worldPosition = position.ToWorld(chunk.chunkPosition);
 							// SpecialLoad is posted to the main thread, because this method can
 							// run while the chunk lock is held off the main thread.
 							ThreadManager.InvokeOnMainThread(delegate
@@ -203,8 +203,7 @@ public class Chunk : IEquatable<Chunk>
 				type = firstType;
 				return this;
 			}
-			ChunkDataCompressed chunkDataCompressed = new ChunkDataCompressed();
-			return chunkDataCompressed.Set(data);
+			return new ChunkDataCompressed().Set(data);
 		}
 		public IChunkData SetAt(Vector3Byte position, ushort type)
 		{
@@ -219,8 +218,7 @@ public class Chunk : IEquatable<Chunk>
 			}
 			// The compressed copy starts with every slice set to this type; the caller must
 			// replace its reference with the returned object.
-			ChunkDataCompressed chunkDataCompressed = new ChunkDataCompressed(this);
-			return chunkDataCompressed.SetAt(position, type);
+			return new ChunkDataCompressed(this).SetAt(position, type);
 		}
 	}
 
@@ -339,9 +337,9 @@ public class Chunk : IEquatable<Chunk>
 		{
 			// Only the one slice for this x is decoded, changed and compressed again; the other 15
 			// slices are left as they are.
-			ushort[] array = DecompressSlice(storage[(int)position.x]);
+			ushort[] array = DecompressSlice(storage[position.x]);
 			array[position.y * 16 + position.z] = type;
-			storage[(int)position.x] = CompressSlice(array, 0);
+			storage[position.x] = CompressSlice(array, 0);
 			arrBuffer256.Return(array);
 			return this;
 		}
@@ -451,35 +449,35 @@ public class Chunk : IEquatable<Chunk>
 		{
 			for (int i = 0; i < 16; i++)
 			{
-				ushort[] array = storage[i];
+				ushort[] slice = storage[i];
 				int j = 0;
-				int num = 0;
+				int runIndex = 0;
 				while (j < 256)
 				{
-					ushort num2 = array[num];
-					if (ItemTypesClient.RequiresSpecialLoad(num2))
+					ushort type = slice[runIndex];
+					if (ItemTypesClient.RequiresSpecialLoad(type))
 					{
-						for (int k = 0; k < (int)array[num + 1]; k++)
+						for (int k = 0; k < slice[runIndex + 1]; k++)
 						{
 							// The position inside the slice, j+k, splits into y = (j+k)/16 and z =
 							// (j+k)%16.
-							Vector3Byte vector3Byte = new Vector3Byte(i, (j + k) / 16, (j + k) % 16);
+							Vector3Byte position = new Vector3Byte(i, (j + k) / 16, (j + k) % 16);
 							if (chunk.specialLocations == null)
 							{
 								chunk.specialLocations = new Stack<Vector3Byte>(3);
 							}
-							chunk.specialLocations.Push(vector3Byte);
-							Vector3Int worldPosition = vector3Byte.ToWorld(chunk.chunkPosition);
+							chunk.specialLocations.Push(position);
+							Vector3Int worldPosition = position.ToWorld(chunk.chunkPosition);
 							// Copied per iteration so each queued callback keeps its own type.
-							ushort typeCopy = num2;
+							ushort typeCopy = type;
 							ThreadManager.InvokeOnMainThread(delegate
 							{
 								ItemTypesClient.SpecialLoad(worldPosition, typeCopy);
 							});
 						}
 					}
-					j += (int)array[num + 1];
-					num += 2;
+					j += slice[runIndex + 1];
+					runIndex += 2;
 				}
 			}
 		}
@@ -488,28 +486,28 @@ public class Chunk : IEquatable<Chunk>
 			BitArray solids = ItemTypes.Solids;
 			for (int i = 0; i < 16; i++)
 			{
-				ushort[] array = storage[i];
+				ushort[] slice = storage[i];
 				int j = 0;
-				int num = 0;
-				int num2 = i * 256;
+				int runIndex = 0;
+				int sliceStart = i * 256;
 				while (j < 256)
 				{
-					ushort num3 = array[num];
-					int num4 = (int)array[num + 1];
+					ushort type = slice[runIndex];
+					int count = slice[runIndex + 1];
 					// Value 1 marks a solid or water cell; 0 marks any other cell. The buffer
 					// index is x*256 + y*16 + z.
-					byte b = solids[(int)num3] ? (byte)1 : (byte)0;
-					if (num3 == BuiltinBlocks.Water)
+					byte value = solids[type] ? (byte)1 : (byte)0;
+					if (type == BuiltinBlocks.Water)
 					{
-						b = 1;
+						value = 1;
 					}
-					int num5 = num2 + j;
-					for (int k = 0; k < num4; k++)
+					int index = sliceStart + j;
+					for (int k = 0; k < count; k++)
 					{
-						buffer[num5++] = b;
+						buffer[index++] = value;
 					}
-					j += num4;
-					num += 2;
+					j += count;
+					runIndex += 2;
 				}
 			}
 		}
@@ -523,7 +521,7 @@ public class Chunk : IEquatable<Chunk>
 			{
 				return ChunkMesh.BufferData.IsWater;
 			}
-			return solids[(int)type] ? ChunkMesh.BufferData.BlocksSight : default(ChunkMesh.BufferData);
+			return solids[type] ? ChunkMesh.BufferData.BlocksSight : default(ChunkMesh.BufferData);
 		}
 		/// <summary>
 		/// Fills one 16x16 face. Index 0 and 1 are the x=0 and x=15 slices. Index 2 and 3 are y=0
@@ -538,52 +536,52 @@ public class Chunk : IEquatable<Chunk>
 			// y*16+z order.
 			case 0:
 			{
-				int num = 0;
-				ushort[] array = storage[num];
+				int faceX = 0;
+				ushort[] slice = storage[faceX];
 				int i = 0;
-				int num2 = 0;
+				int runIndex = 0;
 				while (i < 256)
 				{
-					ushort num3 = array[num2];
-					int num4 = (int)array[num2 + 1];
-					ChunkMesh.BufferData bufferData = GetBufferData(num3, solids);
-					for (int j = 0; j < num4; j++)
+					ushort type = slice[runIndex];
+					int count = slice[runIndex + 1];
+					ChunkMesh.BufferData bufferData = GetBufferData(type, solids);
+					for (int j = 0; j < count; j++)
 					{
 						buffer[i++] = bufferData;
 					}
-					num2 += 2;
+					runIndex += 2;
 				}
 				return;
 			}
 			case 2:
 			{
-				int num = 0;
+				int faceY = 0;
 				// A face at fixed y cuts across every slice. Runs can only be decoded in order, so
 				// each slice is walked in full and only the cells where y matches are kept.
-				for (int k = 0; k < 16; k++)
+				for (int x = 0; x < 16; x++)
 				{
-					ushort[] array = storage[k];
-					int i = 0;
-					ushort num3 = array[i];
-					int num4 = (int)array[i + 1];
-					ChunkMesh.BufferData bufferData = GetBufferData(num3, solids);
-					for (int l = 0; l < 16; l++)
+					ushort[] slice = storage[x];
+					int runIndex = 0;
+					ushort type = slice[runIndex];
+					int count = slice[runIndex + 1];
+					ChunkMesh.BufferData bufferData = GetBufferData(type, solids);
+					for (int y = 0; y < 16; y++)
 					{
-						for (int m = 0; m < 16; m++)
+						for (int z = 0; z < 16; z++)
 						{
 							// The current run is used up, so the walk moves to the next (type,
 							// count) pair.
-							if (num4 == 0)
+							if (count == 0)
 							{
-								i += 2;
-								num3 = array[i];
-								num4 = (int)array[i + 1];
-								bufferData = GetBufferData(num3, solids);
+								runIndex += 2;
+								type = slice[runIndex];
+								count = slice[runIndex + 1];
+								bufferData = GetBufferData(type, solids);
 							}
-							num4--;
-							if (l == num)
+							count--;
+							if (y == faceY)
 							{
-								buffer[k * 16 + m] = bufferData;
+								buffer[x * 16 + z] = bufferData;
 							}
 						}
 					}
@@ -592,29 +590,29 @@ public class Chunk : IEquatable<Chunk>
 			}
 			case 4:
 			{
-				int num = 0;
-				for (int n = 0; n < 16; n++)
+				int faceZ = 0;
+				for (int x = 0; x < 16; x++)
 				{
-					ushort[] array = storage[n];
-					int i = 0;
-					ushort num3 = array[i];
-					int num4 = (int)array[i + 1];
-					ChunkMesh.BufferData bufferData = GetBufferData(num3, solids);
-					for (int num5 = 0; num5 < 16; num5++)
+					ushort[] slice = storage[x];
+					int runIndex = 0;
+					ushort type = slice[runIndex];
+					int count = slice[runIndex + 1];
+					ChunkMesh.BufferData bufferData = GetBufferData(type, solids);
+					for (int y = 0; y < 16; y++)
 					{
-						for (int num6 = 0; num6 < 16; num6++)
+						for (int z = 0; z < 16; z++)
 						{
-							if (num4 == 0)
+							if (count == 0)
 							{
-								i += 2;
-								num3 = array[i];
-								num4 = (int)array[i + 1];
-								bufferData = GetBufferData(num3, solids);
+								runIndex += 2;
+								type = slice[runIndex];
+								count = slice[runIndex + 1];
+								bufferData = GetBufferData(type, solids);
 							}
-							num4--;
-							if (num6 == num)
+							count--;
+							if (z == faceZ)
 							{
-								buffer[n * 16 + num5] = bufferData;
+								buffer[x * 16 + y] = bufferData;
 							}
 						}
 					}
@@ -623,48 +621,48 @@ public class Chunk : IEquatable<Chunk>
 			}
 			case 1:
 			{
-				int num = 15;
-				ushort[] array = storage[num];
+				int faceX = 15;
+				ushort[] slice = storage[faceX];
 				int i = 0;
-				int num2 = 0;
+				int runIndex = 0;
 				while (i < 256)
 				{
-					ushort num3 = array[num2];
-					int num4 = (int)array[num2 + 1];
-					ChunkMesh.BufferData bufferData = GetBufferData(num3, solids);
-					for (int j = 0; j < num4; j++)
+					ushort type = slice[runIndex];
+					int count = slice[runIndex + 1];
+					ChunkMesh.BufferData bufferData = GetBufferData(type, solids);
+					for (int j = 0; j < count; j++)
 					{
 						buffer[i++] = bufferData;
 					}
-					num2 += 2;
+					runIndex += 2;
 				}
 				return;
 			}
 			case 3:
 			{
-				int num = 15;
-				for (int k = 0; k < 16; k++)
+				int faceY = 15;
+				for (int x = 0; x < 16; x++)
 				{
-					ushort[] array = storage[k];
-					int i = 0;
-					ushort num3 = array[i];
-					int num4 = (int)array[i + 1];
-					ChunkMesh.BufferData bufferData = GetBufferData(num3, solids);
-					for (int l = 0; l < 16; l++)
+					ushort[] slice = storage[x];
+					int runIndex = 0;
+					ushort type = slice[runIndex];
+					int count = slice[runIndex + 1];
+					ChunkMesh.BufferData bufferData = GetBufferData(type, solids);
+					for (int y = 0; y < 16; y++)
 					{
-						for (int m = 0; m < 16; m++)
+						for (int z = 0; z < 16; z++)
 						{
-							if (num4 == 0)
+							if (count == 0)
 							{
-								i += 2;
-								num3 = array[i];
-								num4 = (int)array[i + 1];
-								bufferData = GetBufferData(num3, solids);
+								runIndex += 2;
+								type = slice[runIndex];
+								count = slice[runIndex + 1];
+								bufferData = GetBufferData(type, solids);
 							}
-							num4--;
-							if (l == num)
+							count--;
+							if (y == faceY)
 							{
-								buffer[k * 16 + m] = bufferData;
+								buffer[x * 16 + z] = bufferData;
 							}
 						}
 					}
@@ -673,29 +671,29 @@ public class Chunk : IEquatable<Chunk>
 			}
 			case 5:
 			{
-				int num = 15;
-				for (int n = 0; n < 16; n++)
+				int faceZ = 15;
+				for (int x = 0; x < 16; x++)
 				{
-					ushort[] array = storage[n];
-					int i = 0;
-					ushort num3 = array[i];
-					int num4 = (int)array[i + 1];
-					ChunkMesh.BufferData bufferData = GetBufferData(num3, solids);
-					for (int num5 = 0; num5 < 16; num5++)
+					ushort[] slice = storage[x];
+					int runIndex = 0;
+					ushort type = slice[runIndex];
+					int count = slice[runIndex + 1];
+					ChunkMesh.BufferData bufferData = GetBufferData(type, solids);
+					for (int y = 0; y < 16; y++)
 					{
-						for (int num6 = 0; num6 < 16; num6++)
+						for (int z = 0; z < 16; z++)
 						{
-							if (num4 == 0)
+							if (count == 0)
 							{
-								i += 2;
-								num3 = array[i];
-								num4 = (int)array[i + 1];
-								bufferData = GetBufferData(num3, solids);
+								runIndex += 2;
+								type = slice[runIndex];
+								count = slice[runIndex + 1];
+								bufferData = GetBufferData(type, solids);
 							}
-							num4--;
-							if (num6 == num)
+							count--;
+							if (z == faceZ)
 							{
-								buffer[n * 16 + num5] = bufferData;
+								buffer[x * 16 + y] = bufferData;
 							}
 						}
 					}
@@ -709,33 +707,33 @@ public class Chunk : IEquatable<Chunk>
 			BitArray solids = ItemTypes.Solids;
 			for (int i = 0; i < 16; i++)
 			{
-				ushort[] array = storage[i];
+				ushort[] slice = storage[i];
 				int j = 0;
-				int num = 0;
+				int runIndex = 0;
 				while (j < 256)
 				{
-					ushort num2 = array[num];
-					int num3 = (int)array[num + 1];
+					ushort type = slice[runIndex];
+					int count = slice[runIndex + 1];
 					ChunkMesh.BufferData bufferData;
-					if (num2 == 0)
+					if (type == 0)
 					{
 						bufferData = ChunkMesh.BufferData.IsAir;
 					}
-					else if (num2 == BuiltinBlocks.Water)
+					else if (type == BuiltinBlocks.Water)
 					{
 						bufferData = ChunkMesh.BufferData.IsWater;
 					}
 					else
 					{
-						bufferData = (ItemTypes.Solids[(int)num2] ? ChunkMesh.BufferData.BlocksSight : default(ChunkMesh.BufferData));
+						bufferData = (ItemTypes.Solids[type] ? ChunkMesh.BufferData.BlocksSight : default(ChunkMesh.BufferData));
 					}
-					int num4 = i * 256 + j;
-					for (int k = 0; k < num3; k++)
+					int index = i * 256 + j;
+					for (int k = 0; k < count; k++)
 					{
-						buffer[num4++] = bufferData;
+						buffer[index++] = bufferData;
 					}
-					j += num3;
-					num += 2;
+					j += count;
+					runIndex += 2;
 				}
 			}
 		}
@@ -746,10 +744,10 @@ public class Chunk : IEquatable<Chunk>
 		public Vector3Byte position;
 		public ushort type;
 
-		public PendingUpdate(Vector3Byte p, ushort t)
+		public PendingUpdate(Vector3Byte position, ushort type)
 		{
-			this.position = p;
-			this.type = t;
+			this.position = position;
+			this.type = type;
 		}
 	}
 
@@ -855,10 +853,10 @@ public class Chunk : IEquatable<Chunk>
 		{
 			while (this.specialLocations != null && this.specialLocations.Count > 0)
 			{
-				Vector3Byte vector3Byte = this.specialLocations.Pop();
+				Vector3Byte position = this.specialLocations.Pop();
 				// This must run before data is replaced below, because the removal needs the type
 				// that is still stored at each special position.
-				ItemTypesClient.SpecialRemove(vector3Byte.ToWorld(this.chunkPosition), this.data.GetAt(vector3Byte));
+				ItemTypesClient.SpecialRemove(position.ToWorld(this.chunkPosition), this.data.GetAt(position));
 			}
 			if (this.meshes != null)
 			{
@@ -1051,7 +1049,7 @@ public class Chunk : IEquatable<Chunk>
 		ushort type;
 		if (this.TryGetTypeAt(localPosition, out type))
 		{
-			result = ItemTypes.Solids[(int)type];
+			result = ItemTypes.Solids[type];
 			return true;
 		}
 		return false;
@@ -1106,20 +1104,20 @@ public class Chunk : IEquatable<Chunk>
 		Data.World.SetTypeAt(localPosition.ToWorld(this.chunkPosition), type);
 	}
 
-	private bool ShouldUpdateTorch (ushort oldType, ushort newType, Vector3Byte position, out bool ShouldUpdateMesh)
+	private bool ShouldUpdateTorch (ushort oldType, ushort newType, Vector3Byte position, out bool updateMesh)
 	{
 
         if (!this.IsVisible(position)) {
-            ShouldUpdateMesh = false;
+            updateMesh = false;
             return false;
         }
 
-        ShouldUpdateMesh = true;
+        updateMesh = true;
 
 
 		// Light must be updated when a block changes between solid and not solid, or when water is
 		// placed or removed.
-		if (ItemTypes.Solids [(int)oldType] == ItemTypes.Solids [(int)newType]) {
+		if (ItemTypes.Solids [oldType] == ItemTypes.Solids [newType]) {
 			if (oldType == BuiltinBlocks.Water || newType == BuiltinBlocks.Water) {
 				return true;
 			}
