@@ -8,15 +8,15 @@ namespace Welremex.Assertions
 	/// </summary>
 	public static class Assert
 	{
-		private const string DefineA = "DEVELOPMENT_BUILD";
+		private const string DevelopmentBuildSymbol = "DEVELOPMENT_BUILD";
 
-		private const string DefineB = "UNITY_EDITOR";
+		private const string EditorSymbol = "UNITY_EDITOR";
 
 		/// <summary>
 		/// Calls to this method, including evaluation of their arguments, are removed unless one of
 		/// these symbols is defined.
 		/// </summary>
-		[Conditional("DEVELOPMENT_BUILD"), Conditional("UNITY_EDITOR")]
+		[Conditional(DevelopmentBuildSymbol), Conditional(EditorSymbol)]
 		public static void IsNotNull<T>(T val, string warning) where T : class
 		{
 			if (val == null)
@@ -25,7 +25,7 @@ namespace Welremex.Assertions
 			}
 		}
 
-		[Conditional("DEVELOPMENT_BUILD"), Conditional("UNITY_EDITOR")]
+		[Conditional(DevelopmentBuildSymbol), Conditional(EditorSymbol)]
 		public static void IsTrue(bool val, string warning)
 		{
 			if (!val)
