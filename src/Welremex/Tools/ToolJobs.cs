@@ -167,16 +167,16 @@ namespace Welremex.Tools
                     {
                         // Bushes take every second column and row, so 5 by 7 gives 2 * 4 = 8. Only
                         // 8 to 10 bushes are accepted.
-                        int bcount = (x / 2) * ((z + 1) / 2);
-                        Log.Write("x {0} z {1} bushes {2}", x, z, bcount);
+                        int bushCount = (x / 2) * ((z + 1) / 2);
+                        Log.Write("x {0} z {1} bushes {2}", x, z, bushCount);
 
-                        if (bcount < 8)
+                        if (bushCount < 8)
                         {
                             SetSelection(Color.red, x, z, Locale.GetTranslation("popup.tooljob.toosmall"));
                             return;
                         }
 
-                        if (bcount > 10)
+                        if (bushCount > 10)
                         {
                             SetSelection(Color.red, x, z, Locale.GetTranslation("popup.tooljob.toolarge"));
                             return;
