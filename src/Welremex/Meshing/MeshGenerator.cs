@@ -19,7 +19,7 @@ namespace Welremex.Meshing
         /// Shared buffer reused on every call, so Make2DFrame is not safe to run from several
         /// threads at once.
         /// </summary>
-        private static readonly Vector3[] ver = new Vector3[16];
+        private static readonly Vector3[] vertices = new Vector3[16];
 
         public static Mesh Make2DFrame(Bounds box, float width, float margin)
         {
@@ -36,14 +36,14 @@ namespace Welremex.Meshing
             float zMin = min.z - 0.5f + margin;
             float zMax = max.z + 0.5f - margin;
 
-            ver[0] = new Vector3(xMin, yMin, zMin);
-            ver[1] = new Vector3(xMin, yMin, zMax);
-            ver[2] = new Vector3(xMin, yMax, zMin);
-            ver[3] = new Vector3(xMin, yMax, zMax);
-            ver[4] = new Vector3(xMax, yMin, zMin);
-            ver[5] = new Vector3(xMax, yMin, zMax);
-            ver[6] = new Vector3(xMax, yMax, zMin);
-            ver[7] = new Vector3(xMax, yMax, zMax);
+            vertices[0] = new Vector3(xMin, yMin, zMin);
+            vertices[1] = new Vector3(xMin, yMin, zMax);
+            vertices[2] = new Vector3(xMin, yMax, zMin);
+            vertices[3] = new Vector3(xMin, yMax, zMax);
+            vertices[4] = new Vector3(xMax, yMin, zMin);
+            vertices[5] = new Vector3(xMax, yMin, zMax);
+            vertices[6] = new Vector3(xMax, yMax, zMin);
+            vertices[7] = new Vector3(xMax, yMax, zMax);
 			
             // The inner ring is inset by width on x and z, so width must be under half the outer
             // span or the ring turns inside out.
@@ -52,17 +52,17 @@ namespace Welremex.Meshing
             zMin += width;
             zMax -= width;
 			
-            ver[8] = new Vector3(xMin, yMin, zMin);
-            ver[9] = new Vector3(xMin, yMin, zMax);
-            ver[10] = new Vector3(xMin, yMax, zMin);
-            ver[11] = new Vector3(xMin, yMax, zMax);
-            ver[12] = new Vector3(xMax, yMin, zMin);
-            ver[13] = new Vector3(xMax, yMin, zMax);
-            ver[14] = new Vector3(xMax, yMax, zMin);
-            ver[15] = new Vector3(xMax, yMax, zMax);
+            vertices[8] = new Vector3(xMin, yMin, zMin);
+            vertices[9] = new Vector3(xMin, yMin, zMax);
+            vertices[10] = new Vector3(xMin, yMax, zMin);
+            vertices[11] = new Vector3(xMin, yMax, zMax);
+            vertices[12] = new Vector3(xMax, yMin, zMin);
+            vertices[13] = new Vector3(xMax, yMin, zMax);
+            vertices[14] = new Vector3(xMax, yMax, zMin);
+            vertices[15] = new Vector3(xMax, yMax, zMax);
 
             Mesh mesh = new Mesh();
-            mesh.vertices = ver;
+            mesh.vertices = vertices;
             mesh.triangles = triangles;
             mesh.RecalculateNormals();
 
