@@ -40,7 +40,7 @@ namespace Welremex.AI.Areas
             Initialize(type);
         }
 
-        public AreaType GetAreaType
+        public AreaType AreaType
         {
             get
             {

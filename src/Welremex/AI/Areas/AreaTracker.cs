@@ -226,27 +226,27 @@ namespace Welremex.AI.Areas
                         Area area = areaList[i];
                         areaList.RemoveAt(i--);
 
-                        SelectionType sType;
-                        var refType = area.GetAreaType;
+                        SelectionType deletionType;
+                        var areaType = area.AreaType;
                         // Any type not listed here, None included, is reported as
                         // WheatFarmerDeletion.
-                        if (refType == AreaType.Forestry)
-                            sType = SelectionType.ForesterDeletion;
-                        else if (refType == AreaType.Mine)
-                            sType = SelectionType.MinerDeletion;
-                        else if (refType == AreaType.FlaxFarm)
-                            sType = SelectionType.FlaxFarmerDeletion;
-                        else if (refType == AreaType.BerryFarm)
-                            sType = SelectionType.BerryFarmerDeletion;
+                        if (areaType == AreaType.Forestry)
+                            deletionType = SelectionType.ForesterDeletion;
+                        else if (areaType == AreaType.Mine)
+                            deletionType = SelectionType.MinerDeletion;
+                        else if (areaType == AreaType.FlaxFarm)
+                            deletionType = SelectionType.FlaxFarmerDeletion;
+                        else if (areaType == AreaType.BerryFarm)
+                            deletionType = SelectionType.BerryFarmerDeletion;
                         else
-                            sType = SelectionType.WheatFarmerDeletion;
+                            deletionType = SelectionType.WheatFarmerDeletion;
 
                         using (var builder = ByteBuilder.Get())
                         {
                             // Layout is the ushort SelectionMade, then the ushort deletion type, then the area's
                             // minimum corner. The server must read it in this order.
                             builder.Write((ushort)General.Networking.ServerMessageType.SelectionMade);
-                            builder.Write((ushort)sType);
+                            builder.Write((ushort)deletionType);
                             builder.Write(area.PositionKey);
                             ClientWrapper.Send(builder.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
                         }
