@@ -22,7 +22,7 @@ namespace Welremex.Threading
         private const int 
             StateUnlocked      = 0x00,
             ReaderCountMask    = 0x3FFFFFFF,
-            WriterCountMask    = 0x40000000;
+            WriterBit          = 0x40000000;
 
         #endregion
 
@@ -33,11 +33,11 @@ namespace Welremex.Threading
 
         public bool IsLockedReader
         {
-            get { return state > StateUnlocked && state < WriterCountMask; }
+            get { return state > StateUnlocked && state < WriterBit; }
         }
         public bool IsLockedWriter
         {
-            get { return state >= WriterCountMask; }
+            get { return state >= WriterBit; }
         }
         public bool IsLocked
         {
@@ -52,7 +52,7 @@ namespace Welremex.Threading
             int initialState = state;
             // A reader may enter only while no writer bit is set; the compare-exchange fails if
             // another thread changed the state meanwhile.
-            if (initialState < WriterCountMask && Interlocked.CompareExchange(ref state, initialState + 1, initialState) == initialState)
+            if (initialState < WriterBit && Interlocked.CompareExchange(ref state, initialState + 1, initialState) == initialState)
                 return;
 
             EnterReaderSpinning();
@@ -67,7 +67,7 @@ namespace Welremex.Threading
                 int initialState = state;
                 // While a writer holds or awaits the lock, readers back off instead of adding to
                 // the count.
-                if (initialState < WriterCountMask)
+                if (initialState < WriterBit)
                 {
                     if (Interlocked.CompareExchange(ref state, initialState + 1, initialState) == initialState)
                         return;
@@ -105,14 +105,14 @@ namespace Welremex.Threading
 
             // Setting the writer bit first blocks new readers while existing readers are still
             // counted.
-            if (initialState >= WriterCountMask || Interlocked.CompareExchange(ref state, initialState | WriterCountMask, initialState) != initialState)
+            if (initialState >= WriterBit || Interlocked.CompareExchange(ref state, initialState | WriterBit, initialState) != initialState)
             {
                 EnterWriterLoop();
             }
 
             // Once the bit is set, wait until every reader has left and the state is exactly the
             // writer bit.
-            while (state != WriterCountMask)
+            while (state != WriterBit)
             {
                 spinCount += SpinsPerWait;
                 SpinWait(spinCount);
@@ -120,7 +120,7 @@ namespace Welremex.Threading
                 if (spinCount > SpinsMaximum)
                 {
                     // Gives the writer bit back, so readers and writers can take the lock again.
-                    Interlocked.Add(ref state, -WriterCountMask);
+                    Interlocked.Add(ref state, -WriterBit);
                     Thread.EndCriticalRegion();
                     throw new TimeoutException("Waiting for readers took too long; probably deadlocking!");
                 }
@@ -134,7 +134,7 @@ namespace Welremex.Threading
 
             // Loop while another writer owns the bit or the state changed before the
             // compare-exchange.
-            while (initialState >= WriterCountMask || Interlocked.CompareExchange(ref state, initialState | WriterCountMask, initialState) != initialState)
+            while (initialState >= WriterBit || Interlocked.CompareExchange(ref state, initialState | WriterBit, initialState) != initialState)
             {
                 spinCount += SpinsPerWait;
                 SpinWait(spinCount);
