@@ -88,22 +88,22 @@ namespace Welremex.UI.SettingsMenu
         /// </summary>
         private static string GetActionDescription(InputManager.KeyEntries key)
         {
-            string r = key.ToString();
+            string description = key.ToString();
 
             //UI neat
-            for (int i = 0; i < r.Length; i++)
+            for (int i = 0; i < description.Length; i++)
             {
-                if (char.IsUpper(r, i))
+                if (char.IsUpper(description, i))
                 {
                     //insert a space and actually move along the counter as well.
-                    r = r.Insert(i, " ");
+                    description = description.Insert(i, " ");
                     // Skips the capital letter just moved right, which would otherwise be found
                     // again forever.
                     i++;
                 }
             }
 
-            return r;
+            return description;
         }
     }
 }
