@@ -82,13 +82,13 @@ namespace Welremex
 
 			public bool ToTrigger()
 			{
-                double secondsSinceStartDouble = Time.SecondsSinceStartDouble;
+                double now = Time.SecondsSinceStartDouble;
                 // Returns true at most once per cooldown and only then records the trigger time.
-                if (secondsSinceStartDouble - this.lastTrigger < this.cooldown)
+                if (now - this.lastTrigger < this.cooldown)
 				{
 					return false;
 				}
-                this.lastTrigger = secondsSinceStartDouble;
+                this.lastTrigger = now;
 				return true;
 			}
 		}
