@@ -26,16 +26,16 @@ namespace Welremex.Collections.Threadsafe
 		public TKey PeekMinKey()
 		{
 			this.spinLock.Enter();
-			TKey tKey;
+			TKey result;
 			try
 			{
-				tKey = this.InternalHeap.PeekMinKey();
+				result = this.InternalHeap.PeekMinKey();
 			}
 			finally
 			{
 				this.spinLock.Exit();
 			}
-			return tKey;
+			return result;
 		}
 
 		public bool TryPeekMinKey(out TKey key)
