@@ -154,7 +154,7 @@ namespace Welremex.Collections
 		{
 			CacheKey cacheKey = this.cacheKeys[this.LeastAccessedKey];
 			this.cachedItems.Remove(cacheKey.Key);
-			int leastAccessedKey = this.LeastAccessedKey;
+			int freedSlot = this.LeastAccessedKey;
 			if (cacheKey.NextKey != -1)
 			{
 				this.LeastAccessedKey = cacheKey.NextKey;
@@ -165,7 +165,7 @@ namespace Welremex.Collections
 				// Capacity 1: the only slot is freed, so the list is empty until Add links it again.
 				this.LastAccessedKey = -1;
 			}
-			return leastAccessedKey;
+			return freedSlot;
 		}
 
 		/// <summary>
