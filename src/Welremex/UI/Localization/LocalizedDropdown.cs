@@ -17,13 +17,13 @@ namespace Welremex.UI.Localization
 			if (this.appliedLocaleVersion != SavedVariables.Get.LocaleVersion)
 			{
 				this.appliedLocaleVersion = SavedVariables.Get.LocaleVersion;
-				List<Dropdown.OptionData> list = new List<Dropdown.OptionData>(this.Options.Count);
+				List<Dropdown.OptionData> translatedOptions = new List<Dropdown.OptionData>(this.Options.Count);
 				for (int i = 0; i < this.Options.Count; i++)
 				{
-					list.Add(new Dropdown.OptionData(Locale.GetTranslation(this.Options[i])));
+					translatedOptions.Add(new Dropdown.OptionData(Locale.GetTranslation(this.Options[i])));
 				}
 				// Replaces the labels only. The selected index is left unchanged.
-				base.GetComponent<Dropdown>().options = list;
+				base.GetComponent<Dropdown>().options = translatedOptions;
 			}
 		}
 
