@@ -96,16 +96,16 @@ namespace Welremex.Tools
 
         static void SetSelection(Color color, int x, int z, string text)
         {
-            string areaType;
+            string toolName;
 
             switch (currentAreaType)
             {
-                case AreaType.FlaxFarm: areaType = Locale.GetTranslation("popup.tooljob.flaxfarmertool"); break;
-                case AreaType.Forestry: areaType = Locale.GetTranslation("popup.tooljob.forestertool"); break;
-                case AreaType.Mine: areaType = Locale.GetTranslation("popup.tooljob.minertool"); break;
-                case AreaType.WheatFarm: areaType = Locale.GetTranslation("popup.tooljob.wheatfarmertool"); break;
-                case AreaType.BerryFarm: areaType = Locale.GetTranslation("popup.tooljob.berryfarmertool"); break;
-                default: areaType = Locale.GetTranslation("popup.tooljob.notool"); break;
+                case AreaType.FlaxFarm: toolName = Locale.GetTranslation("popup.tooljob.flaxfarmertool"); break;
+                case AreaType.Forestry: toolName = Locale.GetTranslation("popup.tooljob.forestertool"); break;
+                case AreaType.Mine: toolName = Locale.GetTranslation("popup.tooljob.minertool"); break;
+                case AreaType.WheatFarm: toolName = Locale.GetTranslation("popup.tooljob.wheatfarmertool"); break;
+                case AreaType.BerryFarm: toolName = Locale.GetTranslation("popup.tooljob.berryfarmertool"); break;
+                default: toolName = Locale.GetTranslation("popup.tooljob.notool"); break;
             }
 
             if (selection != null)
@@ -114,9 +114,9 @@ namespace Welremex.Tools
             // A zero product, as passed before a selection starts, shows only the tool name. A 5
             // by 4 selection adds "5 x 4 (20)" and the reason text.
             if (x * z == 0)
-                ManagementObject.SetSelectionText(areaType);
+                ManagementObject.SetSelectionText(toolName);
             else
-                ManagementObject.SetSelectionText(string.Format("{0}\n{1} x {2} ({3})\n{4}", areaType, x, z, x * z, text));
+                ManagementObject.SetSelectionText(string.Format("{0}\n{1} x {2} ({3})\n{4}", toolName, x, z, x * z, text));
 
             ManagementObject.ShowSelectionSize(true);
         }
