@@ -120,16 +120,16 @@ namespace Welremex.UI.Localization
 			foreach (KeyValuePair<string, JSONNode> keyValuePair in localeJSON.LoopObject())
 			{
 				string key = keyValuePair.Key;
-				string text = key;
+				string dottedKey = key;
 				if (keyValuePair.Value.NodeType == NodeType.Value)
 				{
 					if (isDefault)
 					{
-						if (Locale.SentenceTranslations.ContainsKey(text))
+						if (Locale.SentenceTranslations.ContainsKey(dottedKey))
 						{
 							continue;
 						}
-						Log.WriteWarning("[Localization] Selected locale misses: {0}", text);
+						Log.WriteWarning("[Localization] Selected locale misses: {0}", dottedKey);
 					}
 					Locale.SentenceTranslations[key] = keyValuePair.Value.GetAs<string>();
 					continue;
@@ -139,16 +139,16 @@ namespace Welremex.UI.Localization
 					string key2 = keyValuePair2.Key;
 					if (keyValuePair2.Value.NodeType == NodeType.Value)
 					{
-						text = string.Format("{0}.{1}", key, key2);
+						dottedKey = string.Format("{0}.{1}", key, key2);
 						if (isDefault)
 						{
-							if (Locale.SentenceTranslations.ContainsKey(text))
+							if (Locale.SentenceTranslations.ContainsKey(dottedKey))
 							{
 								continue;
 							}
-							Log.WriteWarning("[Localization] Selected locale misses: {0}", text);
+							Log.WriteWarning("[Localization] Selected locale misses: {0}", dottedKey);
 						}
-						Locale.SentenceTranslations[text] = keyValuePair2.Value.GetAs<string>();
+						Locale.SentenceTranslations[dottedKey] = keyValuePair2.Value.GetAs<string>();
 						continue;
 					}
 					foreach (KeyValuePair<string, JSONNode> keyValuePair3 in keyValuePair2.Value.LoopObject())
@@ -156,16 +156,16 @@ namespace Welremex.UI.Localization
 						string key3 = keyValuePair3.Key;
 						if (keyValuePair3.Value.NodeType == NodeType.Value)
 						{
-							text = string.Format("{0}.{1}.{2}", key, key2, key3);
+							dottedKey = string.Format("{0}.{1}.{2}", key, key2, key3);
 							if (isDefault)
 							{
-								if (Locale.SentenceTranslations.ContainsKey(text))
+								if (Locale.SentenceTranslations.ContainsKey(dottedKey))
 								{
 									continue;
 								}
-								Log.WriteWarning("[Localization] Selected locale misses: {0}", text);
+								Log.WriteWarning("[Localization] Selected locale misses: {0}", dottedKey);
 							}
-							Locale.SentenceTranslations[text] = keyValuePair3.Value.GetAs<string>();
+							Locale.SentenceTranslations[dottedKey] = keyValuePair3.Value.GetAs<string>();
 							continue;
 						}
 						foreach (KeyValuePair<string, JSONNode> keyValuePair4 in keyValuePair3.Value.LoopObject())
@@ -173,16 +173,16 @@ namespace Welremex.UI.Localization
 							string key4 = keyValuePair4.Key;
 							if (keyValuePair4.Value.NodeType == NodeType.Value)
 							{
-								text = string.Format("{0}.{1}.{2}.{3}", key, key2, key3, key4);
+								dottedKey = string.Format("{0}.{1}.{2}.{3}", key, key2, key3, key4);
 								if (isDefault)
 								{
-									if (Locale.SentenceTranslations.ContainsKey(text))
+									if (Locale.SentenceTranslations.ContainsKey(dottedKey))
 									{
 										continue;
 									}
-									Log.WriteWarning("[Localization] Selected locale misses: {0}", text);
+									Log.WriteWarning("[Localization] Selected locale misses: {0}", dottedKey);
 								}
-								Locale.SentenceTranslations[text] = keyValuePair4.Value.GetAs<string>();
+								Locale.SentenceTranslations[dottedKey] = keyValuePair4.Value.GetAs<string>();
 							}
 						}
 					}
