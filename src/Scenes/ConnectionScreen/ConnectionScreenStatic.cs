@@ -15,7 +15,7 @@ namespace Scenes.ConnectionScreen
 		public static void SetConnection(ConnectionType type, gameserveritem_t server = null)
 		{
 			PendingConnectionType = type;
-			SteamServerID         = server;
+			SteamServer           = server;
 		}
 
 		public static void OnConnectionComplete()
@@ -58,6 +58,6 @@ namespace Scenes.ConnectionScreen
 		}
 
 		public static ConnectionType   PendingConnectionType;
-		public static gameserveritem_t SteamServerID;
+		public static gameserveritem_t SteamServer;
 	}
 }

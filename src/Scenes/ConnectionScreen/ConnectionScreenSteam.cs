@@ -31,7 +31,7 @@ namespace Scenes.ConnectionScreen
 					showedTimeout                     = true;
 					// Both queued targets are cleared so the reload does not retry the same
 					// server.
-					ConnectionScreenStatic.SteamServerID = null;
+					ConnectionScreenStatic.SteamServer = null;
 					GameManager.QueuedServerID        = 0ul;
 					SetProgress(string.Format("Connecting timed out after {0} seconds.\n The server may be full. Returning to main menu in 5 seconds.", variables.SteamConnectingTimeoutSeconds));
 					ThreadManager.InvokeOnMainThread(GameManager.ReloadToMainMenu, 5d);
@@ -57,7 +57,7 @@ namespace Scenes.ConnectionScreen
 			}
 			else
 			{
-				ClientWrapper.InitializeAsSteam(ConnectionScreenStatic.SteamServerID);
+				ClientWrapper.InitializeAsSteam(ConnectionScreenStatic.SteamServer);
 			}
 			didStartConnecting = true;
 		}
