@@ -193,7 +193,7 @@ public static class ItemTypes
 		{
 			get
 			{
-				return this.PropertyOrDefault("npcLimit", 2147483647, true);
+				return this.PropertyOrDefault("npcLimit", int.MaxValue, true);
 			}
 		}
 
@@ -209,7 +209,7 @@ public static class ItemTypes
 		{
 			get
 			{
-				return this.PropertyOrDefault<ushort>("maxStackSize", 50, true);
+				return this.PropertyOrDefault<ushort>("maxStackSize", ItemTypes.DefaultMaxStack, true);
 			}
 		}
 
@@ -464,7 +464,7 @@ public static class ItemTypes
 		{
 			get
 			{
-				int num = 2147483647;
+				int num = int.MaxValue;
 				int depth;
 				if (this.TryGetPropertyDepth("onRemoveType", out depth))
 				{
@@ -487,7 +487,7 @@ public static class ItemTypes
 				List<ItemTypes.ItemTypeDrops> list;
 				// When no ancestor declares a drop, the result is one item of the root ancestor's
 				// type with chance 1, so rotated variants drop their base type.
-				if (num == 2147483647)
+				if (num == int.MaxValue)
 				{
 					while (itemTypeRaw.TryGetParent(out itemTypeRaw2))
 					{
@@ -547,7 +547,7 @@ public static class ItemTypes
 			int num;
 			if (!this.TryGetPropertyDepth("sideall", out num))
 			{
-				num = 2147483647;
+				num = int.MaxValue;
 			}
 			int num2;
 			if (this.TryGetPropertyDepth(key, out num2) && num2 <= num)
@@ -842,7 +842,7 @@ public static class ItemTypes
 		}
 		else
 		{
-			result = 50;
+			result = ItemTypes.DefaultMaxStack;
 		}
 		return result;
 	}
@@ -853,7 +853,7 @@ public static class ItemTypes
 		// Weight is 1/maxStackSize, so a full stack weighs about 1. Example: a stack size of 50
 		// gives 0.02 per item, which matches the fallback for unknown types. A stack size of 0
 		// gives infinity.
-		return (!typeByUShort.TryGetValue(type, out itemType)) ? 0.02f : (1f / (float)itemType.maxStackSize);
+		return (!typeByUShort.TryGetValue(type, out itemType)) ? ItemTypes.DefaultWeight : (1f / itemType.maxStackSize);
 	}
 
 	public static bool NeedsBase(ushort type)
@@ -889,7 +889,7 @@ public static class ItemTypes
 		ItemTypes.typeByUShort = new Dictionary<ushort, ItemTypes.ItemType>();
 		ItemTypes.customData = new Dictionary<ushort, JSONNode>();
 		ItemTypes.RootTypesNode = null;
-		ItemTypes.Solids = new BitArray(65535, true);
+		ItemTypes.Solids = new BitArray(ushort.MaxValue, true);
 		ItemTypes.IndexLookup.Reset();
 	}
 
