@@ -89,7 +89,7 @@ public static class ItemTypes
 			this.nutritionalValue = raw.NutritionalValue;
 			this.onRemoveItems = raw.OnRemoveItems;
 			// Bits of types that are never processed keep the true value set by Reset.
-			ItemTypes.Solids[(int)raw.ItemIndex] = raw.IsSolid;
+			ItemTypes.Solids[raw.ItemIndex] = raw.IsSolid;
 			if (raw.CustomDataNode != null)
 			{
 				ItemTypes.customData.Add(raw.ItemIndex, raw.CustomDataNode);
@@ -697,9 +697,7 @@ public static class ItemTypes
 					{
 						ItemTypes.IndexLookup.FirstUnusedIndex += 1;
 					}
-					ushort firstUnusedIndex = ItemTypes.IndexLookup.FirstUnusedIndex;
-                    ItemTypes.IndexLookup.FirstUnusedIndex = (ushort)(firstUnusedIndex + 1);
-                    num = firstUnusedIndex;
+					num = ItemTypes.IndexLookup.FirstUnusedIndex++;
                 }
                 ItemTypes.IndexLookup.RegisterUnchecked(name, num);
 			}
@@ -1044,12 +1042,8 @@ public static class ItemTypes
 
 	static ItemTypes()
 	{
-                
-                    List<Action<ItemTypes.ItemTypeRaw>> list = new List<Action<ItemTypes.ItemTypeRaw>>();
-                    list.Add(new Action<ItemTypes.ItemTypeRaw>(ItemTypes.ProcessType));
-                    ItemTypes.OnProcessType = list;
-                
-                ItemTypes.OnBeforeLoadingTypes = new List<Action>();
+		ItemTypes.OnProcessType = new List<Action<ItemTypes.ItemTypeRaw>> { ItemTypes.ProcessType };
+		ItemTypes.OnBeforeLoadingTypes = new List<Action>();
 		ItemTypes.OnAfterLoadingTypes = new List<Action>();
 	}
 }
