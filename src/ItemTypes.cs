@@ -544,13 +544,13 @@ public static class ItemTypes
 		/// </summary>
 		public string GetUVSide(string key)
 		{
-			int num;
-			if (!this.TryGetPropertyDepth("sideall", out num))
+			int sideAllDepth;
+			if (!this.TryGetPropertyDepth("sideall", out sideAllDepth))
 			{
-				num = int.MaxValue;
+				sideAllDepth = int.MaxValue;
 			}
-			int num2;
-			if (this.TryGetPropertyDepth(key, out num2) && num2 <= num)
+			int keyDepth;
+			if (this.TryGetPropertyDepth(key, out keyDepth) && keyDepth <= sideAllDepth)
 			{
 				return this.PropertyOrDefault<string>(key, null, true);
 			}
@@ -920,16 +920,16 @@ public static class ItemTypes
 		if (!isNewWorld)
 		{
 			JSONNode jsonnode = null;
-			bool flag = false;
+			bool tableLoaded = false;
 			if (File.Exists(text) && JSON.Deserialize(text, out jsonnode, false))
 			{
-				flag = true;
+				tableLoaded = true;
 			}
 			else if (File.Exists("gamedata/savegames/itemTypeTable.json") && JSON.Deserialize("gamedata/savegames/itemTypeTable.json", out jsonnode, false))
 			{
-				flag = true;
+				tableLoaded = true;
 			}
-			if (flag)
+			if (tableLoaded)
 			{
 				foreach (KeyValuePair<string, JSONNode> keyValuePair in jsonnode.LoopObject())
 				{
