@@ -53,11 +53,11 @@ public static class ItemTypesClient
         ItemAction act = new ItemAction() { OnAdd = LightWrappers.AddTorch, OnRemove = LightWrappers.Remove };
         // All torch orientations share one action object, so every torch variant adds and removes
         // light the same way.
-        ActionTable[(int)ItemTypes.IndexLookup.GetIndex("torchx+")] = ActionTable[(int)ItemTypes.IndexLookup.GetIndex("torchx-")] = ActionTable[(int)ItemTypes.IndexLookup.GetIndex("torchz+")] = ActionTable[(int)ItemTypes.IndexLookup.GetIndex("torchz-")] = ActionTable[(int)ItemTypes.IndexLookup.GetIndex("torchy+")] = act;
+        ActionTable[ItemTypes.IndexLookup.GetIndex("torchx+")] = ActionTable[ItemTypes.IndexLookup.GetIndex("torchx-")] = ActionTable[ItemTypes.IndexLookup.GetIndex("torchz+")] = ActionTable[ItemTypes.IndexLookup.GetIndex("torchz-")] = ActionTable[ItemTypes.IndexLookup.GetIndex("torchy+")] = act;
         act = new ItemAction() { OnAdd = LightWrappers.AddFurnace, OnRemove = LightWrappers.Remove };
-        ActionTable[(int)ItemTypes.IndexLookup.GetIndex("furnacelitx+")] = ActionTable[(int)ItemTypes.IndexLookup.GetIndex("furnacelitx-")] = ActionTable[(int)ItemTypes.IndexLookup.GetIndex("furnacelitz+")] = ActionTable[(int)ItemTypes.IndexLookup.GetIndex("furnacelitz-")] = act;
+        ActionTable[ItemTypes.IndexLookup.GetIndex("furnacelitx+")] = ActionTable[ItemTypes.IndexLookup.GetIndex("furnacelitx-")] = ActionTable[ItemTypes.IndexLookup.GetIndex("furnacelitz+")] = ActionTable[ItemTypes.IndexLookup.GetIndex("furnacelitz-")] = act;
         act = new ItemAction() { OnAdd = LightWrappers.AddOven, OnRemove = LightWrappers.Remove };
-        ActionTable[(int)ItemTypes.IndexLookup.GetIndex("ovenlitx+")] = ActionTable[(int)ItemTypes.IndexLookup.GetIndex("ovenlitx-")] = ActionTable[(int)ItemTypes.IndexLookup.GetIndex("ovenlitz+")] = ActionTable[(int)ItemTypes.IndexLookup.GetIndex("ovenlitz-")] = act;
+        ActionTable[ItemTypes.IndexLookup.GetIndex("ovenlitx+")] = ActionTable[ItemTypes.IndexLookup.GetIndex("ovenlitx-")] = ActionTable[ItemTypes.IndexLookup.GetIndex("ovenlitz+")] = ActionTable[ItemTypes.IndexLookup.GetIndex("ovenlitz-")] = act;
         Log.Write("Initialized ItemTypes actions.");
     }
 
@@ -104,7 +104,7 @@ public static class ItemTypesClient
         // variant from type 0.
         if (rawType.IsRotatable)
         {
-            Rotatable[(int)rawType.ItemIndex] = true;
+            Rotatable[rawType.ItemIndex] = true;
             RotatableSubTypes tmp = new RotatableSubTypes();
             if (rawType.RotatedXPlus != null)
                 tmp.typeXPlus = ItemTypes.IndexLookup.GetIndex(rawType.RotatedXPlus);
