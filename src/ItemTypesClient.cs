@@ -49,7 +49,7 @@ public static class ItemTypesClient
     {
         // Sized so any ushort index below 65535 has a slot; a null entry means the type needs no
         // special add or remove handling.
-        ActionTable = new ItemAction[65535];
+        ActionTable = new ItemAction[ushort.MaxValue];
         ItemAction act = new ItemAction() { OnAdd = LightWrappers.AddTorch, OnRemove = LightWrappers.Remove };
         // All torch orientations share one action object, so every torch variant adds and removes
         // light the same way.
@@ -69,10 +69,10 @@ public static class ItemTypesClient
     {
         DestructionTimes = new Dictionary<ushort, long>();
         RotatableData = new Dictionary<ushort, RotatableSubTypes>();
-        HasCustomMesh = new BitArray(65535, false);
-        Rotatable = new BitArray(65535, false);
-        VerticeCounts = new ushort[65535];
-        TriCounts = new ushort[65535];
+        HasCustomMesh = new BitArray(ushort.MaxValue, false);
+        Rotatable = new BitArray(ushort.MaxValue, false);
+        VerticeCounts = new ushort[ushort.MaxValue];
+        TriCounts = new ushort[ushort.MaxValue];
         Rendering.ClearItemTypes();
     }
 
