@@ -76,7 +76,7 @@ public static class InputProcessor
     {
         if (ColonySurvival.Client.Scenes.SceneManagerWrapper.GetStateGeneral() != ColonySurvival.Client.Scenes.SceneManagerWrapper.SceneStateGeneral.Ingame || ColonySurvival.Client.Scenes.SceneManagerWrapper.GetStateFirstPerson() != ColonySurvival.Client.Scenes.Ingame.FirstPerson.SceneStateIngame.FirstPerson)
             return;
-        bool willBuild = false;
+        bool onCooldown = false;
         if (LastClickSecondaryFrame == Time.frameCount - 1)
         {
             // Without auto-build, every held frame after the first is marked as a repeat. With
@@ -84,18 +84,18 @@ public static class InputProcessor
             // the last unmarked click. For example, with a cooldown of 0.2 s, a held button is
             // unmarked about every 0.2 s.
             if (!variables.AutoBuildEnabled)
-                willBuild = true;
+                onCooldown = true;
             else if (Welremex.Time.SecondsSinceStartDouble - LastClickSecondary < variables.AutoBuildCooldown)
-                willBuild = true;
+                onCooldown = true;
         }
         LastClickSecondaryFrame = Time.frameCount;
         // The timestamp is only refreshed on unmarked clicks, so the cooldown window counts from
         // the last real build.
-        if (!willBuild)
+        if (!onCooldown)
             LastClickSecondary = Welremex.Time.SecondsSinceStartDouble;
 
         ToolActionData ad = new ToolActionData();
-        ad.onCooldown = willBuild;
+        ad.onCooldown = onCooldown;
         ad.typeSelected = Inventory.GetSelectedType();
         // If the raycast misses, both hit flags stay false and the tool manager receives only the
         // selected type.
