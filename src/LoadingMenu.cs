@@ -75,13 +75,13 @@ public class LoadingMenu : MonoBehaviour
         items.Clear();
 
         // Every top-level folder counts as a world, even one without a settings.json.
-        string[] files = Directory.GetDirectories("gamedata/savegames/", "*", SearchOption.TopDirectoryOnly);
-        for (int i = 0; i < files.Length; i++)
+        string[] worldFolders = Directory.GetDirectories("gamedata/savegames/", "*", SearchOption.TopDirectoryOnly);
+        for (int i = 0; i < worldFolders.Length; i++)
         {
             // The timestamp is formatted year first, so the ordinal string compare used for
             // sorting matches chronological order.
-            string writeTime = File.GetLastWriteTime(files[i] + "/settings.json").ToString("yyyy-MM-dd - HH:mm");
-            string worldName = Path.GetFileName(files[i]);
+            string writeTime = File.GetLastWriteTime(worldFolders[i] + "/settings.json").ToString("yyyy-MM-dd - HH:mm");
+            string worldName = Path.GetFileName(worldFolders[i]);
 
             LoadingMenuItem newItem = Instantiate(ItemPrototype);
             newItem.SetData(worldName, writeTime, ItemContainer, SetSelected);

@@ -13,9 +13,9 @@ public class LoadingMenuItem : MonoBehaviour
     [SerializeField]
     private Text worldDate;
 
-    public void SetData(string name, string date, RectTransform transf, Action<string, LoadingMenuItem> action)
+    public void SetData(string name, string date, RectTransform parent, Action<string, LoadingMenuItem> action)
     {
-        gameObject.transform.SetParent(transf);
+        gameObject.transform.SetParent(parent);
         worldName.text = name;
         worldDate.text = date;
         // Each call adds another listener, so an item should get SetData only once.
