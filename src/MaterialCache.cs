@@ -251,14 +251,14 @@ public static class MaterialCache
 
     static int GetMipMapPixelCount(int width, int height, bool DXT1)
     {
-        int st = 0;
+        int pixelCount = 0;
         while (true)
         {
             // DXT1 stores whole 4x4 blocks, so each side counts at least 4 pixels.
             if (DXT1)
-                st += Mathf.Max(4, width) * Mathf.Max(4, height);
+                pixelCount += Mathf.Max(4, width) * Mathf.Max(4, height);
             else
-                st += width * height;
+                pixelCount += width * height;
 
             // The chain stops once both sides reach 1; a side that reaches 1 first stays 1. For
             // 256x64 it goes down to 1x1, which is 9 levels.
@@ -268,7 +268,7 @@ public static class MaterialCache
             width = Mathf.Max(1, width / 2);
             height = Mathf.Max(1, height / 2);
         }
-        return st;
+        return pixelCount;
     }
 
     public static Texture2D Get(Key info, int w, int h, bool linear)
@@ -374,11 +374,11 @@ public static class MaterialCache
         return "gamedata/cache/" + filename;
     }
 
-    public static void Add(Texture2D text, Key key)
+    public static void Add(Texture2D texture, Key key)
     {
         VerifyCacheFolder();
         string filename = key.GetCacheName();
-        WriteTextureBytes(text, key.GetCompressed(), GetFilePath(filename));
+        WriteTextureBytes(texture, key.GetCompressed(), GetFilePath(filename));
 
         // A new entry is added even when Initialize already listed the same file name, so one file
         // can appear twice.
