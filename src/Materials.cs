@@ -157,22 +157,22 @@ public static class Materials
                     // For example, 128 becomes (128,128,128,255).
                     return GetSolidTexture(new Color32(g, g, g, byte.MaxValue));
                 case TexturePropertyType.Texture:
-                    string pathAlt = Path.Combine(Properties.TextureFolder, property.Texture);
-                    FileInfo fi = new FileInfo(pathAlt);
-                    MaterialCache.Key keyAlt = new MaterialCache.Key();
-                    keyAlt.SetChannel(MaterialCache.Key.Channel.RGB, fi, GetRelativePath(pathAlt));
-                    keyAlt.SetFormat(format);
+                    string path = Path.Combine(Properties.TextureFolder, property.Texture);
+                    FileInfo fileInfo = new FileInfo(path);
+                    MaterialCache.Key key = new MaterialCache.Key();
+                    key.SetChannel(MaterialCache.Key.Channel.RGB, fileInfo, GetRelativePath(path));
+                    key.SetFormat(format);
 
                     // The image is decoded only on a cache miss. Get then scales to the configured
                     // Width and Height.
-                    if (!MaterialCache.Contains(keyAlt))
+                    if (!MaterialCache.Contains(key))
                     {
                         Texture2D t = new Texture2D(1, 1, TextureFormat.RGB24, true, true);
                         t.name = "Materials.cs texture loaded from disk";
-                        t.LoadImage(File.ReadAllBytes(pathAlt));
-                        MaterialCache.Add(t, keyAlt);
+                        t.LoadImage(File.ReadAllBytes(path));
+                        MaterialCache.Add(t, key);
                     }
-                    return MaterialCache.Get(keyAlt, Properties.Width, Properties.Height, linear);
+                    return MaterialCache.Get(key, Properties.Width, Properties.Height, linear);
             }
             // Unreachable for the three defined enum values. It is only hit for a value cast from
             // outside the enum.
