@@ -221,7 +221,7 @@ public static class Materials
         Texture2D LoadTexture(TextureFormat format, TextureProperty propertyA, TextureProperty propertyB, TextureProperty propertyC, bool linear)
         {
             if(propertyA.Type == TexturePropertyType.Grayscale && propertyB.Type == TexturePropertyType.Grayscale && propertyC.Type == TexturePropertyType.Grayscale)
-                return GetSolidTexture(new Color32(propertyA.Grayscale, propertyB.Grayscale, propertyC.Grayscale, 255));
+                return GetSolidTexture(new Color32(propertyA.Grayscale, propertyB.Grayscale, propertyC.Grayscale, byte.MaxValue));
             else
             {
                 MaterialCache.Key key = new MaterialCache.Key();
