@@ -34,9 +34,9 @@ public class NetworkSteam : NetworkAbstracter
 	/// </summary>
 	private readonly byte[] flushMessage = BitConverter.GetBytes((ushort)ServerMessageType.BufferFlush);
 
-	public NetworkSteam(gameserveritem_t steamID)
+	public NetworkSteam(gameserveritem_t server)
 	{
-		serverDescription = steamID;
+		serverDescription = server;
 		gameServerConnection = ConnectionState.Authorizing;
 		// The receive thread starts before ConnectionRequest is sent, and it runs until the state
 		// returns to None.
