@@ -32,9 +32,9 @@ public struct NetworkID : IComparable<NetworkID>, IEquatable<NetworkID>
 		this.steamID = id;
 	}
 
-	public NetworkID(NetworkID.IDType EmptyType)
+	public NetworkID(NetworkID.IDType type)
 	{
-		this.type = EmptyType;
+		this.type = type;
 		this.steamID = default(CSteamID);
 	}
 
@@ -54,11 +54,8 @@ public struct NetworkID : IComparable<NetworkID>, IEquatable<NetworkID>
 			data.ReadU64();
 			break;
 		case NetworkID.IDType.Steam:
-		{
-			ulong id = data.ReadU64();
-			this.steamID = new CSteamID(id);
+			this.steamID = new CSteamID(data.ReadU64());
 			break;
-		}
 		default:
 			data.ReadU64();
 			break;
