@@ -100,7 +100,7 @@ public class NetworkSinglePlayer : NetworkAbstracter
 						listener = null;
 						// The completion callback runs on the main thread rather than this network
 						// thread.
-						ThreadManager.InvokeOnMainThread(new Action(OnConnectionCompleteInvoker));
+						ThreadManager.InvokeOnMainThread(OnConnectionCompleteInvoker);
 					}
 					Thread.Sleep(1);
 				}
