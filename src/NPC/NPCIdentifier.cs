@@ -25,19 +25,19 @@ namespace NPC
             get { return NPCManagerInternal.GetNPCBase(this) != null; }
         }
 
-        public bool TryGetTransform(out Transform f)
+        public bool TryGetTransform(out Transform transform)
         {
-            NPCBase nPCBase = NPCManagerInternal.GetNPCBase(this);
-            if (nPCBase != null)
+            NPCBase npc = NPCManagerInternal.GetNPCBase(this);
+            if (npc != null)
             {
-                NPCBody body = nPCBase.GetBody();
+                NPCBody body = npc.GetBody();
                 if (body != null)
                 {
-                    f = body.GetTransform();
+                    transform = body.GetTransform();
                     return true;
                 }
             }
-            f = null;
+            transform = null;
             return false;
         }
 
@@ -46,12 +46,12 @@ namespace NPC
         /// </summary>
         public void ParentToClosestPart(Transform tf, Vector3 localPosition)
         {
-            NPCBase nPCBase = NPCManagerInternal.GetNPCBase(this);
-            if (nPCBase == null)
+            NPCBase npc = NPCManagerInternal.GetNPCBase(this);
+            if (npc == null)
             {
                 return;
             }
-            NPCBody body = nPCBase.GetBody();
+            NPCBody body = npc.GetBody();
             if (body == null)
             {
                 return;
