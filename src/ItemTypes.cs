@@ -89,7 +89,7 @@ public static class ItemTypes
 			this.nutritionalValue = raw.NutritionalValue;
 			this.onRemoveItems = raw.OnRemoveItems;
 			// Bits of types that are never processed keep the true value set by Reset.
-			ItemTypes.Solids[(int)raw.ItemIndex] = raw.IsSolid;
+			ItemTypes.Solids[raw.ItemIndex] = raw.IsSolid;
 			if (raw.CustomDataNode != null)
 			{
 				ItemTypes.customData.Add(raw.ItemIndex, raw.CustomDataNode);
@@ -193,7 +193,7 @@ public static class ItemTypes
 		{
 			get
 			{
-				return this.PropertyOrDefault("npcLimit", 2147483647, true);
+				return this.PropertyOrDefault("npcLimit", int.MaxValue, true);
 			}
 		}
 
@@ -209,7 +209,7 @@ public static class ItemTypes
 		{
 			get
 			{
-				return this.PropertyOrDefault<ushort>("maxStackSize", 50, true);
+				return this.PropertyOrDefault<ushort>("maxStackSize", ItemTypes.DefaultMaxStack, true);
 			}
 		}
 
@@ -464,7 +464,7 @@ public static class ItemTypes
 		{
 			get
 			{
-				int num = 2147483647;
+				int num = int.MaxValue;
 				int depth;
 				if (this.TryGetPropertyDepth("onRemoveType", out depth))
 				{
@@ -487,7 +487,7 @@ public static class ItemTypes
 				List<ItemTypes.ItemTypeDrops> list;
 				// When no ancestor declares a drop, the result is one item of the root ancestor's
 				// type with chance 1, so rotated variants drop their base type.
-				if (num == 2147483647)
+				if (num == int.MaxValue)
 				{
 					while (itemTypeRaw.TryGetParent(out itemTypeRaw2))
 					{
@@ -544,13 +544,13 @@ public static class ItemTypes
 		/// </summary>
 		public string GetUVSide(string key)
 		{
-			int num;
-			if (!this.TryGetPropertyDepth("sideall", out num))
+			int sideAllDepth;
+			if (!this.TryGetPropertyDepth("sideall", out sideAllDepth))
 			{
-				num = 2147483647;
+				sideAllDepth = int.MaxValue;
 			}
-			int num2;
-			if (this.TryGetPropertyDepth(key, out num2) && num2 <= num)
+			int keyDepth;
+			if (this.TryGetPropertyDepth(key, out keyDepth) && keyDepth <= sideAllDepth)
 			{
 				return this.PropertyOrDefault<string>(key, null, true);
 			}
@@ -697,9 +697,7 @@ public static class ItemTypes
 					{
 						ItemTypes.IndexLookup.FirstUnusedIndex += 1;
 					}
-					ushort firstUnusedIndex = ItemTypes.IndexLookup.FirstUnusedIndex;
-                    ItemTypes.IndexLookup.FirstUnusedIndex = (ushort)(firstUnusedIndex + 1);
-                    num = firstUnusedIndex;
+					num = ItemTypes.IndexLookup.FirstUnusedIndex++;
                 }
                 ItemTypes.IndexLookup.RegisterUnchecked(name, num);
 			}
@@ -842,7 +840,7 @@ public static class ItemTypes
 		}
 		else
 		{
-			result = 50;
+			result = ItemTypes.DefaultMaxStack;
 		}
 		return result;
 	}
@@ -853,7 +851,7 @@ public static class ItemTypes
 		// Weight is 1/maxStackSize, so a full stack weighs about 1. Example: a stack size of 50
 		// gives 0.02 per item, which matches the fallback for unknown types. A stack size of 0
 		// gives infinity.
-		return (!typeByUShort.TryGetValue(type, out itemType)) ? 0.02f : (1f / (float)itemType.maxStackSize);
+		return (!typeByUShort.TryGetValue(type, out itemType)) ? ItemTypes.DefaultWeight : (1f / itemType.maxStackSize);
 	}
 
 	public static bool NeedsBase(ushort type)
@@ -889,7 +887,7 @@ public static class ItemTypes
 		ItemTypes.typeByUShort = new Dictionary<ushort, ItemTypes.ItemType>();
 		ItemTypes.customData = new Dictionary<ushort, JSONNode>();
 		ItemTypes.RootTypesNode = null;
-		ItemTypes.Solids = new BitArray(65535, true);
+		ItemTypes.Solids = new BitArray(ushort.MaxValue, true);
 		ItemTypes.IndexLookup.Reset();
 	}
 
@@ -922,16 +920,16 @@ public static class ItemTypes
 		if (!isNewWorld)
 		{
 			JSONNode jsonnode = null;
-			bool flag = false;
+			bool tableLoaded = false;
 			if (File.Exists(text) && JSON.Deserialize(text, out jsonnode, false))
 			{
-				flag = true;
+				tableLoaded = true;
 			}
 			else if (File.Exists("gamedata/savegames/itemTypeTable.json") && JSON.Deserialize("gamedata/savegames/itemTypeTable.json", out jsonnode, false))
 			{
-				flag = true;
+				tableLoaded = true;
 			}
-			if (flag)
+			if (tableLoaded)
 			{
 				foreach (KeyValuePair<string, JSONNode> keyValuePair in jsonnode.LoopObject())
 				{
@@ -1044,12 +1042,8 @@ public static class ItemTypes
 
 	static ItemTypes()
 	{
-                
-                    List<Action<ItemTypes.ItemTypeRaw>> list = new List<Action<ItemTypes.ItemTypeRaw>>();
-                    list.Add(new Action<ItemTypes.ItemTypeRaw>(ItemTypes.ProcessType));
-                    ItemTypes.OnProcessType = list;
-                
-                ItemTypes.OnBeforeLoadingTypes = new List<Action>();
+		ItemTypes.OnProcessType = new List<Action<ItemTypes.ItemTypeRaw>> { ItemTypes.ProcessType };
+		ItemTypes.OnBeforeLoadingTypes = new List<Action>();
 		ItemTypes.OnAfterLoadingTypes = new List<Action>();
 	}
 }
