@@ -282,7 +282,7 @@ public static class ToolActionManager
         {
           // Message id written first. The server reads position then direction after it, so this
           // write order must match.
-          byteBuilder.Write((ushort) 6);
+          byteBuilder.Write((ushort) General.Networking.ServerMessageType.NewProjectile);
           byteBuilder.Write(position);
           byteBuilder.Write(forward);
           ClientWrapper.Send(byteBuilder.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
