@@ -468,7 +468,7 @@ public static class ToolActionManager
           return true;
         // Returns true, which blocks placement, when nothing is held, the cell is below y 0, the
         // cell holds anything other than air (0) or water, or the held item is not placeable.
-        return Inventory.GetSelectedAmount() <= 0 || data.voxelBuild.y < 0 || typeAt != (ushort) 0 && typeAt != BuiltinBlocks.Water || !ItemTypes.IsPlaceable(Inventory.GetSelectedType());
+        return Inventory.GetSelectedAmount() <= 0 || data.voxelBuild.y < 0 || typeAt != BuiltinBlocks.Air && typeAt != BuiltinBlocks.Water || !ItemTypes.IsPlaceable(Inventory.GetSelectedType());
       }
 
       public static bool OnRotateSelected(ref ToolActionData data)
@@ -492,44 +492,44 @@ public static class ToolActionManager
       {
         if (!data.didHitVoxel)
           return false;
-        ushort non;
+        ushort typeAt;
         // The bed takes up a second cell at +x. Placement is blocked (true) when that cell is
         // occupied or cannot be read. Otherwise false lets the catch-all pipeline place it. The
         // other three bed handlers differ only in the offset.
-        return !Data.World.TryGetTypeAt(data.voxelBuild.Add(1, 0, 0), out non) || (int) non != 0;
+        return !Data.World.TryGetTypeAt(data.voxelBuild.Add(1, 0, 0), out typeAt) || typeAt != BuiltinBlocks.Air;
       }
 
       public static bool OnMakeBedXM(ref ToolActionData data)
       {
         if (!data.didHitVoxel)
           return false;
-        ushort non;
-        return !Data.World.TryGetTypeAt(data.voxelBuild.Add(-1, 0, 0), out non) || (int) non != 0;
+        ushort typeAt;
+        return !Data.World.TryGetTypeAt(data.voxelBuild.Add(-1, 0, 0), out typeAt) || typeAt != BuiltinBlocks.Air;
       }
 
       public static bool OnMakeBedZP(ref ToolActionData data)
       {
         if (!data.didHitVoxel)
           return false;
-        ushort non;
-        return !Data.World.TryGetTypeAt(data.voxelBuild.Add(0, 0, 1), out non) || (int) non != 0;
+        ushort typeAt;
+        return !Data.World.TryGetTypeAt(data.voxelBuild.Add(0, 0, 1), out typeAt) || typeAt != BuiltinBlocks.Air;
       }
 
       public static bool OnMakeBedZM(ref ToolActionData data)
       {
         if (!data.didHitVoxel)
           return false;
-        ushort non;
-        return !Data.World.TryGetTypeAt(data.voxelBuild.Add(0, 0, -1), out non) || (int) non != 0;
+        ushort typeAt;
+        return !Data.World.TryGetTypeAt(data.voxelBuild.Add(0, 0, -1), out typeAt) || typeAt != BuiltinBlocks.Air;
       }
 
       public static bool FertileCheck(ref ToolActionData data)
       {
         if (!data.didHitVoxel)
           return false;
-        ushort non;
+        ushort typeAt;
         // Blocks planting unless the block below can be read and is fertile.
-        return !Data.World.TryGetTypeAt(data.voxelBuild.Add(0, -1, 0), out non) || !ItemTypes.IsFertile(non);
+        return !Data.World.TryGetTypeAt(data.voxelBuild.Add(0, -1, 0), out typeAt) || !ItemTypes.IsFertile(typeAt);
       }
 
       public static bool OnCheckSolidBase(ref ToolActionData data)
@@ -558,7 +558,7 @@ public static class ToolActionManager
             Welremex.Log.WriteError(string.Format("Could not get type OnCanBuild @ {0}", (object) data.voxelBuild));
             return true;
           }
-          if (PlayerBody.StandsIn(data.voxelBuild) || data.voxelBuild.y < 0 || (typeAt != (ushort) 0 && typeAt != BuiltinBlocks.Water))
+          if (PlayerBody.StandsIn(data.voxelBuild) || data.voxelBuild.y < 0 || (typeAt != BuiltinBlocks.Air && typeAt != BuiltinBlocks.Water))
             return true;
           bool isSolid;
           if (!Data.World.TryIsSolid(data.voxelBuild.Add(0, -1, 0), out isSolid) || !isSolid)
