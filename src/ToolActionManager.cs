@@ -199,7 +199,7 @@ public static class ToolActionManager
     ToolActionManager.AddToolOnHit("savetool", ToolAction.TriggerType.SelectedType, new ToolAction.OnTriggerDelegate(ToolActionManager.Implementations.OnHit.OnSaveToolHit));
     ToolActionManager.AddToolOnHit("commandtool", ToolAction.TriggerType.SelectedType, new ToolAction.OnTriggerDelegate(ToolActionManager.Implementations.OnHit.OnToolJobs));
     ToolActionManager.AddToolOnHit("constructiontool", ToolAction.TriggerType.SelectedType, new ToolAction.OnTriggerDelegate(ToolActionManager.Implementations.OnHit.OnToolConstruction));
-    ToolActionManager.AddToolOnHit((string) null, ToolAction.TriggerType.Anything, new ToolAction.OnTriggerDelegate(ToolActionManager.Implementations.OnHit.OnDestroyItem));
+    ToolActionManager.AddToolOnHit(null, ToolAction.TriggerType.Anything, new ToolAction.OnTriggerDelegate(ToolActionManager.Implementations.OnHit.OnDestroyItem));
     ToolActionManager.AddToolOnBuild("workbench", ToolAction.TriggerType.HitType, new ToolAction.OnTriggerDelegate(ToolActionManager.Implementations.OnBuild.OnLimitsCrafting));
     ToolActionManager.AddToolOnBuild("grindstone", ToolAction.TriggerType.HitType, new ToolAction.OnTriggerDelegate(ToolActionManager.Implementations.OnBuild.OnLimitsGrinding));
     ToolActionManager.AddToolOnBuild("banner", ToolAction.TriggerType.HitType, new ToolAction.OnTriggerDelegate(ToolActionManager.Implementations.OnBuild.OnBanner));
@@ -233,12 +233,12 @@ public static class ToolActionManager
     ToolActionManager.AddToolOnBuild("wheatstage1", ToolAction.TriggerType.SelectedType, new ToolAction.OnTriggerDelegate(ToolActionManager.Implementations.OnBuild.FertileCheck));
     ToolActionManager.AddToolOnBuild("sappling", ToolAction.TriggerType.SelectedType, new ToolAction.OnTriggerDelegate(ToolActionManager.Implementations.OnBuild.FertileCheck));
     ToolActionManager.AddToolOnBuild("flaxstage1", ToolAction.TriggerType.SelectedType, new ToolAction.OnTriggerDelegate(ToolActionManager.Implementations.OnBuild.FertileCheck));
-    ToolActionManager.AddToolOnBuild((string) null, ToolAction.TriggerType.Anything, new ToolAction.OnTriggerDelegate(ToolActionManager.Implementations.OnBuild.OnTryEat));
-    ToolActionManager.AddToolOnBuild((string) null, ToolAction.TriggerType.Anything, new ToolAction.OnTriggerDelegate(ToolActionManager.Implementations.OnBuild.OnFilterDidHit));
-    ToolActionManager.AddToolOnBuild((string) null, ToolAction.TriggerType.Anything, new ToolAction.OnTriggerDelegate(ToolActionManager.Implementations.OnBuild.OnCanBuild));
-    ToolActionManager.AddToolOnBuild((string) null, ToolAction.TriggerType.Anything, new ToolAction.OnTriggerDelegate(ToolActionManager.Implementations.OnBuild.OnRotateSelected));
-    ToolActionManager.AddToolOnBuild((string) null, ToolAction.TriggerType.Anything, new ToolAction.OnTriggerDelegate(ToolActionManager.Implementations.OnBuild.OnCheckSolidBase));
-    ToolActionManager.AddToolOnBuild((string) null, ToolAction.TriggerType.Anything, new ToolAction.OnTriggerDelegate(ToolActionManager.Implementations.OnBuild.OnMakeBlock));
+    ToolActionManager.AddToolOnBuild(null, ToolAction.TriggerType.Anything, new ToolAction.OnTriggerDelegate(ToolActionManager.Implementations.OnBuild.OnTryEat));
+    ToolActionManager.AddToolOnBuild(null, ToolAction.TriggerType.Anything, new ToolAction.OnTriggerDelegate(ToolActionManager.Implementations.OnBuild.OnFilterDidHit));
+    ToolActionManager.AddToolOnBuild(null, ToolAction.TriggerType.Anything, new ToolAction.OnTriggerDelegate(ToolActionManager.Implementations.OnBuild.OnCanBuild));
+    ToolActionManager.AddToolOnBuild(null, ToolAction.TriggerType.Anything, new ToolAction.OnTriggerDelegate(ToolActionManager.Implementations.OnBuild.OnRotateSelected));
+    ToolActionManager.AddToolOnBuild(null, ToolAction.TriggerType.Anything, new ToolAction.OnTriggerDelegate(ToolActionManager.Implementations.OnBuild.OnCheckSolidBase));
+    ToolActionManager.AddToolOnBuild(null, ToolAction.TriggerType.Anything, new ToolAction.OnTriggerDelegate(ToolActionManager.Implementations.OnBuild.OnMakeBlock));
   }
 
   public static class Implementations
@@ -389,7 +389,7 @@ public static class ToolActionManager
         if (selectedAmount > 0)
         {
           float num1 = ItemTypes.FoodValue(selectedType);
-          if ((double) num1 > 0.0 && (double) PlayerBody.Health < 100.0)
+          if (num1 > 0f && PlayerBody.Health < 100f)
           {
             // Healing is food value times 10, capped at the missing health. Example: food 3,
             // health 85 gives min(15, 30) = 15. A negative damage value heals.
@@ -459,12 +459,12 @@ public static class ToolActionManager
         ushort typeAt;
         if (!Data.World.TryGetTypeAt(data.voxelBuild, out typeAt))
         {
-          Welremex.Log.WriteError(string.Format("Could not get type OnCanBuild @ {0}", (object) data.voxelBuild));
+          Welremex.Log.WriteError(string.Format("Could not get type OnCanBuild @ {0}", data.voxelBuild));
           // A failed lookup blocks placement and logs the error.
           return true;
         }
         // A solid block is never placed in a cell the player stands in.
-        if (ItemTypes.Solids[(int) Inventory.GetSelectedType()] && PlayerBody.StandsIn(data.voxelBuild))
+        if (ItemTypes.Solids[Inventory.GetSelectedType()] && PlayerBody.StandsIn(data.voxelBuild))
           return true;
         // Returns true, which blocks placement, when nothing is held, the cell is below y 0, the
         // cell holds anything other than air (0) or water, or the held item is not placeable.
@@ -474,7 +474,7 @@ public static class ToolActionManager
       public static bool OnRotateSelected(ref ToolActionData data)
       {
         // Only types flagged Rotatable are swapped. It never consumes the click.
-        if (ItemTypesClient.Rotatable[(int) data.typeSelected])
+        if (ItemTypesClient.Rotatable[data.typeSelected])
           data.typeSelected = Rotating.GetRotatedType(data.typeSelected);
         return false;
       }
@@ -555,7 +555,7 @@ public static class ToolActionManager
           ushort typeAt;
           if (!Data.World.TryGetTypeAt(data.voxelBuild, out typeAt))
           {
-            Welremex.Log.WriteError(string.Format("Could not get type OnCanBuild @ {0}", (object) data.voxelBuild));
+            Welremex.Log.WriteError(string.Format("Could not get type OnCanBuild @ {0}", data.voxelBuild));
             return true;
           }
           if (PlayerBody.StandsIn(data.voxelBuild) || data.voxelBuild.y < 0 || (typeAt != BuiltinBlocks.Air && typeAt != BuiltinBlocks.Water))
