@@ -388,14 +388,14 @@ public static class ToolActionManager
         int selectedAmount = Inventory.GetSelectedAmount();
         if (selectedAmount > 0)
         {
-          float num1 = ItemTypes.FoodValue(selectedType);
-          if (num1 > 0f && PlayerBody.Health < 100f)
+          float foodValue = ItemTypes.FoodValue(selectedType);
+          if (foodValue > 0f && PlayerBody.Health < 100f)
           {
             // Healing is food value times 10, capped at the missing health. Example: food 3,
             // health 85 gives min(15, 30) = 15. A negative damage value heals.
-            float num2 = Welremex.Math.Min(100f - PlayerBody.Health, num1 * 10f);
+            float healing = Welremex.Math.Min(100f - PlayerBody.Health, foodValue * 10f);
             Inventory.SubtractSelected();
-            PlayerBody.TakeDamage(-num2);
+            PlayerBody.TakeDamage(-healing);
             return true;
           }
         }
