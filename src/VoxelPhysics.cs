@@ -264,9 +264,9 @@ public static class VoxelPhysics
 
     static bool CollisionFree(Vector3Int position, RayCastType type)
     {
-        ushort type_;
+        ushort blockType;
         // Cells that are not loaded count as blocking.
-        if (!Data.World.TryGetTypeAt(position, out type_))
+        if (!Data.World.TryGetTypeAt(position, out blockType))
         {
             return false;
         }
@@ -276,20 +276,20 @@ public static class VoxelPhysics
             {
                // With HitNonSolidVoxel, only air (type 0) lets the ray pass; water passes as well
                // unless HitWater is set.
-               return type_ == 0;
+               return blockType == BuiltinBlocks.Air;
             }
             else
             {
-                return type_ == 0 || type_ == BuiltinBlocks.Water;
+                return blockType == BuiltinBlocks.Air || blockType == BuiltinBlocks.Water;
             }
         }
         else
         {
-            if ((type & RayCastType.HitWater) != 0 && type_ == BuiltinBlocks.Water)
+            if ((type & RayCastType.HitWater) != 0 && blockType == BuiltinBlocks.Water)
             {
                 return false;
             }
-            return !ItemTypes.Solids[type_];
+            return !ItemTypes.Solids[blockType];
         }
     }
 }
