@@ -165,10 +165,10 @@ public class SmoothMouseLook : MonoBehaviour
             }
             // Pitch turns around the base orientation's right axis, and yaw is then applied about
             // world up in local space, so yaw does not tilt the horizon.
-            var quaternion = Quaternion.AngleAxis(-_mouseAbsolute.y, targetOrientation * Vector3.right);
-            transform.localRotation = quaternion * targetOrientation;
-            var quaternion2 = Quaternion.AngleAxis(_mouseAbsolute.x, transform.InverseTransformDirection(Vector3.up));
-            transform.localRotation *= quaternion2;
+            var pitchRotation = Quaternion.AngleAxis(-_mouseAbsolute.y, targetOrientation * Vector3.right);
+            transform.localRotation = pitchRotation * targetOrientation;
+            var yawRotation = Quaternion.AngleAxis(_mouseAbsolute.x, transform.InverseTransformDirection(Vector3.up));
+            transform.localRotation *= yawRotation;
         }
     }
 }
