@@ -170,14 +170,14 @@ public static class SavedVariables
         {
             // Controls are written as name-to-name strings, the same form ReloadSettings parses
             // back.
-            JSONNode jsonnode = ToJSON();
-            JSONNode jsonnode2 = new JSONNode(NodeType.Object);
-            jsonnode.SetChild("controls", jsonnode2);
+            JSONNode rootNode = ToJSON();
+            JSONNode controlsNode = new JSONNode(NodeType.Object);
+            rootNode.SetChild("controls", controlsNode);
             foreach (KeyValuePair<InputManager.KeyEntries, KeyCode> keyValue in KeyBindings)
             {
-                jsonnode2.SetAs<string>(keyValue.Key.ToString(), keyValue.Value.ToString());
+                controlsNode.SetAs<string>(keyValue.Key.ToString(), keyValue.Value.ToString());
             }
-            JSON.Serialize(file, jsonnode);
+            JSON.Serialize(file, rootNode);
         }
     }
 }
