@@ -78,7 +78,7 @@ public class PlayerController : MonoBehaviour
                 DepthOfFieldModel.Settings settings = depthOfField.settings;
                 // Without a hit the focus target is the full 300 ray length, so open sky pulls
                 // focus far away.
-                float enemyDepth = 300f;
+                float targetDepth = 300f;
 
                 if (PlayerBody.TryRaycast(VoxelPhysics.RayCastType.Voxels |
                                           VoxelPhysics.RayCastType.Unity |
@@ -86,12 +86,12 @@ public class PlayerController : MonoBehaviour
                                           300f,
                                           layerMask,
                                           out VoxelPhysics.VoxelRayCastHit hit))
-                    enemyDepth = hit.distanceToHit;
+                    targetDepth = hit.distanceToHit;
 
                 float lerpSpeed;
                 // Focus moves out slowly (speed 4) and snaps in fast (speed 64) when something
                 // comes closer than the current focus.
-                if (enemyDepth > focusDistance)
+                if (targetDepth > focusDistance)
                     lerpSpeed = 4f;
                 else
                     lerpSpeed = 64f;
@@ -102,7 +102,7 @@ public class PlayerController : MonoBehaviour
                 float lerpStep = UnityEngine.Time.deltaTime * lerpSpeed;
                 focusDistance =
                     Mathf.Lerp(focusDistance,
-                                   enemyDepth,
+                                   targetDepth,
                                    lerpStep / (lerpStep + 1f));
                 settings.focusDistance = focusDistance;
                 // Settings is a struct copy, so it must be assigned back or the new focus is lost.
