@@ -16,11 +16,11 @@ public static class TerrainMaterial
 		public Vector2 uvMin;
 		public Vector2 uvMax;
 
-		public TextureArrayUVs(Vector4 uvIndex, Vector2 uva, Vector2 uvb)
+		public TextureArrayUVs(Vector4 uvIndex, Vector2 min, Vector2 max)
 		{
 			textureArrayIndices = uvIndex;
-			uvMin = uva;
-			uvMax = uvb;
+			uvMin = min;
+			uvMax = max;
 		}
 
 		/// <summary>
