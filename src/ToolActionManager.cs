@@ -199,7 +199,7 @@ public static class ToolActionManager
     ToolActionManager.AddToolOnHit("savetool", ToolAction.TriggerType.SelectedType, new ToolAction.OnTriggerDelegate(ToolActionManager.Implementations.OnHit.OnSaveToolHit));
     ToolActionManager.AddToolOnHit("commandtool", ToolAction.TriggerType.SelectedType, new ToolAction.OnTriggerDelegate(ToolActionManager.Implementations.OnHit.OnToolJobs));
     ToolActionManager.AddToolOnHit("constructiontool", ToolAction.TriggerType.SelectedType, new ToolAction.OnTriggerDelegate(ToolActionManager.Implementations.OnHit.OnToolConstruction));
-    ToolActionManager.AddToolOnHit((string) null, ToolAction.TriggerType.Anything, new ToolAction.OnTriggerDelegate(ToolActionManager.Implementations.OnHit.OnDestroyItem));
+    ToolActionManager.AddToolOnHit(null, ToolAction.TriggerType.Anything, new ToolAction.OnTriggerDelegate(ToolActionManager.Implementations.OnHit.OnDestroyItem));
     ToolActionManager.AddToolOnBuild("workbench", ToolAction.TriggerType.HitType, new ToolAction.OnTriggerDelegate(ToolActionManager.Implementations.OnBuild.OnLimitsCrafting));
     ToolActionManager.AddToolOnBuild("grindstone", ToolAction.TriggerType.HitType, new ToolAction.OnTriggerDelegate(ToolActionManager.Implementations.OnBuild.OnLimitsGrinding));
     ToolActionManager.AddToolOnBuild("banner", ToolAction.TriggerType.HitType, new ToolAction.OnTriggerDelegate(ToolActionManager.Implementations.OnBuild.OnBanner));
@@ -233,12 +233,12 @@ public static class ToolActionManager
     ToolActionManager.AddToolOnBuild("wheatstage1", ToolAction.TriggerType.SelectedType, new ToolAction.OnTriggerDelegate(ToolActionManager.Implementations.OnBuild.FertileCheck));
     ToolActionManager.AddToolOnBuild("sappling", ToolAction.TriggerType.SelectedType, new ToolAction.OnTriggerDelegate(ToolActionManager.Implementations.OnBuild.FertileCheck));
     ToolActionManager.AddToolOnBuild("flaxstage1", ToolAction.TriggerType.SelectedType, new ToolAction.OnTriggerDelegate(ToolActionManager.Implementations.OnBuild.FertileCheck));
-    ToolActionManager.AddToolOnBuild((string) null, ToolAction.TriggerType.Anything, new ToolAction.OnTriggerDelegate(ToolActionManager.Implementations.OnBuild.OnTryEat));
-    ToolActionManager.AddToolOnBuild((string) null, ToolAction.TriggerType.Anything, new ToolAction.OnTriggerDelegate(ToolActionManager.Implementations.OnBuild.OnFilterDidHit));
-    ToolActionManager.AddToolOnBuild((string) null, ToolAction.TriggerType.Anything, new ToolAction.OnTriggerDelegate(ToolActionManager.Implementations.OnBuild.OnCanBuild));
-    ToolActionManager.AddToolOnBuild((string) null, ToolAction.TriggerType.Anything, new ToolAction.OnTriggerDelegate(ToolActionManager.Implementations.OnBuild.OnRotateSelected));
-    ToolActionManager.AddToolOnBuild((string) null, ToolAction.TriggerType.Anything, new ToolAction.OnTriggerDelegate(ToolActionManager.Implementations.OnBuild.OnCheckSolidBase));
-    ToolActionManager.AddToolOnBuild((string) null, ToolAction.TriggerType.Anything, new ToolAction.OnTriggerDelegate(ToolActionManager.Implementations.OnBuild.OnMakeBlock));
+    ToolActionManager.AddToolOnBuild(null, ToolAction.TriggerType.Anything, new ToolAction.OnTriggerDelegate(ToolActionManager.Implementations.OnBuild.OnTryEat));
+    ToolActionManager.AddToolOnBuild(null, ToolAction.TriggerType.Anything, new ToolAction.OnTriggerDelegate(ToolActionManager.Implementations.OnBuild.OnFilterDidHit));
+    ToolActionManager.AddToolOnBuild(null, ToolAction.TriggerType.Anything, new ToolAction.OnTriggerDelegate(ToolActionManager.Implementations.OnBuild.OnCanBuild));
+    ToolActionManager.AddToolOnBuild(null, ToolAction.TriggerType.Anything, new ToolAction.OnTriggerDelegate(ToolActionManager.Implementations.OnBuild.OnRotateSelected));
+    ToolActionManager.AddToolOnBuild(null, ToolAction.TriggerType.Anything, new ToolAction.OnTriggerDelegate(ToolActionManager.Implementations.OnBuild.OnCheckSolidBase));
+    ToolActionManager.AddToolOnBuild(null, ToolAction.TriggerType.Anything, new ToolAction.OnTriggerDelegate(ToolActionManager.Implementations.OnBuild.OnMakeBlock));
   }
 
   public static class Implementations
@@ -282,7 +282,7 @@ public static class ToolActionManager
         {
           // Message id written first. The server reads position then direction after it, so this
           // write order must match.
-          byteBuilder.Write((ushort) 6);
+          byteBuilder.Write((ushort) General.Networking.ServerMessageType.NewProjectile);
           byteBuilder.Write(position);
           byteBuilder.Write(forward);
           ClientWrapper.Send(byteBuilder.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
@@ -388,14 +388,14 @@ public static class ToolActionManager
         int selectedAmount = Inventory.GetSelectedAmount();
         if (selectedAmount > 0)
         {
-          float num1 = ItemTypes.FoodValue(selectedType);
-          if ((double) num1 > 0.0 && (double) PlayerBody.Health < 100.0)
+          float foodValue = ItemTypes.FoodValue(selectedType);
+          if (foodValue > 0f && PlayerBody.Health < 100f)
           {
             // Healing is food value times 10, capped at the missing health. Example: food 3,
             // health 85 gives min(15, 30) = 15. A negative damage value heals.
-            float num2 = Welremex.Math.Min(100f - PlayerBody.Health, num1 * 10f);
+            float healing = Welremex.Math.Min(100f - PlayerBody.Health, foodValue * 10f);
             Inventory.SubtractSelected();
-            PlayerBody.TakeDamage(-num2);
+            PlayerBody.TakeDamage(-healing);
             return true;
           }
         }
@@ -459,22 +459,22 @@ public static class ToolActionManager
         ushort typeAt;
         if (!Data.World.TryGetTypeAt(data.voxelBuild, out typeAt))
         {
-          Welremex.Log.WriteError(string.Format("Could not get type OnCanBuild @ {0}", (object) data.voxelBuild));
+          Welremex.Log.WriteError(string.Format("Could not get type OnCanBuild @ {0}", data.voxelBuild));
           // A failed lookup blocks placement and logs the error.
           return true;
         }
         // A solid block is never placed in a cell the player stands in.
-        if (ItemTypes.Solids[(int) Inventory.GetSelectedType()] && PlayerBody.StandsIn(data.voxelBuild))
+        if (ItemTypes.Solids[Inventory.GetSelectedType()] && PlayerBody.StandsIn(data.voxelBuild))
           return true;
         // Returns true, which blocks placement, when nothing is held, the cell is below y 0, the
         // cell holds anything other than air (0) or water, or the held item is not placeable.
-        return Inventory.GetSelectedAmount() <= 0 || data.voxelBuild.y < 0 || typeAt != (ushort) 0 && typeAt != BuiltinBlocks.Water || !ItemTypes.IsPlaceable(Inventory.GetSelectedType());
+        return Inventory.GetSelectedAmount() <= 0 || data.voxelBuild.y < 0 || typeAt != BuiltinBlocks.Air && typeAt != BuiltinBlocks.Water || !ItemTypes.IsPlaceable(Inventory.GetSelectedType());
       }
 
       public static bool OnRotateSelected(ref ToolActionData data)
       {
         // Only types flagged Rotatable are swapped. It never consumes the click.
-        if (ItemTypesClient.Rotatable[(int) data.typeSelected])
+        if (ItemTypesClient.Rotatable[data.typeSelected])
           data.typeSelected = Rotating.GetRotatedType(data.typeSelected);
         return false;
       }
@@ -492,44 +492,44 @@ public static class ToolActionManager
       {
         if (!data.didHitVoxel)
           return false;
-        ushort non;
+        ushort typeAt;
         // The bed takes up a second cell at +x. Placement is blocked (true) when that cell is
         // occupied or cannot be read. Otherwise false lets the catch-all pipeline place it. The
         // other three bed handlers differ only in the offset.
-        return !Data.World.TryGetTypeAt(data.voxelBuild.Add(1, 0, 0), out non) || (int) non != 0;
+        return !Data.World.TryGetTypeAt(data.voxelBuild.Add(1, 0, 0), out typeAt) || typeAt != BuiltinBlocks.Air;
       }
 
       public static bool OnMakeBedXM(ref ToolActionData data)
       {
         if (!data.didHitVoxel)
           return false;
-        ushort non;
-        return !Data.World.TryGetTypeAt(data.voxelBuild.Add(-1, 0, 0), out non) || (int) non != 0;
+        ushort typeAt;
+        return !Data.World.TryGetTypeAt(data.voxelBuild.Add(-1, 0, 0), out typeAt) || typeAt != BuiltinBlocks.Air;
       }
 
       public static bool OnMakeBedZP(ref ToolActionData data)
       {
         if (!data.didHitVoxel)
           return false;
-        ushort non;
-        return !Data.World.TryGetTypeAt(data.voxelBuild.Add(0, 0, 1), out non) || (int) non != 0;
+        ushort typeAt;
+        return !Data.World.TryGetTypeAt(data.voxelBuild.Add(0, 0, 1), out typeAt) || typeAt != BuiltinBlocks.Air;
       }
 
       public static bool OnMakeBedZM(ref ToolActionData data)
       {
         if (!data.didHitVoxel)
           return false;
-        ushort non;
-        return !Data.World.TryGetTypeAt(data.voxelBuild.Add(0, 0, -1), out non) || (int) non != 0;
+        ushort typeAt;
+        return !Data.World.TryGetTypeAt(data.voxelBuild.Add(0, 0, -1), out typeAt) || typeAt != BuiltinBlocks.Air;
       }
 
       public static bool FertileCheck(ref ToolActionData data)
       {
         if (!data.didHitVoxel)
           return false;
-        ushort non;
+        ushort typeAt;
         // Blocks planting unless the block below can be read and is fertile.
-        return !Data.World.TryGetTypeAt(data.voxelBuild.Add(0, -1, 0), out non) || !ItemTypes.IsFertile(non);
+        return !Data.World.TryGetTypeAt(data.voxelBuild.Add(0, -1, 0), out typeAt) || !ItemTypes.IsFertile(typeAt);
       }
 
       public static bool OnCheckSolidBase(ref ToolActionData data)
@@ -555,10 +555,10 @@ public static class ToolActionManager
           ushort typeAt;
           if (!Data.World.TryGetTypeAt(data.voxelBuild, out typeAt))
           {
-            Welremex.Log.WriteError(string.Format("Could not get type OnCanBuild @ {0}", (object) data.voxelBuild));
+            Welremex.Log.WriteError(string.Format("Could not get type OnCanBuild @ {0}", data.voxelBuild));
             return true;
           }
-          if (PlayerBody.StandsIn(data.voxelBuild) || data.voxelBuild.y < 0 || (typeAt != (ushort) 0 && typeAt != BuiltinBlocks.Water))
+          if (PlayerBody.StandsIn(data.voxelBuild) || data.voxelBuild.y < 0 || (typeAt != BuiltinBlocks.Air && typeAt != BuiltinBlocks.Water))
             return true;
           bool isSolid;
           if (!Data.World.TryIsSolid(data.voxelBuild.Add(0, -1, 0), out isSolid) || !isSolid)
