@@ -80,12 +80,12 @@ namespace ColonySurvival.Client.UI.Ingame
             this.gameObject.SetActive(false);
         }
 
-        void Set(NPCIdentifier npc, NPCIndicatorType indicatorType, ushort type, float newCooldown)
+        void Set(NPCIdentifier npc, NPCIndicatorType indicatorType, ushort itemType, float newCooldown)
         {
             if (!Set(npc, newCooldown))
                 return;
 
-            this.SetIcon(ItemTypes.IndexLookup.GetName(type));
+            this.SetIcon(ItemTypes.IndexLookup.GetName(itemType));
 
             Color colorFilled;
             Color colorEmptied;
@@ -203,7 +203,7 @@ namespace ColonySurvival.Client.UI.Ingame
 
             // Unknown NPCs return before the type-specific fields are read, so those bytes stay
             // unread in data.
-            if (!(NPC.NPCManager.Exists((NPCIdentifier)npcID)))
+            if (!NPC.NPCManager.Exists(npcID))
                 return;
 
             switch (npcIndicatorType)
@@ -211,39 +211,39 @@ namespace ColonySurvival.Client.UI.Ingame
                 case NPCIndicatorType.Crafted:
                 case NPCIndicatorType.MissingItem:
                     // Item types carry a ushort item index followed by a float cooldown.
-                    GetIndicatorObject((NPCIdentifier)npcID).GetComponent<NPCIndicator>().Set((NPCIdentifier)npcID, npcIndicatorType, data.ReadU16(), data.ReadF32());
+                    GetIndicatorObject(npcID).GetComponent<NPCIndicator>().Set(npcID, npcIndicatorType, data.ReadU16(), data.ReadF32());
                     break;
 
                 case NPCIndicatorType.NoFuel:
                 case NPCIndicatorType.NoPath:
                 case NPCIndicatorType.SuccessIdle:
                     // Status-only types carry just the float cooldown.
-                    GetIndicatorObject((NPCIdentifier)npcID).GetComponent<NPCIndicator>().Set((NPCIdentifier)npcID, npcIndicatorType, data.ReadF32());
+                    GetIndicatorObject(npcID).GetComponent<NPCIndicator>().Set(npcID, npcIndicatorType, data.ReadF32());
                     break;
             }
         }
 
         static GameObject GetIndicatorObject(NPCIdentifier npc)
         {
-            GameObject obj;
+            GameObject indicator;
 
             // The null check catches markers whose GameObject was destroyed while still
             // registered.
-            if (activeObjects.TryGetValue(npc, out obj) && obj != null)
+            if (activeObjects.TryGetValue(npc, out indicator) && indicator != null)
             {
-                obj.SetActive(true);
-                return obj;
+                indicator.SetActive(true);
+                return indicator;
             }
 
             // Destroyed pooled entries are popped and skipped until a live one is found.
             while (pooledObjects.Count > 0)
             {
-                obj = pooledObjects.Pop();
+                indicator = pooledObjects.Pop();
 
-                if (obj != null)
+                if (indicator != null)
                 {
-                    obj.SetActive(true);
-                    return obj;
+                    indicator.SetActive(true);
+                    return indicator;
                 }
             }
 
