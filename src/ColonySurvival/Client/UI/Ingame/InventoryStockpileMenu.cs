@@ -35,15 +35,15 @@ namespace ColonySurvival.Client.UI.Ingame {
 			}
 			int i;
 			for (i = 0; i < Stockpile.Count; i++) {
-				GameObject obj;
+				GameObject slot;
 				InventoryItem spot = Stockpile.GetAt(i);
 				// Stockpile entries beyond the existing slots get new ones on demand.
 				if (i >= childCount) {
-					obj = NewObject(i);
+					slot = NewObject(i);
 				} else {
-					obj = contentParent.GetChild(i).gameObject;
+					slot = contentParent.GetChild(i).gameObject;
 				}
-				SetObject(obj, spot);
+				SetObject(slot, spot);
 			}
 			for (; i < childCount; i++) {
 				// Slots past the stockpile are reset to empty so they don't show old items.
@@ -53,7 +53,7 @@ namespace ColonySurvival.Client.UI.Ingame {
 			prototype.SetActive(false);
 		}
 
-		private static void SetObject(GameObject obj, InventoryItem spot) {
+		private static void SetObject(GameObject slot, InventoryItem spot) {
 			Texture2D texture = null;
 			string text = null;
 			if (spot != InventoryItem.Empty) {
@@ -62,17 +62,17 @@ namespace ColonySurvival.Client.UI.Ingame {
 				}
 				text = spot.Amount > 1 ? spot.Amount.ToString() : null;
 			}
-			obj.GetComponent<StockpileItem>().SetType(spot.Type);
-			obj.GetComponent<RawImage>().texture = texture;
-			obj.GetComponentInChildren<Text>().text = text;
+			slot.GetComponent<StockpileItem>().SetType(spot.Type);
+			slot.GetComponent<RawImage>().texture = texture;
+			slot.GetComponentInChildren<Text>().text = text;
 		}
 
 		private GameObject NewObject(int i) {
-			GameObject gameObject = Instantiate(prototype, contentParent);
+			GameObject slot = Instantiate(prototype, contentParent);
 			// The index is given once at creation; slot i always stands for stockpile position i.
-			gameObject.GetComponent<StockpileItem>().SetIndex(i);
-			gameObject.transform.localScale = Vector3.one;
-			return gameObject;
+			slot.GetComponent<StockpileItem>().SetIndex(i);
+			slot.transform.localScale = Vector3.one;
+			return slot;
 		}
 
 		public static void Refresh() {
