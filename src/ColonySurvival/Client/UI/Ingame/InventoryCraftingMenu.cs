@@ -147,13 +147,13 @@ namespace ColonySurvival.Client.UI.Ingame {
 			}
 		}
 
-		private static void OnPointerEnter(CraftingObject obj) {
-			obj.IsPointerHovering = true;
-			InventoryHover.Set(obj.GetRecipe());
+		private static void OnPointerEnter(CraftingObject slot) {
+			slot.IsPointerHovering = true;
+			InventoryHover.Set(slot.GetRecipe());
 		}
 
-		private static void OnPointerExit(CraftingObject obj) {
-			obj.IsPointerHovering = false;
+		private static void OnPointerExit(CraftingObject slot) {
+			slot.IsPointerHovering = false;
 			InventoryHover.ResetHover();
 		}
 	}
