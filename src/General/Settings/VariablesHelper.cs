@@ -147,7 +147,7 @@ namespace General.Settings
         public JSONNode ToJSON()
         {
             JSONNode root = new JSONNode(NodeType.Object);
-            MethodInfo info = ((Func<string, object, JSONNode>)root.SetAs<object>).Method.GetGenericMethodDefinition();
+            MethodInfo setAs = ((Func<string, object, JSONNode>)root.SetAs<object>).Method.GetGenericMethodDefinition();
             bool hasClassAttribute = Attribute.GetCustomAttribute(GetType(), typeof(AutoVariable)) != null;
             object[] param = new object[2];
 
@@ -166,25 +166,25 @@ namespace General.Settings
                 if(field.FieldType.IsEnum)
                 {
                     param[1] = Extensions.ChangeType<string>(param[1]);
-                    info.MakeGenericMethod(typeof(string)).Invoke(root, param);
+                    setAs.MakeGenericMethod(typeof(string)).Invoke(root, param);
                 }
                 else
                 {
-                    info.MakeGenericMethod(field.FieldType).Invoke(root, param);
+                    setAs.MakeGenericMethod(field.FieldType).Invoke(root, param);
                 }
             }
             return root;
         }
 
-        public bool LoadAutoVariables(object obj, bool errorIfNonExistent = true)
+        public bool LoadAutoVariables(object target, bool errorIfNonExistent = true)
         {
             bool result = false;
             MethodInfo getAs = typeof(JSONNode).GetMethod("GetAs", new Type[0]);
             MethodInfo convert = typeof(Extensions).GetMethod("ChangeType", new Type[] { typeof(object) });
 
-            bool hasClassAttribute = Attribute.GetCustomAttribute(obj.GetType(), typeof(AutoVariable)) != null;
+            bool hasClassAttribute = Attribute.GetCustomAttribute(target.GetType(), typeof(AutoVariable)) != null;
 
-            foreach(FieldInfo field in obj.GetType().GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance))
+            foreach(FieldInfo field in target.GetType().GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance))
             {
                 string name = field.Name;
                 string defaultValue = null;
@@ -202,12 +202,12 @@ namespace General.Settings
                 JSONNode fieldNode;
                 if(activeNode != null && activeNode.GetChild(name, out fieldNode))
                 {
-                    field.SetValue(obj, getAs.MakeGenericMethod(fieldType).Invoke(fieldNode, null));
+                    field.SetValue(target, getAs.MakeGenericMethod(fieldType).Invoke(fieldNode, null));
                 }
                 else if(defaultValue != null)
                 {
                     result = true;
-                    field.SetValue(obj, convert.MakeGenericMethod(fieldType).Invoke(null, new object[] { defaultValue }));
+                    field.SetValue(target, convert.MakeGenericMethod(fieldType).Invoke(null, new object[] { defaultValue }));
                 }
                 else if(errorIfNonExistent)
                 {
@@ -260,10 +260,10 @@ namespace General.Settings
             FileCache.Clear();
             foreach(Welremex.WeakReference<IVariableTrackable> reference in AllVariables)
             {
-                IVariableTrackable got;
-                if(reference.TryGetValue(out got))
+                IVariableTrackable trackable;
+                if(reference.TryGetValue(out trackable))
                 {
-                    got.ReloadSettings();
+                    trackable.ReloadSettings();
                 }
             }
             AllVariables.RemoveWhere(reference => !reference.IsAlive);
