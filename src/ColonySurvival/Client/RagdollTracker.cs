@@ -59,12 +59,12 @@ namespace ColonySurvival.Client {
                 // After an ascending sort the last entry is the farthest. A ragdoll is removed by
                 // destroying the tracked transform's parent object.
                 trackedTransforms.Sort(ragdollSorter);
-                var remove = trackedTransforms[trackedTransforms.Count - 1];
+                var farthest = trackedTransforms[trackedTransforms.Count - 1];
                 // The new ragdoll replaces the farthest one only if it is strictly closer.
                 // Otherwise the new ragdoll is destroyed and false is returned.
-                if (ragdollSorter.Compare(remove, newItem) > 0) {
+                if (ragdollSorter.Compare(farthest, newItem) > 0) {
                     // put closer in
-                    UnityEngine.Object.Destroy(remove.transform.parent.gameObject);
+                    UnityEngine.Object.Destroy(farthest.transform.parent.gameObject);
 
                     trackedTransforms[trackedTransforms.Count - 1] = newItem;
 
