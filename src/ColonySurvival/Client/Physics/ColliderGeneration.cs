@@ -126,10 +126,10 @@ namespace ColonySurvival.Client.Physics {
             }
 
             while (blockDeletionBuffer.Count > 0) {
-                var del = blockDeletionBuffer.Pop();
-                if (madeBlocks.TryGetValue(del, out var block)) {
+                var position = blockDeletionBuffer.Pop();
+                if (madeBlocks.TryGetValue(position, out var block)) {
                     UnityEngine.Object.Destroy(block.gameObject);
-                    madeBlocks.Remove(del);
+                    madeBlocks.Remove(position);
                 }
             }
         }
