@@ -192,11 +192,11 @@ namespace ColonySurvival.Client.Scenes.Ingame.FirstPerson
             }
         }
 
-        public static void SetVoxelSelection(Welremex.Vector3Int v)
+        public static void SetVoxelSelection(Welremex.Vector3Int location)
         {
             if (Instance != null)
             {
-                Instance.voxelSelectionLocation = v;
+                Instance.voxelSelectionLocation = location;
                 Instance.voxelSelectionFrame = UnityEngine.Time.frameCount;
             }
         }
