@@ -133,17 +133,17 @@ namespace ColonySurvival.Client.UI.Ingame
 		{
 			while (this.InactiveItems.Count > 0)
 			{
-				PopupCraftingLimitItem popupCraftingLimitItem = this.InactiveItems.Pop();
-				if (popupCraftingLimitItem != null)
+				PopupCraftingLimitItem item = this.InactiveItems.Pop();
+				if (item != null)
 				{
-					popupCraftingLimitItem.gameObject.SetActive(true);
-					this.ActiveItems.Add(popupCraftingLimitItem);
-					return popupCraftingLimitItem;
+					item.gameObject.SetActive(true);
+					this.ActiveItems.Add(item);
+					return item;
 				}
 			}
-			GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.ItemPrototype, this.ViewContentParent);
-			gameObject.SetActive(true);
-			PopupCraftingLimitItem component = gameObject.GetComponent<PopupCraftingLimitItem>();
+			GameObject row = UnityEngine.Object.Instantiate<GameObject>(this.ItemPrototype, this.ViewContentParent);
+			row.SetActive(true);
+			PopupCraftingLimitItem component = row.GetComponent<PopupCraftingLimitItem>();
 			this.ActiveItems.Add(component);
 			return component;
 		}
@@ -156,12 +156,12 @@ namespace ColonySurvival.Client.UI.Ingame
 		{
 			while (this.ActiveItems.Count > 0)
 			{
-				PopupCraftingLimitItem popupCraftingLimitItem = this.ActiveItems[this.ActiveItems.Count - 1];
+				PopupCraftingLimitItem item = this.ActiveItems[this.ActiveItems.Count - 1];
 				this.ActiveItems.RemoveAt(this.ActiveItems.Count - 1);
-				if (popupCraftingLimitItem != null)
+				if (item != null)
 				{
-					popupCraftingLimitItem.gameObject.SetActive(false);
-					this.InactiveItems.Push(popupCraftingLimitItem);
+					item.gameObject.SetActive(false);
+					this.InactiveItems.Push(item);
 				}
 			}
 			PopupCraftingLimit.State = PopupCraftingLimit.EState.InActive;
