@@ -39,10 +39,10 @@ namespace Scenes.ConnectionScreen
 			didStartingServer = true;
 		}
 
-		private void SetProgress(string s)
+		private void SetProgress(string message)
 		{
-			progressText.text = s;
-			Log.Write(s);
+			progressText.text = message;
+			Log.Write(message);
 		}
 
 		private void OnConnectionComplete()

@@ -77,21 +77,21 @@ namespace Scenes.ConnectionScreen
 		/// The server's payload is passed to SendTicket; this assumes the active network manager is
 		/// NetworkSteam.
 		/// </summary>
-		public static void OnConnectionMade(ByteReader r)
+		public static void OnConnectionMade(ByteReader data)
 		{
 			if (Instance != null)
 				Instance.SetProgress("Connection made with server, waiting for authorization...");
-			(ClientWrapper.GetManager() as NetworkSteam).SendTicket(r);
+			(ClientWrapper.GetManager() as NetworkSteam).SendTicket(data);
 		}
 
-		public static void OnRefused(ByteReader r)
+		public static void OnRefused(ByteReader data)
 		{
 			if (Instance != null)
 			{
 				// Setting showedTimeout stops the timeout check and the connect steps from
 				// overwriting the refusal message.
 				Instance.showedTimeout = true;
-				switch ((ConnectionRefusalReason) r.ReadU16())
+				switch ((ConnectionRefusalReason) data.ReadU16())
 				{
 					case ConnectionRefusalReason.MaxPlayerCount:
 						Instance.SetProgress("Connection refused, server is full.\nReturning to main menu in 5 seconds.");
@@ -108,10 +108,10 @@ namespace Scenes.ConnectionScreen
 			}
 		}
 
-		private void SetProgress(string s)
+		private void SetProgress(string message)
 		{
-			progressText.text = s;
-			Log.Write(s);
+			progressText.text = message;
+			Log.Write(message);
 		}
 
 		[SerializeField] private Text progressText;
