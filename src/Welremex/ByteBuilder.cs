@@ -16,12 +16,12 @@ namespace Welremex
 		/// Up to 10 idle builders are kept; each is emptied on return, and discarded ones dispose
 		/// their stream.
 		/// </summary>
-		private static ThreadedObjectPool<ByteBuilder> instancePool = new ThreadedObjectPool<ByteBuilder>(() => new ByteBuilder(), MAX_POOL_SIZE, delegate(ByteBuilder obj)
+		private static ThreadedObjectPool<ByteBuilder> instancePool = new ThreadedObjectPool<ByteBuilder>(() => new ByteBuilder(), MAX_POOL_SIZE, delegate(ByteBuilder builder)
 		{
-			obj.Reset();
-		}, delegate(ByteBuilder obj)
+			builder.Reset();
+		}, delegate(ByteBuilder builder)
 		{
-			obj.UsedMemoryStream.Dispose();
+			builder.UsedMemoryStream.Dispose();
 		});
 
 		private float[] floatCopyBuffer;
