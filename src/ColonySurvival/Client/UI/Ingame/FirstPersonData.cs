@@ -40,29 +40,29 @@ namespace ColonySurvival.Client.UI.Ingame {
 			Instance = null;
 		}
 
-		public static void SetBedCount(int data){
-			Instance.bedCountDynamic.text = data.ToString();
+		public static void SetBedCount(int count){
+			Instance.bedCountDynamic.text = count.ToString();
 		}
-		public static void SetColonistCount(int data){
-			Instance.colonistCountDynamic.text = data.ToString();
-			SteamManager.StatsManager.SetStat("ColonistsAlive", data);
+		public static void SetColonistCount(int count){
+			Instance.colonistCountDynamic.text = count.ToString();
+			SteamManager.StatsManager.SetStat("ColonistsAlive", count);
 		}
-		public static void SetLaborerCount(int data){
+		public static void SetLaborerCount(int count){
 			string text;
 			// A negative count is shown in red.
-			if (data < 0) {
-				text = string.Format("<color=red>{0}</color>", data);
+			if (count < 0) {
+				text = string.Format("<color=red>{0}</color>", count);
 			}
 			else {
-				text = data.ToString();
+				text = count.ToString();
 			}
 			Instance.laborerCountDynamic.text = text;
 		}
 
-		public static void SetFoodCount(float data) {
-			Instance.lastFoodStored = data;
+		public static void SetFoodCount(float stored) {
+			Instance.lastFoodStored = stored;
 			Instance.UpdateFoodTexts();
-			SteamManager.StatsManager.SetStat("FoodStored", data);
+			SteamManager.StatsManager.SetStat("FoodStored", stored);
 		}
 		private void UpdateFoodTexts() {
 			// Colour thresholds, with usage 100: above 250 plain, above 200 orange, otherwise red.
@@ -93,14 +93,14 @@ namespace ColonySurvival.Client.UI.Ingame {
 		/// <summary>
 		/// Both values are stored before redrawing, so the colour check uses the new usage.
 		/// </summary>
-		public static void SetFoodUsage(float data, float multiplier) {
-			Instance.lastFoodUsage = data;
+		public static void SetFoodUsage(float usage, float multiplier) {
+			Instance.lastFoodUsage = usage;
 			Instance.lastFoodMultiplier = multiplier;
 			Instance.UpdateFoodTexts();
-			SteamManager.StatsManager.SetStat("FoodUse", data);
+			SteamManager.StatsManager.SetStat("FoodUse", usage);
 		}
-		public static void SetArrowCount(int data) {
-			Instance.arrowCountDynamic.text = data.ToString();
+		public static void SetArrowCount(int count) {
+			Instance.arrowCountDynamic.text = count.ToString();
 		}
 	}
 }
