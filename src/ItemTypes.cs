@@ -338,24 +338,24 @@ public static class ItemTypes
 		{
 			get
 			{
-				int num;
+				int depth;
 				// "SELF" resolves to the name of the type that declares sideall, not the type
 				// asking. Example: if parent P declares sideall "SELF" and child C inherits it,
 				// C's UVAll is "P".
-				if (this.TryGetPropertyDepth("sideall", out num))
+				if (this.TryGetPropertyDepth("sideall", out depth))
 				{
 					ItemTypes.ItemTypeRaw itemTypeRaw = this;
-					while (num > 0)
+					while (depth > 0)
 					{
 						itemTypeRaw = ItemTypes.rawByName[itemTypeRaw.description.GetAs<string>("parentType")];
-						num--;
+						depth--;
 					}
-					string text = itemTypeRaw.description.GetAs<string>("sideall");
-					if (text == "SELF")
+					string side = itemTypeRaw.description.GetAs<string>("sideall");
+					if (side == "SELF")
 					{
-						text = itemTypeRaw.name;
+						side = itemTypeRaw.name;
 					}
-					return text;
+					return side;
 				}
 				return null;
 			}
@@ -365,13 +365,13 @@ public static class ItemTypes
 		{
 			get
 			{
-				int num;
+				int quarterTurns;
 				// rotated is read from this type's own JSON and counts quarter turns. Each step
 				// takes the next side in the cycle x+, z+, x-, z-. A missing key or a value
 				// outside 0 to 3 gives the unrotated side.
-				if (this.description.TryGetAs<int>("rotated", out num))
+				if (this.description.TryGetAs<int>("rotated", out quarterTurns))
 				{
-					switch (num)
+					switch (quarterTurns)
 					{
 					case 0:
 						return this.GetUVSide("sidex+");
@@ -391,10 +391,10 @@ public static class ItemTypes
 		{
 			get
 			{
-				int num;
-				if (this.description.TryGetAs<int>("rotated", out num))
+				int quarterTurns;
+				if (this.description.TryGetAs<int>("rotated", out quarterTurns))
 				{
-					switch (num)
+					switch (quarterTurns)
 					{
 					case 0:
 						return this.GetUVSide("sidex-");
@@ -414,10 +414,10 @@ public static class ItemTypes
 		{
 			get
 			{
-				int num;
-				if (this.description.TryGetAs<int>("rotated", out num))
+				int quarterTurns;
+				if (this.description.TryGetAs<int>("rotated", out quarterTurns))
 				{
-					switch (num)
+					switch (quarterTurns)
 					{
 					case 0:
 						return this.GetUVSide("sidez+");
@@ -437,10 +437,10 @@ public static class ItemTypes
 		{
 			get
 			{
-				int num;
-				if (this.description.TryGetAs<int>("rotated", out num))
+				int quarterTurns;
+				if (this.description.TryGetAs<int>("rotated", out quarterTurns))
 				{
-					switch (num)
+					switch (quarterTurns)
 					{
 					case 0:
 						return this.GetUVSide("sidez-");
