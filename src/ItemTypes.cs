@@ -464,40 +464,40 @@ public static class ItemTypes
 		{
 			get
 			{
-				int num = int.MaxValue;
+				int dropDepth = int.MaxValue;
 				int depth;
 				if (this.TryGetPropertyDepth("onRemoveType", out depth))
 				{
-					num = Welremex.Math.Min(num, depth);
+					dropDepth = Welremex.Math.Min(dropDepth, depth);
 				}
 				if (this.TryGetPropertyDepth("onRemoveAmount", out depth))
 				{
-					num = Welremex.Math.Min(num, depth);
+					dropDepth = Welremex.Math.Min(dropDepth, depth);
 				}
 				if (this.TryGetPropertyDepth("onRemoveChance", out depth))
 				{
-					num = Welremex.Math.Min(num, depth);
+					dropDepth = Welremex.Math.Min(dropDepth, depth);
 				}
 				if (this.TryGetPropertyDepth("onRemove", out depth))
 				{
-					num = Welremex.Math.Min(num, depth);
+					dropDepth = Welremex.Math.Min(dropDepth, depth);
 				}
 				ItemTypes.ItemTypeRaw itemTypeRaw = this;
-				ItemTypes.ItemTypeRaw itemTypeRaw2;
+				ItemTypes.ItemTypeRaw parent;
 				List<ItemTypes.ItemTypeDrops> list;
 				// When no ancestor declares a drop, the result is one item of the root ancestor's
 				// type with chance 1, so rotated variants drop their base type.
-				if (num == int.MaxValue)
+				if (dropDepth == int.MaxValue)
 				{
-					while (itemTypeRaw.TryGetParent(out itemTypeRaw2))
+					while (itemTypeRaw.TryGetParent(out parent))
 					{
-						itemTypeRaw = itemTypeRaw2;
+						itemTypeRaw = parent;
 					}
 					list = new List<ItemTypes.ItemTypeDrops>();
 					list.Add(new ItemTypes.ItemTypeDrops(ItemTypes.IndexLookup.GetIndex(itemTypeRaw.name), 1, 1.0));
 					return list;
 				}
-				for (int i = num; i > 0; i--)
+				for (int i = dropDepth; i > 0; i--)
 				{
 					itemTypeRaw = ItemTypes.rawByName[itemTypeRaw.description.GetAs<string>("parentType")];
 				}
@@ -506,12 +506,12 @@ public static class ItemTypes
 				if (itemTypeRaw.description.HasChild("onRemove"))
 				{
 					JSONNode jsonnode = itemTypeRaw.description["onRemove"];
-					List<ItemTypes.ItemTypeDrops> list2 = new List<ItemTypes.ItemTypeDrops>(jsonnode.ChildCount);
-					foreach (JSONNode jsonnode2 in jsonnode.LoopArray())
+					List<ItemTypes.ItemTypeDrops> drops = new List<ItemTypes.ItemTypeDrops>(jsonnode.ChildCount);
+					foreach (JSONNode dropNode in jsonnode.LoopArray())
 					{
-						list2.Add(new ItemTypes.ItemTypeDrops(ItemTypes.IndexLookup.GetOrGenerate(jsonnode2.GetAs<string>("type")), jsonnode2.GetAs<int>("amount"), jsonnode2.GetAs<double>("chance")));
+						drops.Add(new ItemTypes.ItemTypeDrops(ItemTypes.IndexLookup.GetOrGenerate(dropNode.GetAs<string>("type")), dropNode.GetAs<int>("amount"), dropNode.GetAs<double>("chance")));
 					}
-					return list2;
+					return drops;
 				}
 				// Single-drop keys are read from this level only. Example: the child declares only
 				// onRemoveAmount 3 and its parent declares onRemoveType "P2". The result is one
