@@ -269,16 +269,16 @@ public static class ItemTypes
 				// The nearest declaration of customData along the parent chain wins; the result is
 				// null when no ancestor declares it.
 				ItemTypes.ItemTypeRaw itemTypeRaw = this;
-				ItemTypes.ItemTypeRaw itemTypeRaw2;
+				ItemTypes.ItemTypeRaw current;
 				do
 				{
-					itemTypeRaw2 = itemTypeRaw;
-					if (itemTypeRaw2.description.HasChild("customData"))
+					current = itemTypeRaw;
+					if (current.description.HasChild("customData"))
 					{
-						return itemTypeRaw2.description["customData"];
+						return current.description["customData"];
 					}
 				}
-				while (itemTypeRaw2.TryGetParent(out itemTypeRaw));
+				while (current.TryGetParent(out itemTypeRaw));
 				return null;
 			}
 		}
@@ -683,13 +683,13 @@ public static class ItemTypes
 		/// </summary>
 		public static ushort GetOrGenerate(string name)
 		{
-			ushort num;
-			if (!ItemTypes.IndexLookup.StringLookupTable.TryGetValue(name, out num))
+			ushort index;
+			if (!ItemTypes.IndexLookup.StringLookupTable.TryGetValue(name, out index))
 			{
 				JSONNode jsonnode;
 				if (ItemTypes.RootTypesNode != null && ItemTypes.RootTypesNode.GetChild(name, out jsonnode) && jsonnode != null && jsonnode.GetChild("number", out jsonnode) && !ItemTypes.IndexLookup.IndexLookupTable.ContainsKey(jsonnode.GetAs<ushort>()))
 				{
-					num = jsonnode.GetAs<ushort>();
+					index = jsonnode.GetAs<ushort>();
 				}
 				else
 				{
@@ -697,11 +697,11 @@ public static class ItemTypes
 					{
 						ItemTypes.IndexLookup.FirstUnusedIndex += 1;
 					}
-					num = ItemTypes.IndexLookup.FirstUnusedIndex++;
+					index = ItemTypes.IndexLookup.FirstUnusedIndex++;
                 }
-                ItemTypes.IndexLookup.RegisterUnchecked(name, num);
+                ItemTypes.IndexLookup.RegisterUnchecked(name, index);
 			}
-			return num;
+			return index;
 		}
 
 		/// <summary>
@@ -802,9 +802,9 @@ public static class ItemTypes
 	public static string GetNamePrintable(ushort type)
 	{
 		string name = ItemTypes.IndexLookup.GetName(type);
-		char[] array = name.ToCharArray();
-		array[0] = char.ToUpper(array[0]);
-		return new string(array);
+		char[] chars = name.ToCharArray();
+		chars[0] = char.ToUpper(chars[0]);
+		return new string(chars);
 	}
 
 	public static float GetFuelValue(ushort type)
