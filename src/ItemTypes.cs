@@ -912,16 +912,16 @@ public static class ItemTypes
 	public static void ReadTypes(string worldName, bool isNewWorld)
 	{
 		ItemTypes.Reset();
-		foreach (Action current in ItemTypes.OnBeforeLoadingTypes)
+		foreach (Action hook in ItemTypes.OnBeforeLoadingTypes)
 		{
-			current();
+			hook();
 		}
-		string text = string.Format("gamedata/savegames/{0}/itemTypeTable.json", worldName);
+		string tablePath = string.Format("gamedata/savegames/{0}/itemTypeTable.json", worldName);
 		if (!isNewWorld)
 		{
 			JSONNode jsonnode = null;
 			bool tableLoaded = false;
-			if (File.Exists(text) && JSON.Deserialize(text, out jsonnode, false))
+			if (File.Exists(tablePath) && JSON.Deserialize(tablePath, out jsonnode, false))
 			{
 				tableLoaded = true;
 			}
@@ -941,7 +941,7 @@ public static class ItemTypes
 		ItemTypes.ReadTypesShared();
 		Directory.CreateDirectory(string.Format("gamedata/savegames/{0}/", worldName));
 		// The table is rewritten after loading so that names numbered in this session persist.
-		JSON.Serialize(text, ItemTypes.IndexLookup.ToJSON());
+		JSON.Serialize(tablePath, ItemTypes.IndexLookup.ToJSON());
 	}
 
 	/// <summary>
@@ -951,9 +951,9 @@ public static class ItemTypes
 	public static void ReadTypes(ByteReader reader)
 	{
 		ItemTypes.Reset();
-		foreach (Action current in ItemTypes.OnBeforeLoadingTypes)
+		foreach (Action hook in ItemTypes.OnBeforeLoadingTypes)
 		{
-			current();
+			hook();
 		}
 		using (StreamReader streamReader = reader.ReadStringAsReader())
 		{
