@@ -989,44 +989,44 @@ public static class ItemTypes
 			// Their isAutoRotatable is read without inheritance, so they never expand again.
 			for (int i = 0; i < list.Count; i++)
 			{
-				ItemTypes.ItemTypeRaw itemTypeRaw2 = list[i];
-				if (itemTypeRaw2.IsAutoRotatable)
+				ItemTypes.ItemTypeRaw baseType = list[i];
+				if (baseType.IsAutoRotatable)
 				{
-					itemTypeRaw2.RotatedXPlus = itemTypeRaw2.name + "x+";
-					itemTypeRaw2.RotatedXMinus = itemTypeRaw2.name + "x-";
-					itemTypeRaw2.RotatedZPlus = itemTypeRaw2.name + "z+";
-					itemTypeRaw2.RotatedZMinus = itemTypeRaw2.name + "z-";
-					ItemTypes.IndexLookup.GetOrGenerate(itemTypeRaw2.RotatedXPlus);
-					ItemTypes.IndexLookup.GetOrGenerate(itemTypeRaw2.RotatedXMinus);
-					ItemTypes.IndexLookup.GetOrGenerate(itemTypeRaw2.RotatedZPlus);
-					ItemTypes.IndexLookup.GetOrGenerate(itemTypeRaw2.RotatedZMinus);
+					baseType.RotatedXPlus = baseType.name + "x+";
+					baseType.RotatedXMinus = baseType.name + "x-";
+					baseType.RotatedZPlus = baseType.name + "z+";
+					baseType.RotatedZMinus = baseType.name + "z-";
+					ItemTypes.IndexLookup.GetOrGenerate(baseType.RotatedXPlus);
+					ItemTypes.IndexLookup.GetOrGenerate(baseType.RotatedXMinus);
+					ItemTypes.IndexLookup.GetOrGenerate(baseType.RotatedZPlus);
+					ItemTypes.IndexLookup.GetOrGenerate(baseType.RotatedZMinus);
 					// Variant names map to rotations: x+ is 0, z- is 1, x- is 2 and z+ is 3.
-					ItemTypes.ItemTypeRaw itemTypeRaw3 = new ItemTypes.ItemTypeRaw(itemTypeRaw2.name + "x+", itemTypeRaw2);
-					itemTypeRaw3.description.SetAs<int>("rotated", 0);
-					list.Add(itemTypeRaw3);
-					ItemTypes.rawByName[itemTypeRaw3.name] = itemTypeRaw3;
-					itemTypeRaw3 = new ItemTypes.ItemTypeRaw(itemTypeRaw2.name + "z-", itemTypeRaw2);
-					itemTypeRaw3.description.SetAs<int>("rotated", 1);
-					list.Add(itemTypeRaw3);
-					ItemTypes.rawByName[itemTypeRaw3.name] = itemTypeRaw3;
-					itemTypeRaw3 = new ItemTypes.ItemTypeRaw(itemTypeRaw2.name + "x-", itemTypeRaw2);
-					itemTypeRaw3.description.SetAs<int>("rotated", 2);
-					list.Add(itemTypeRaw3);
-					ItemTypes.rawByName[itemTypeRaw3.name] = itemTypeRaw3;
-					itemTypeRaw3 = new ItemTypes.ItemTypeRaw(itemTypeRaw2.name + "z+", itemTypeRaw2);
-					itemTypeRaw3.description.SetAs<int>("rotated", 3);
-					list.Add(itemTypeRaw3);
-					ItemTypes.rawByName[itemTypeRaw3.name] = itemTypeRaw3;
+					ItemTypes.ItemTypeRaw variant = new ItemTypes.ItemTypeRaw(baseType.name + "x+", baseType);
+					variant.description.SetAs<int>("rotated", 0);
+					list.Add(variant);
+					ItemTypes.rawByName[variant.name] = variant;
+					variant = new ItemTypes.ItemTypeRaw(baseType.name + "z-", baseType);
+					variant.description.SetAs<int>("rotated", 1);
+					list.Add(variant);
+					ItemTypes.rawByName[variant.name] = variant;
+					variant = new ItemTypes.ItemTypeRaw(baseType.name + "x-", baseType);
+					variant.description.SetAs<int>("rotated", 2);
+					list.Add(variant);
+					ItemTypes.rawByName[variant.name] = variant;
+					variant = new ItemTypes.ItemTypeRaw(baseType.name + "z+", baseType);
+					variant.description.SetAs<int>("rotated", 3);
+					list.Add(variant);
+					ItemTypes.rawByName[variant.name] = variant;
 				}
 			}
 			// Dictionary enumeration order is not guaranteed, so hooks must not rely on the order
 			// in which types are processed. ProcessType is the first hook the static constructor
 			// adds.
-			foreach (ItemTypes.ItemTypeRaw current in ItemTypes.rawByName.Values)
+			foreach (ItemTypes.ItemTypeRaw raw in ItemTypes.rawByName.Values)
 			{
-				foreach (Action<ItemTypes.ItemTypeRaw> current2 in ItemTypes.OnProcessType)
+				foreach (Action<ItemTypes.ItemTypeRaw> hook in ItemTypes.OnProcessType)
 				{
-					current2(current);
+					hook(raw);
 				}
 			}
 			// From here on, parent lookups on any retained ItemTypeRaw fail.
@@ -1034,9 +1034,9 @@ public static class ItemTypes
 			Log.Write<int>("[Initializing] Read {0} types", ItemTypes.typeByUShort.Count);
 		}
 		BlockTypes.Builtin.BuiltinBlocks.ResolveIndices();
-		foreach (Action current3 in ItemTypes.OnAfterLoadingTypes)
+		foreach (Action hook in ItemTypes.OnAfterLoadingTypes)
 		{
-			current3();
+			hook();
 		}
 	}
 
