@@ -105,18 +105,18 @@ public static class ItemTypesClient
         if (rawType.IsRotatable)
         {
             Rotatable[rawType.ItemIndex] = true;
-            RotatableSubTypes tmp = new RotatableSubTypes();
+            RotatableSubTypes subTypes = new RotatableSubTypes();
             if (rawType.RotatedXPlus != null)
-                tmp.typeXPlus = ItemTypes.IndexLookup.GetIndex(rawType.RotatedXPlus);
+                subTypes.typeXPlus = ItemTypes.IndexLookup.GetIndex(rawType.RotatedXPlus);
             if (rawType.RotatedXMinus != null)
-                tmp.typeXMinus = ItemTypes.IndexLookup.GetIndex(rawType.RotatedXMinus);
+                subTypes.typeXMinus = ItemTypes.IndexLookup.GetIndex(rawType.RotatedXMinus);
             if (rawType.RotatedZPlus != null)
-                tmp.typeZPlus = ItemTypes.IndexLookup.GetIndex(rawType.RotatedZPlus);
+                subTypes.typeZPlus = ItemTypes.IndexLookup.GetIndex(rawType.RotatedZPlus);
             if (rawType.RotatedZMinus != null)
-                tmp.typeZMinus = ItemTypes.IndexLookup.GetIndex(rawType.RotatedZMinus);
+                subTypes.typeZMinus = ItemTypes.IndexLookup.GetIndex(rawType.RotatedZMinus);
             // Add throws on a duplicate index, so each rotatable type may be processed only once
             // per Clear.
-            RotatableData.Add(rawType.ItemIndex, tmp);
+            RotatableData.Add(rawType.ItemIndex, subTypes);
         }
         // Stored even when it is -1; DestructionTime turns -1 into the default.
         DestructionTimes[rawType.ItemIndex] = rawType.DestructionTime;
