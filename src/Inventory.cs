@@ -113,19 +113,19 @@ public static class Inventory
 
         for (int i = 0; i < SIZE; i++)
         {
-            InventoryItem bib = storage[i];
-            if (bib.Type == item.Type && bib.Amount < storageMax)
+            InventoryItem slot = storage[i];
+            if (slot.Type == item.Type && slot.Amount < storageMax)
             {
-                // Tops up this stack and carries the rest forward. item + bib.Amount - storageMax
+                // Tops up this stack and carries the rest forward. item + slot.Amount - storageMax
                 // is the surplus beyond the cap.
-                if ((bib.Amount + item.Amount) > storageMax)
+                if ((slot.Amount + item.Amount) > storageMax)
                 {
-                    storage[i] = new InventoryItem(bib.Type, storageMax);
-                    item = item + bib.Amount - storageMax;
+                    storage[i] = new InventoryItem(slot.Type, storageMax);
+                    item = item + slot.Amount - storageMax;
                 }
                 else
                 {
-                    storage[i] = bib + item.Amount;
+                    storage[i] = slot + item.Amount;
                     item = new InventoryItem();
                     SendUpdate();
                     interfaceSynced = false;
