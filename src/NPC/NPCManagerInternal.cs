@@ -33,23 +33,23 @@ namespace NPC
             NPCIdentifier id = data.ReadS32();
             Vector3 position = data.ReadVector3Single();
 
-            NPCBase NPC;
+            NPCBase npc;
             // The first packet for an ID creates the NPC at the received position.
-            if (!collection.TryGetValue(id, out NPC))
+            if (!collection.TryGetValue(id, out npc))
             {
-                NPC = new NPCBase(type, id, position);
-                collection.Add(id, NPC);
+                npc = new NPCBase(type, id, position);
+                collection.Add(id, npc);
             }
 
             // Buffer length picks the rotation form. Any other length creates or keeps the NPC
             // without an update.
             if (data.GetBuffer().Length == 32)
             {
-                NPC.Update(type, position, data.ReadVector3Single());
+                npc.Update(type, position, data.ReadVector3Single());
             }
             else if (data.GetBuffer().Length == 36)
             {
-                NPC.Update(type, position, data.ReadQuaternion());
+                npc.Update(type, position, data.ReadQuaternion());
             }
         }
 
@@ -75,21 +75,21 @@ namespace NPC
 
         public static void Remove(NPCIdentifier ID)
         {
-            NPCBase NPC;
-            if (collection.TryGetValue(ID, out NPC))
+            NPCBase npc;
+            if (collection.TryGetValue(ID, out npc))
             {
-                NPC.OnDiscard();
+                npc.OnDiscard();
                 collection.Remove(ID);
             }
         }
 
         public static void Ragdoll(NPCIdentifier ID)
         {
-            NPCBase NPC;
+            NPCBase npc;
             // OnDiscard is not called here. The NPC just stops being found by ID or updated.
-            if (collection.TryGetValue(ID, out NPC))
+            if (collection.TryGetValue(ID, out npc))
             {
-                NPC.OnRagdoll();
+                npc.OnRagdoll();
                 collection.Remove(ID);
             }
         }
