@@ -180,14 +180,14 @@ namespace NPC
         /// localPosition is in body space. It is turned into a world point, and the transform is
         /// reparented to the nearest part under child 0 at that same world point.
         /// </summary>
-        public void ParentToClosest(Transform transf, Vector3 localPosition)
+        public void ParentToClosest(Transform attached, Vector3 localPosition)
         {
             Vector3 worldPos = this.body.transform.TransformPoint(localPosition);
             float closestDistance;
-            Transform trans = GetClosestPart(this.body.transform.GetChild(0), worldPos, out closestDistance);
+            Transform closestPart = GetClosestPart(this.body.transform.GetChild(0), worldPos, out closestDistance);
 
-            transf.SetParent(trans);
-            transf.localPosition = trans.InverseTransformPoint(worldPos);
+            attached.SetParent(closestPart);
+            attached.localPosition = closestPart.InverseTransformPoint(worldPos);
         }
 
         /// <summary>
