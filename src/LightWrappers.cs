@@ -267,13 +267,13 @@ public static class LightWrappers
                 // A TorchYP torch sits 0.16 above the block position. Every other torch type sits
                 // 0.3 above it.
                 Vector3 offset = type == BuiltinBlocks.TorchYP ? Vector3.up * 0.16f : Vector3.up * 0.3f;
-                CustomLight lightGB = CustomLight.Create(position, color, intensity, range);
-                AddTorchLoop(lightGB.gameObject, volume);
-                SetParent(lightGB);
+                CustomLight light = CustomLight.Create(position, color, intensity, range);
+                AddTorchLoop(light.gameObject, volume);
+                SetParent(light);
 
                 LightWrapper lightW = new LightWrapper(position);
                 // This overrides the position given to Create with the offset world position.
-                lightW.SetLightA(lightGB, position.VectorD + offset);
+                lightW.SetLightA(light, position.VectorD + offset);
 
                 wrapperList.Add(lightW);
             }
@@ -423,12 +423,12 @@ public static class LightWrappers
                     faceOffset = new Vector3(0.00f, -0.25f, -0.55f);
                 }
 
-                CustomLight lightGB = CustomLight.Create(position, color, intensity, range);
-                AddTorchLoop(lightGB.gameObject, volume);
-                SetParent(lightGB);
+                CustomLight light = CustomLight.Create(position, color, intensity, range);
+                AddTorchLoop(light.gameObject, volume);
+                SetParent(light);
 
                 LightWrapper lightW = new LightWrapper(position);
-                lightW.SetLightA(lightGB, position.VectorD + faceOffset);
+                lightW.SetLightA(light, position.VectorD + faceOffset);
 
                 wrapperList.Add(lightW);
             }
