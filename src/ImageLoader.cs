@@ -14,11 +14,11 @@ public class ImageLoader : MonoBehaviour
 	{
 		if (!string.IsNullOrEmpty(this.ImagePath))
 		{
-			Texture2D texture2D = new Texture2D(1, 1);
+			Texture2D texture = new Texture2D(1, 1);
 			// The starting size of 1x1 is replaced by the loaded image's size. Passing true makes
 			// the texture no longer readable from the CPU.
-			texture2D.LoadImage(File.ReadAllBytes(this.ImagePath), true);
-			base.GetComponent<RawImage>().texture = texture2D;
+			texture.LoadImage(File.ReadAllBytes(this.ImagePath), true);
+			base.GetComponent<RawImage>().texture = texture;
 		}
 	}
 
