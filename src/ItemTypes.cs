@@ -505,9 +505,9 @@ public static class ItemTypes
 				// Drop type names in it are registered on demand.
 				if (itemTypeRaw.description.HasChild("onRemove"))
 				{
-					JSONNode jsonnode = itemTypeRaw.description["onRemove"];
-					List<ItemTypes.ItemTypeDrops> drops = new List<ItemTypes.ItemTypeDrops>(jsonnode.ChildCount);
-					foreach (JSONNode dropNode in jsonnode.LoopArray())
+					JSONNode onRemove = itemTypeRaw.description["onRemove"];
+					List<ItemTypes.ItemTypeDrops> drops = new List<ItemTypes.ItemTypeDrops>(onRemove.ChildCount);
+					foreach (JSONNode dropNode in onRemove.LoopArray())
 					{
 						drops.Add(new ItemTypes.ItemTypeDrops(ItemTypes.IndexLookup.GetOrGenerate(dropNode.GetAs<string>("type")), dropNode.GetAs<int>("amount"), dropNode.GetAs<double>("chance")));
 					}
@@ -559,10 +559,10 @@ public static class ItemTypes
 
 		private T PropertyOrDefault<T>(string name, T defaultProperty, bool recursion = true)
 		{
-			JSONNode jsonnode;
-			if (this.TryGetProperty(name, out jsonnode, recursion))
+			JSONNode property;
+			if (this.TryGetProperty(name, out property, recursion))
 			{
-				return jsonnode.GetAs<T>();
+				return property.GetAs<T>();
 			}
 			return defaultProperty;
 		}
@@ -640,12 +640,12 @@ public static class ItemTypes
 
 		public static JSONNode ToJSON()
 		{
-			JSONNode jsonnode = new JSONNode(NodeType.Object);
+			JSONNode table = new JSONNode(NodeType.Object);
 			foreach (KeyValuePair<string, ushort> keyValuePair in ItemTypes.IndexLookup.StringLookupTable)
 			{
-				jsonnode.SetAs<ushort>(keyValuePair.Key, keyValuePair.Value);
+				table.SetAs<ushort>(keyValuePair.Key, keyValuePair.Value);
 			}
-			return jsonnode;
+			return table;
 		}
 
 		public static ushort GetIndex(string name)
@@ -919,19 +919,19 @@ public static class ItemTypes
 		string tablePath = string.Format("gamedata/savegames/{0}/itemTypeTable.json", worldName);
 		if (!isNewWorld)
 		{
-			JSONNode jsonnode = null;
+			JSONNode table = null;
 			bool tableLoaded = false;
-			if (File.Exists(tablePath) && JSON.Deserialize(tablePath, out jsonnode, false))
+			if (File.Exists(tablePath) && JSON.Deserialize(tablePath, out table, false))
 			{
 				tableLoaded = true;
 			}
-			else if (File.Exists("gamedata/savegames/itemTypeTable.json") && JSON.Deserialize("gamedata/savegames/itemTypeTable.json", out jsonnode, false))
+			else if (File.Exists("gamedata/savegames/itemTypeTable.json") && JSON.Deserialize("gamedata/savegames/itemTypeTable.json", out table, false))
 			{
 				tableLoaded = true;
 			}
 			if (tableLoaded)
 			{
-				foreach (KeyValuePair<string, JSONNode> keyValuePair in jsonnode.LoopObject())
+				foreach (KeyValuePair<string, JSONNode> keyValuePair in table.LoopObject())
 				{
 					ushort index = keyValuePair.Value.GetAs<ushort>();
 					ItemTypes.IndexLookup.Register(keyValuePair.Key, index);
@@ -957,8 +957,8 @@ public static class ItemTypes
 		}
 		using (StreamReader streamReader = reader.ReadStringAsReader())
 		{
-			JSONNode jsonnode = JSON.DeserializeFromReader(streamReader);
-			foreach (KeyValuePair<string, JSONNode> keyValuePair in jsonnode.LoopObject())
+			JSONNode table = JSON.DeserializeFromReader(streamReader);
+			foreach (KeyValuePair<string, JSONNode> keyValuePair in table.LoopObject())
 			{
 				ushort index = keyValuePair.Value.GetAs<ushort>();
 				ItemTypes.IndexLookup.Register(keyValuePair.Key, index);
