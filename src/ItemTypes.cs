@@ -269,16 +269,16 @@ public static class ItemTypes
 				// The nearest declaration of customData along the parent chain wins; the result is
 				// null when no ancestor declares it.
 				ItemTypes.ItemTypeRaw itemTypeRaw = this;
-				ItemTypes.ItemTypeRaw itemTypeRaw2;
+				ItemTypes.ItemTypeRaw current;
 				do
 				{
-					itemTypeRaw2 = itemTypeRaw;
-					if (itemTypeRaw2.description.HasChild("customData"))
+					current = itemTypeRaw;
+					if (current.description.HasChild("customData"))
 					{
-						return itemTypeRaw2.description["customData"];
+						return current.description["customData"];
 					}
 				}
-				while (itemTypeRaw2.TryGetParent(out itemTypeRaw));
+				while (current.TryGetParent(out itemTypeRaw));
 				return null;
 			}
 		}
@@ -338,24 +338,24 @@ public static class ItemTypes
 		{
 			get
 			{
-				int num;
+				int depth;
 				// "SELF" resolves to the name of the type that declares sideall, not the type
 				// asking. Example: if parent P declares sideall "SELF" and child C inherits it,
 				// C's UVAll is "P".
-				if (this.TryGetPropertyDepth("sideall", out num))
+				if (this.TryGetPropertyDepth("sideall", out depth))
 				{
 					ItemTypes.ItemTypeRaw itemTypeRaw = this;
-					while (num > 0)
+					while (depth > 0)
 					{
 						itemTypeRaw = ItemTypes.rawByName[itemTypeRaw.description.GetAs<string>("parentType")];
-						num--;
+						depth--;
 					}
-					string text = itemTypeRaw.description.GetAs<string>("sideall");
-					if (text == "SELF")
+					string side = itemTypeRaw.description.GetAs<string>("sideall");
+					if (side == "SELF")
 					{
-						text = itemTypeRaw.name;
+						side = itemTypeRaw.name;
 					}
-					return text;
+					return side;
 				}
 				return null;
 			}
@@ -365,13 +365,13 @@ public static class ItemTypes
 		{
 			get
 			{
-				int num;
+				int quarterTurns;
 				// rotated is read from this type's own JSON and counts quarter turns. Each step
 				// takes the next side in the cycle x+, z+, x-, z-. A missing key or a value
 				// outside 0 to 3 gives the unrotated side.
-				if (this.description.TryGetAs<int>("rotated", out num))
+				if (this.description.TryGetAs<int>("rotated", out quarterTurns))
 				{
-					switch (num)
+					switch (quarterTurns)
 					{
 					case 0:
 						return this.GetUVSide("sidex+");
@@ -391,10 +391,10 @@ public static class ItemTypes
 		{
 			get
 			{
-				int num;
-				if (this.description.TryGetAs<int>("rotated", out num))
+				int quarterTurns;
+				if (this.description.TryGetAs<int>("rotated", out quarterTurns))
 				{
-					switch (num)
+					switch (quarterTurns)
 					{
 					case 0:
 						return this.GetUVSide("sidex-");
@@ -414,10 +414,10 @@ public static class ItemTypes
 		{
 			get
 			{
-				int num;
-				if (this.description.TryGetAs<int>("rotated", out num))
+				int quarterTurns;
+				if (this.description.TryGetAs<int>("rotated", out quarterTurns))
 				{
-					switch (num)
+					switch (quarterTurns)
 					{
 					case 0:
 						return this.GetUVSide("sidez+");
@@ -437,10 +437,10 @@ public static class ItemTypes
 		{
 			get
 			{
-				int num;
-				if (this.description.TryGetAs<int>("rotated", out num))
+				int quarterTurns;
+				if (this.description.TryGetAs<int>("rotated", out quarterTurns))
 				{
-					switch (num)
+					switch (quarterTurns)
 					{
 					case 0:
 						return this.GetUVSide("sidez-");
@@ -464,40 +464,40 @@ public static class ItemTypes
 		{
 			get
 			{
-				int num = int.MaxValue;
+				int dropDepth = int.MaxValue;
 				int depth;
 				if (this.TryGetPropertyDepth("onRemoveType", out depth))
 				{
-					num = Welremex.Math.Min(num, depth);
+					dropDepth = Welremex.Math.Min(dropDepth, depth);
 				}
 				if (this.TryGetPropertyDepth("onRemoveAmount", out depth))
 				{
-					num = Welremex.Math.Min(num, depth);
+					dropDepth = Welremex.Math.Min(dropDepth, depth);
 				}
 				if (this.TryGetPropertyDepth("onRemoveChance", out depth))
 				{
-					num = Welremex.Math.Min(num, depth);
+					dropDepth = Welremex.Math.Min(dropDepth, depth);
 				}
 				if (this.TryGetPropertyDepth("onRemove", out depth))
 				{
-					num = Welremex.Math.Min(num, depth);
+					dropDepth = Welremex.Math.Min(dropDepth, depth);
 				}
 				ItemTypes.ItemTypeRaw itemTypeRaw = this;
-				ItemTypes.ItemTypeRaw itemTypeRaw2;
+				ItemTypes.ItemTypeRaw parent;
 				List<ItemTypes.ItemTypeDrops> list;
 				// When no ancestor declares a drop, the result is one item of the root ancestor's
 				// type with chance 1, so rotated variants drop their base type.
-				if (num == int.MaxValue)
+				if (dropDepth == int.MaxValue)
 				{
-					while (itemTypeRaw.TryGetParent(out itemTypeRaw2))
+					while (itemTypeRaw.TryGetParent(out parent))
 					{
-						itemTypeRaw = itemTypeRaw2;
+						itemTypeRaw = parent;
 					}
 					list = new List<ItemTypes.ItemTypeDrops>();
 					list.Add(new ItemTypes.ItemTypeDrops(ItemTypes.IndexLookup.GetIndex(itemTypeRaw.name), 1, 1.0));
 					return list;
 				}
-				for (int i = num; i > 0; i--)
+				for (int i = dropDepth; i > 0; i--)
 				{
 					itemTypeRaw = ItemTypes.rawByName[itemTypeRaw.description.GetAs<string>("parentType")];
 				}
@@ -505,13 +505,13 @@ public static class ItemTypes
 				// Drop type names in it are registered on demand.
 				if (itemTypeRaw.description.HasChild("onRemove"))
 				{
-					JSONNode jsonnode = itemTypeRaw.description["onRemove"];
-					List<ItemTypes.ItemTypeDrops> list2 = new List<ItemTypes.ItemTypeDrops>(jsonnode.ChildCount);
-					foreach (JSONNode jsonnode2 in jsonnode.LoopArray())
+					JSONNode onRemove = itemTypeRaw.description["onRemove"];
+					List<ItemTypes.ItemTypeDrops> drops = new List<ItemTypes.ItemTypeDrops>(onRemove.ChildCount);
+					foreach (JSONNode dropNode in onRemove.LoopArray())
 					{
-						list2.Add(new ItemTypes.ItemTypeDrops(ItemTypes.IndexLookup.GetOrGenerate(jsonnode2.GetAs<string>("type")), jsonnode2.GetAs<int>("amount"), jsonnode2.GetAs<double>("chance")));
+						drops.Add(new ItemTypes.ItemTypeDrops(ItemTypes.IndexLookup.GetOrGenerate(dropNode.GetAs<string>("type")), dropNode.GetAs<int>("amount"), dropNode.GetAs<double>("chance")));
 					}
-					return list2;
+					return drops;
 				}
 				// Single-drop keys are read from this level only. Example: the child declares only
 				// onRemoveAmount 3 and its parent declares onRemoveType "P2". The result is one
@@ -559,10 +559,10 @@ public static class ItemTypes
 
 		private T PropertyOrDefault<T>(string name, T defaultProperty, bool recursion = true)
 		{
-			JSONNode jsonnode;
-			if (this.TryGetProperty(name, out jsonnode, recursion))
+			JSONNode property;
+			if (this.TryGetProperty(name, out property, recursion))
 			{
-				return jsonnode.GetAs<T>();
+				return property.GetAs<T>();
 			}
 			return defaultProperty;
 		}
@@ -640,12 +640,12 @@ public static class ItemTypes
 
 		public static JSONNode ToJSON()
 		{
-			JSONNode jsonnode = new JSONNode(NodeType.Object);
+			JSONNode table = new JSONNode(NodeType.Object);
 			foreach (KeyValuePair<string, ushort> keyValuePair in ItemTypes.IndexLookup.StringLookupTable)
 			{
-				jsonnode.SetAs<ushort>(keyValuePair.Key, keyValuePair.Value);
+				table.SetAs<ushort>(keyValuePair.Key, keyValuePair.Value);
 			}
-			return jsonnode;
+			return table;
 		}
 
 		public static ushort GetIndex(string name)
@@ -683,13 +683,13 @@ public static class ItemTypes
 		/// </summary>
 		public static ushort GetOrGenerate(string name)
 		{
-			ushort num;
-			if (!ItemTypes.IndexLookup.StringLookupTable.TryGetValue(name, out num))
+			ushort index;
+			if (!ItemTypes.IndexLookup.StringLookupTable.TryGetValue(name, out index))
 			{
 				JSONNode jsonnode;
 				if (ItemTypes.RootTypesNode != null && ItemTypes.RootTypesNode.GetChild(name, out jsonnode) && jsonnode != null && jsonnode.GetChild("number", out jsonnode) && !ItemTypes.IndexLookup.IndexLookupTable.ContainsKey(jsonnode.GetAs<ushort>()))
 				{
-					num = jsonnode.GetAs<ushort>();
+					index = jsonnode.GetAs<ushort>();
 				}
 				else
 				{
@@ -697,11 +697,11 @@ public static class ItemTypes
 					{
 						ItemTypes.IndexLookup.FirstUnusedIndex += 1;
 					}
-					num = ItemTypes.IndexLookup.FirstUnusedIndex++;
+					index = ItemTypes.IndexLookup.FirstUnusedIndex++;
                 }
-                ItemTypes.IndexLookup.RegisterUnchecked(name, num);
+                ItemTypes.IndexLookup.RegisterUnchecked(name, index);
 			}
-			return num;
+			return index;
 		}
 
 		/// <summary>
@@ -802,9 +802,9 @@ public static class ItemTypes
 	public static string GetNamePrintable(ushort type)
 	{
 		string name = ItemTypes.IndexLookup.GetName(type);
-		char[] array = name.ToCharArray();
-		array[0] = char.ToUpper(array[0]);
-		return new string(array);
+		char[] chars = name.ToCharArray();
+		chars[0] = char.ToUpper(chars[0]);
+		return new string(chars);
 	}
 
 	public static float GetFuelValue(ushort type)
@@ -912,26 +912,26 @@ public static class ItemTypes
 	public static void ReadTypes(string worldName, bool isNewWorld)
 	{
 		ItemTypes.Reset();
-		foreach (Action current in ItemTypes.OnBeforeLoadingTypes)
+		foreach (Action hook in ItemTypes.OnBeforeLoadingTypes)
 		{
-			current();
+			hook();
 		}
-		string text = string.Format("gamedata/savegames/{0}/itemTypeTable.json", worldName);
+		string tablePath = string.Format("gamedata/savegames/{0}/itemTypeTable.json", worldName);
 		if (!isNewWorld)
 		{
-			JSONNode jsonnode = null;
+			JSONNode table = null;
 			bool tableLoaded = false;
-			if (File.Exists(text) && JSON.Deserialize(text, out jsonnode, false))
+			if (File.Exists(tablePath) && JSON.Deserialize(tablePath, out table, false))
 			{
 				tableLoaded = true;
 			}
-			else if (File.Exists("gamedata/savegames/itemTypeTable.json") && JSON.Deserialize("gamedata/savegames/itemTypeTable.json", out jsonnode, false))
+			else if (File.Exists("gamedata/savegames/itemTypeTable.json") && JSON.Deserialize("gamedata/savegames/itemTypeTable.json", out table, false))
 			{
 				tableLoaded = true;
 			}
 			if (tableLoaded)
 			{
-				foreach (KeyValuePair<string, JSONNode> keyValuePair in jsonnode.LoopObject())
+				foreach (KeyValuePair<string, JSONNode> keyValuePair in table.LoopObject())
 				{
 					ushort index = keyValuePair.Value.GetAs<ushort>();
 					ItemTypes.IndexLookup.Register(keyValuePair.Key, index);
@@ -941,7 +941,7 @@ public static class ItemTypes
 		ItemTypes.ReadTypesShared();
 		Directory.CreateDirectory(string.Format("gamedata/savegames/{0}/", worldName));
 		// The table is rewritten after loading so that names numbered in this session persist.
-		JSON.Serialize(text, ItemTypes.IndexLookup.ToJSON());
+		JSON.Serialize(tablePath, ItemTypes.IndexLookup.ToJSON());
 	}
 
 	/// <summary>
@@ -951,14 +951,14 @@ public static class ItemTypes
 	public static void ReadTypes(ByteReader reader)
 	{
 		ItemTypes.Reset();
-		foreach (Action current in ItemTypes.OnBeforeLoadingTypes)
+		foreach (Action hook in ItemTypes.OnBeforeLoadingTypes)
 		{
-			current();
+			hook();
 		}
 		using (StreamReader streamReader = reader.ReadStringAsReader())
 		{
-			JSONNode jsonnode = JSON.DeserializeFromReader(streamReader);
-			foreach (KeyValuePair<string, JSONNode> keyValuePair in jsonnode.LoopObject())
+			JSONNode table = JSON.DeserializeFromReader(streamReader);
+			foreach (KeyValuePair<string, JSONNode> keyValuePair in table.LoopObject())
 			{
 				ushort index = keyValuePair.Value.GetAs<ushort>();
 				ItemTypes.IndexLookup.Register(keyValuePair.Key, index);
@@ -989,44 +989,44 @@ public static class ItemTypes
 			// Their isAutoRotatable is read without inheritance, so they never expand again.
 			for (int i = 0; i < list.Count; i++)
 			{
-				ItemTypes.ItemTypeRaw itemTypeRaw2 = list[i];
-				if (itemTypeRaw2.IsAutoRotatable)
+				ItemTypes.ItemTypeRaw baseType = list[i];
+				if (baseType.IsAutoRotatable)
 				{
-					itemTypeRaw2.RotatedXPlus = itemTypeRaw2.name + "x+";
-					itemTypeRaw2.RotatedXMinus = itemTypeRaw2.name + "x-";
-					itemTypeRaw2.RotatedZPlus = itemTypeRaw2.name + "z+";
-					itemTypeRaw2.RotatedZMinus = itemTypeRaw2.name + "z-";
-					ItemTypes.IndexLookup.GetOrGenerate(itemTypeRaw2.RotatedXPlus);
-					ItemTypes.IndexLookup.GetOrGenerate(itemTypeRaw2.RotatedXMinus);
-					ItemTypes.IndexLookup.GetOrGenerate(itemTypeRaw2.RotatedZPlus);
-					ItemTypes.IndexLookup.GetOrGenerate(itemTypeRaw2.RotatedZMinus);
+					baseType.RotatedXPlus = baseType.name + "x+";
+					baseType.RotatedXMinus = baseType.name + "x-";
+					baseType.RotatedZPlus = baseType.name + "z+";
+					baseType.RotatedZMinus = baseType.name + "z-";
+					ItemTypes.IndexLookup.GetOrGenerate(baseType.RotatedXPlus);
+					ItemTypes.IndexLookup.GetOrGenerate(baseType.RotatedXMinus);
+					ItemTypes.IndexLookup.GetOrGenerate(baseType.RotatedZPlus);
+					ItemTypes.IndexLookup.GetOrGenerate(baseType.RotatedZMinus);
 					// Variant names map to rotations: x+ is 0, z- is 1, x- is 2 and z+ is 3.
-					ItemTypes.ItemTypeRaw itemTypeRaw3 = new ItemTypes.ItemTypeRaw(itemTypeRaw2.name + "x+", itemTypeRaw2);
-					itemTypeRaw3.description.SetAs<int>("rotated", 0);
-					list.Add(itemTypeRaw3);
-					ItemTypes.rawByName[itemTypeRaw3.name] = itemTypeRaw3;
-					itemTypeRaw3 = new ItemTypes.ItemTypeRaw(itemTypeRaw2.name + "z-", itemTypeRaw2);
-					itemTypeRaw3.description.SetAs<int>("rotated", 1);
-					list.Add(itemTypeRaw3);
-					ItemTypes.rawByName[itemTypeRaw3.name] = itemTypeRaw3;
-					itemTypeRaw3 = new ItemTypes.ItemTypeRaw(itemTypeRaw2.name + "x-", itemTypeRaw2);
-					itemTypeRaw3.description.SetAs<int>("rotated", 2);
-					list.Add(itemTypeRaw3);
-					ItemTypes.rawByName[itemTypeRaw3.name] = itemTypeRaw3;
-					itemTypeRaw3 = new ItemTypes.ItemTypeRaw(itemTypeRaw2.name + "z+", itemTypeRaw2);
-					itemTypeRaw3.description.SetAs<int>("rotated", 3);
-					list.Add(itemTypeRaw3);
-					ItemTypes.rawByName[itemTypeRaw3.name] = itemTypeRaw3;
+					ItemTypes.ItemTypeRaw variant = new ItemTypes.ItemTypeRaw(baseType.name + "x+", baseType);
+					variant.description.SetAs<int>("rotated", 0);
+					list.Add(variant);
+					ItemTypes.rawByName[variant.name] = variant;
+					variant = new ItemTypes.ItemTypeRaw(baseType.name + "z-", baseType);
+					variant.description.SetAs<int>("rotated", 1);
+					list.Add(variant);
+					ItemTypes.rawByName[variant.name] = variant;
+					variant = new ItemTypes.ItemTypeRaw(baseType.name + "x-", baseType);
+					variant.description.SetAs<int>("rotated", 2);
+					list.Add(variant);
+					ItemTypes.rawByName[variant.name] = variant;
+					variant = new ItemTypes.ItemTypeRaw(baseType.name + "z+", baseType);
+					variant.description.SetAs<int>("rotated", 3);
+					list.Add(variant);
+					ItemTypes.rawByName[variant.name] = variant;
 				}
 			}
 			// Dictionary enumeration order is not guaranteed, so hooks must not rely on the order
 			// in which types are processed. ProcessType is the first hook the static constructor
 			// adds.
-			foreach (ItemTypes.ItemTypeRaw current in ItemTypes.rawByName.Values)
+			foreach (ItemTypes.ItemTypeRaw raw in ItemTypes.rawByName.Values)
 			{
-				foreach (Action<ItemTypes.ItemTypeRaw> current2 in ItemTypes.OnProcessType)
+				foreach (Action<ItemTypes.ItemTypeRaw> hook in ItemTypes.OnProcessType)
 				{
-					current2(current);
+					hook(raw);
 				}
 			}
 			// From here on, parent lookups on any retained ItemTypeRaw fail.
@@ -1034,9 +1034,9 @@ public static class ItemTypes
 			Log.Write<int>("[Initializing] Read {0} types", ItemTypes.typeByUShort.Count);
 		}
 		BlockTypes.Builtin.BuiltinBlocks.ResolveIndices();
-		foreach (Action current3 in ItemTypes.OnAfterLoadingTypes)
+		foreach (Action hook in ItemTypes.OnAfterLoadingTypes)
 		{
-			current3();
+			hook();
 		}
 	}
 
