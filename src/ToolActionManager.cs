@@ -14,7 +14,7 @@ public static class ToolActionManager
   private static List<ToolAction> onHitToolsAny = new List<ToolAction>();
   private static Dictionary<ushort, List<ToolAction>> onBuildToolsHit = new Dictionary<ushort, List<ToolAction>>();
   private static Dictionary<ushort, List<ToolAction>> onBuildToolsSelected = new Dictionary<ushort, List<ToolAction>>();
-  private static List<ToolAction> onBuildsToolsAny = new List<ToolAction>();
+  private static List<ToolAction> onBuildToolsAny = new List<ToolAction>();
 
   /// <summary>
   /// Empties every table. Needed before InitializeTools runs again, since registration only
@@ -27,7 +27,7 @@ public static class ToolActionManager
     ToolActionManager.onHitToolsAny.Clear();
     ToolActionManager.onBuildToolsHit.Clear();
     ToolActionManager.onBuildToolsSelected.Clear();
-    ToolActionManager.onBuildsToolsAny.Clear();
+    ToolActionManager.onBuildToolsAny.Clear();
   }
 
   public static void AddToolOnHit(
@@ -90,7 +90,7 @@ public static class ToolActionManager
     switch (toolAction.triggerType)
     {
       case ToolAction.TriggerType.Anything:
-        list = ToolActionManager.onBuildsToolsAny;
+        list = ToolActionManager.onBuildToolsAny;
         break;
       case ToolAction.TriggerType.HitType:
         ushort index1 = ItemTypes.IndexLookup.GetIndex(toolAction.triggerBlockType);
@@ -178,9 +178,9 @@ public static class ToolActionManager
       }
     }
 
-    for (int index = 0; index < ToolActionManager.onBuildsToolsAny.Count; ++index)
+    for (int index = 0; index < ToolActionManager.onBuildToolsAny.Count; ++index)
     {
-      if (ToolActionManager.onBuildsToolsAny[index].Process(ref data))
+      if (ToolActionManager.onBuildToolsAny[index].Process(ref data))
         return true;
     }
 
